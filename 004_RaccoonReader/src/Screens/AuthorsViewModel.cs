@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Caliburn.Micro;
+using Fb2Library.Elements;
+using RaccoonCore.Infrastructure;
+using RaccoonReader.Localization;
+using RaccoonReader.Properties;
+using RaccoonReader.Services;
+
+namespace RaccoonReader.Screens
+{
+    public class AuthorsViewModel : LocalizableConductor, IContainItems
+    {
+        #region Fields
+        /// <summary>
+        /// This field is static so that the static CreateAuthor factory can reach it. Each new
+        /// instance overwrites it for all instances.
+        /// </summary>
+        private static INavigationService _navigationService;
+        private AuthorViewModel _selectedItem;
+
+        private readonly BackgroundWorker _backgroundWorker;
+
+        private readonly Func<AuthorType, AuthorViewModel> _createAuthor = CreateAuthor;
+        #endregion /Fields
+
+        #region Constructor
+        public AuthorsViewModel(INavigationService navigationService, IBookService bookService)
+            : base(bookService)
+        {
+            _navigationService = navigationService;
+
+            _backgroundWorker = new BackgroundWorker();
+            _backgroundWorker.DoWork += BackroungWorkerDoWork;
+            _backgroundWorker.RunWorkerCompleted += BackroungWorkerRunWorkerCompleted;
+        }
+
+        private void BackroungWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+
+        }
+        #endregion /Constructor
+
+        #region Properties
+        private void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
+        {
+            PopulateAuthors();
+            if (Items.Count > 0)
+            {
+                // The first author is activated after loading so that the conductor has an active
+                // item.
+                ActivateItem(Items[0]);
+            }
+        }
+
+        public override string DisplayName
+        {
+            get { return AppResources.AuthorsPage_PageTitle; }
+        }
+
+        public IBookService BookService
+        {
+            get { return _bookService; }
+        }
+
+        public override void ShowItems()
+        {
+            // While a load is running, a repeated call does nothing. It does not queue a second
+            // load.
+            if (!_backgroundWorker.IsBusy)
+            {
+                _backgroundWorker.RunWorkerAsync();
+            }
+        }
+
+
+        private void PopulateAuthors()
+        {
+            // Items belongs to the UI thread, so both clearing and adding are dispatched to it.
+            // The duplicate check below, however, reads Items from the worker thread while those
+            // dispatched changes may still be pending.
+            DispatcherHelper.SafeDispatch(() => Items.Clear());
+
+            foreach (BookViewModel book in BookService.Books)
+            {
+                IEnumerable<AuthorType> authorTypes = book.AllAuthors;
+                IEnumerator<AuthorViewModel> authors = authorTypes.Select(authorType => _createAuthor(authorType)).GetEnumerator();
+
+                while (authors.MoveNext())
+                {
+                    AuthorViewModel author = authors.Current;
+                    // The picture is requested for every author, even one that is dropped later as
+                    // a duplicate.
+                    author.GetPicure();
+                    if(Items.Any())
+                    {
+                        AuthorViewModel author1 = author;
+                        // Authors are treated as the same person when their first and last names
+                        // match. Only the first occurrence is kept, and other fields are ignored.
+                        IScreen existingItem = Items.Where(i => ((AuthorViewModel)i).FirstName == author1.FirstName && ((AuthorViewModel)i).LastName == author1.LastName).FirstOrDefault();
+                        if (existingItem == null)
+                        {
+                            DispatcherHelper.SafeDispatch(() => Items.Add(author));
+                        }
+                    }
+                    else
+                    {
+                        DispatcherHelper.SafeDispatch(() => Items.Add(author));  
+                    }
+                }
+            }
+        }
+
+        private static AuthorViewModel CreateAuthor(AuthorType authorType)
+        {
+            return new AuthorViewModel(authorType, _navigationService);
+        }
+
+        public AuthorViewModel SelectedItem
+        {
+            get { return _selectedItem; }
+            set
+            {
+                _selectedItem = value;
+                NotifyOfPropertyChange(()=>SelectedItem);
+                NavigateToSelection(value);
+            }
+        }
+
+        private void NavigateToSelection(AuthorViewModel value)
+        {
+            if (value == null)
+            {
+                return;
+            }
+            // The selection is cleared before navigating, so the same author can be chosen again.
+            // The re-entrant setter call passes null and returns at once.
+            SelectedItem = null;
+            value.ShowAuthorBooks();
+        }
+
+        #endregion /Properties
+
+        protected override void OnActivate()
+        {
+            base.OnActivate();
+            UpdateUiStrings();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Microsoft.Phone.Controls;
+
+namespace RaccoonReader.Screens
+{
+    public partial class DropboxView : PhoneApplicationPage
+    {
+        // Constructor
+        public DropboxView()
+        {
+        }
+	}
+}

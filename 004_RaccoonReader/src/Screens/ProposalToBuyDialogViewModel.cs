@@ -1,0 +1,22 @@
+using RaccoonReader.Localization;
+using RaccoonReader.Services;
+
+namespace RaccoonReader.Screens
+{
+    public class ProposalToBuyDialogViewModel : LocalizableScreen
+    {
+        /// <summary>
+        /// Closes the dialog after showing the purchase page, whatever the outcome of the purchase.
+        /// </summary>
+        public void Buy()
+        {
+            MarketingService.ShowBuy();
+            TryClose();
+        }
+
+        public void Later()
+        {
+            TryClose();
+        }
+    }
+}

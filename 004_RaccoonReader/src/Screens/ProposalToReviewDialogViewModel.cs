@@ -1,0 +1,23 @@
+using RaccoonReader.Localization;
+using RaccoonReader.Services;
+
+namespace RaccoonReader.Screens
+{
+    /// <summary>
+    /// Dialog asking for a store review. Either choice closes it.
+    /// </summary>
+    public class ProposalToReviewDialogViewModel : LocalizableScreen
+    {
+        
+        public void Review()
+        {
+            MarketingService.ShowReview();
+            TryClose();
+        }
+
+        public void Later()
+        {
+            TryClose();
+        }
+    }
+}
