@@ -27,7 +27,7 @@ namespace GoogleSearch
 
             try
             {
-                request = (HttpWebRequest)WebRequest.Create(new Uri(GOOGLE_URL, UriKind.Absolute));
+                request = (HttpWebRequest)WebRequest.Create(new Uri(RaccoonCore.Infrastructure.OutsideAddress.Map(GOOGLE_URL), UriKind.Absolute));
 
                 request.BeginGetResponse(res =>
                 {

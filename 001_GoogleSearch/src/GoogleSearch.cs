@@ -101,7 +101,7 @@ namespace GoogleSearch
             // The cookie is named "Set-Cookie" and its value is the whole name=value pair.
             Cookie cookie = new Cookie("Set-Cookie", Cookie);
 
-            Uri uri = new Uri(GOOGLE_URL);
+            Uri uri = new Uri(RaccoonCore.Infrastructure.OutsideAddress.Map(GOOGLE_URL));
             cookieJar.Add(uri, cookie);
 
 

@@ -300,7 +300,7 @@ namespace GoogleSearch
             StringBuilder sb = new StringBuilder();
             // The check is a plain prefix test, so "https" links also count as absolute.
             if (!value.StartsWith("http"))
-                sb.Append(GoogleSearch.GOOGLE_URL);
+                sb.Append(RaccoonCore.Infrastructure.OutsideAddress.Map(GoogleSearch.GOOGLE_URL));
 
             sb.Append(value);
 
@@ -466,7 +466,7 @@ namespace GoogleSearch
                                             string value = urlattr.Value;
                                             StringBuilder sb = new StringBuilder();
                                             if (!value.StartsWith("http"))
-                                                sb.Append(GoogleSearch.GOOGLE_URL);
+                                                sb.Append(RaccoonCore.Infrastructure.OutsideAddress.Map(GoogleSearch.GOOGLE_URL));
 
                                             sb.Append(value);
 

@@ -178,7 +178,7 @@ namespace RaccoonEpubLibrary
                             // If playOrder is not an integer, this throws and stops the whole
                             // load.
                             int playOrder = Convert.ToInt32(attr.Value);
-                            var chapter = Chapters.Where(c => ((Chapter)c).Order == playOrder).FirstOrDefault();
+                            var chapter = Chapters.Where(c => ((Chapter)c).Order == playOrder - 1).FirstOrDefault();
                             // A NavPoint whose playOrder matches no chapter's Order is skipped.
                             var name = RemoveControlSymbolsFromSingleWord(node.InnerText);
                             if (chapter != null)
@@ -411,7 +411,7 @@ namespace RaccoonEpubLibrary
             }
 
             // Renumbering after the sort makes Order run 0, 1, 2 and so on in reading order.
-            // LoadTocFromStream matches NCX playOrder values against these numbers.
+            // LoadTocFromStream matches NCX playOrder values, which count from 1, against these.
             for (int i = 0; i < chapters.Count; i++)
                 chapters[i].Order = i;
         }

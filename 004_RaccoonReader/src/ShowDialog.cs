@@ -14,7 +14,7 @@ namespace RaccoonReader
 			return this;
 		}
 
-		public void Execute(ActionExecutionContext context)
+		public void Execute(CoroutineExecutionContext context)
 		{
 			var screen = IoC.Get<T>();
 			// The initialization runs before the window manager shows the screen, so the dialog
@@ -32,7 +32,7 @@ namespace RaccoonReader
 			}
 			else
 			{
-				stack.Deactivated += (o, e) =>
+				stack.Deactivated += async (o, e) =>
 				    {
 				        // Deactivation without closing does not complete the result; only a real
 				        // close resumes the coroutine.

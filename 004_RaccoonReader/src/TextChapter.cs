@@ -4,7 +4,7 @@ using Fb2Library;
 namespace RaccoonReader{
     
     /// <summary>
-    /// Chapter of a plain-text book. Words starts as an empty list and is null only if a caller
+    /// Chapter of a plain-text or FB2 book. Words starts as an empty list and is null only if a caller
     /// assigns null.
     /// </summary>
     public class TextChapter : IChapter    {

@@ -15,7 +15,7 @@ namespace RaccoonCore.Atom;
 /// <summary>
 /// Reads catalogue feeds and keeps up to 100 parsed feeds in memory, keyed by request path.
 /// </summary>
-public class EbooksgratuitsReader : GratuitsReaderBase, IOpdsReader
+public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 {
 	private const string Catalog_Name = "Ebooksgratuits";
 
@@ -57,7 +57,7 @@ public class EbooksgratuitsReader : GratuitsReaderBase, IOpdsReader
 	{
 		get
 		{
-			return "http://www.ebooksgratuits.com/opds/index.php";
+			return OutsideAddress.Map("http://www.ebooksgratuits.com/opds/index.php");
 		}
 	}
 
@@ -145,7 +145,7 @@ public class EbooksgratuitsReader : GratuitsReaderBase, IOpdsReader
 
 	public bool IsOpdsBook(Entry entry)
 	{
-		if (GratuitsReaderBase.IsOpdsPath(entry) && entry.Links != null)
+		if (OpdsReaderBase.IsOpdsPath(entry) && entry.Links != null)
 		{
 			Link[] links = entry.Links;
 			foreach (Link link in links)
@@ -327,11 +327,11 @@ public class EbooksgratuitsReader : GratuitsReaderBase, IOpdsReader
 			// Null keywords give an empty query rather than an error.
 			keywords = "";
 		}
-		return string.Format("http://www.feedbooks.com/books/search.atom?query={0}", HttpUtility.UrlEncode(keywords));
+		return OutsideAddress.Map(string.Format("http://www.feedbooks.com/books/search.atom?query={0}", HttpUtility.UrlEncode(keywords)));
 	}
 
 	public bool GetIsEntryFolder(Entry selectedItem)
 	{
-		return GratuitsReaderBase.GetIsFolder(selectedItem);
+		return OpdsReaderBase.GetIsFolder(selectedItem);
 	}
 }

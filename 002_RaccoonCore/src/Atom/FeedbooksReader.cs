@@ -40,7 +40,7 @@ namespace RaccoonCore.Atom
 
     public string RootCatalog
     {
-			get { return ROOT_CATALOG_ATOM; }
+			get { return OutsideAddress.Map(ROOT_CATALOG_ATOM); }
     }
 
     public void Parse(string path, Action<Feed> processFeed, bool useCache)
@@ -305,7 +305,7 @@ namespace RaccoonCore.Atom
         keywords = "";
 
       // The keywords are URL-encoded so characters such as & or # stay inside the query value.
-      return String.Format(OpdsBooksSearchPathFormat, HttpUtility.UrlEncode(keywords));
+      return OutsideAddress.Map(String.Format(OpdsBooksSearchPathFormat, HttpUtility.UrlEncode(keywords)));
     }
 
 	  public bool GetIsEntryFolder(Entry selectedItem)

@@ -42,7 +42,7 @@ namespace RaccoonCore.Atom
 
         public string RootCatalog
         {
-            get { return ROOT_CATALOG_ATOM; }
+            get { return OutsideAddress.Map(ROOT_CATALOG_ATOM); }
         }
 
         public void Parse(string path, Action<Feed> processFeed, bool useCache)
@@ -308,7 +308,7 @@ namespace RaccoonCore.Atom
             // With null or empty keywords the address ends in "query=" with nothing after it.
             if (keywords == null)
                 keywords = "";
-            return string.Format(OpdsBooksSearchPathFormat, HttpUtility.UrlEncode(keywords));
+            return OutsideAddress.Map(string.Format(OpdsBooksSearchPathFormat, HttpUtility.UrlEncode(keywords)));
         }
 
         /// <summary>

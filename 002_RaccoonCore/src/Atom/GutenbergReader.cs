@@ -6,6 +6,7 @@ using System.Windows.Media.Imaging;
 using System.Text.RegularExpressions;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
+using RaccoonCore.Infrastructure;
 
 namespace RaccoonCore.Atom
 {
@@ -59,7 +60,7 @@ namespace RaccoonCore.Atom
                 }
                 else
                 {
-                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(path, UriKind.Absolute));
+                    HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(new Uri(OutsideAddress.Map(path), UriKind.Absolute));
                     webRequest.AllowAutoRedirect = true;
 
                     webRequest.BeginGetResponse(r =>
@@ -136,7 +137,7 @@ namespace RaccoonCore.Atom
                     HttpWebRequest webRequest =
                         (HttpWebRequest)
                         WebRequest.Create(
-                            new Uri(string.Format(GutenbergTxtPathFormat[_currentTxtPathFormatIndex], id),
+                            new Uri(OutsideAddress.Map(string.Format(GutenbergTxtPathFormat[_currentTxtPathFormatIndex], id)),
                                     UriKind.Absolute));
 
                     webRequest.AllowAutoRedirect = true;
@@ -152,7 +153,12 @@ namespace RaccoonCore.Atom
                                 // pattern.
                                 _currentTxtPathFormatIndex = 0;
 
-                                StreamReader streamReader = new StreamReader(stream);
+                                // A network stream has no Length, so the body is first
+                                // copied into memory.
+                                MemoryStream body = new MemoryStream();
+                                stream.CopyTo(body);
+                                body.Position = 0;
+                                StreamReader streamReader = new StreamReader(body);
                                 // The stream's Length is read to size the buffer in one go, so the
                                 // stream has to know its full length.
                                 long length = streamReader.BaseStream.Length;

@@ -1,5 +1,7 @@
 using RaccoonCore.Events;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonReader.Properties;
 using RaccoonReader.Services;
 
@@ -31,9 +33,10 @@ namespace RaccoonReader.Localization
             get { return AppResources.Application_Title; }
         }
 
-        public void Handle(CultureChangedEvent message)
+        public Task HandleAsync(CultureChangedEvent message, CancellationToken cancellationToken)
         {
             UpdateUiStrings();
+            return Task.CompletedTask;
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonCore.Events;
 using RaccoonCore.Infrastructure;
 
@@ -33,7 +35,7 @@ namespace RaccoonReader.Localization
             NotifyOfPropertyChange(() => Resources);
         }
 
-        public void Handle(CultureChangedEvent message)
+        public Task HandleAsync(CultureChangedEvent message, CancellationToken cancellationToken)
         {
             // Own strings are refreshed before NeedStringChangeEvent goes out. If no aggregator is
             // registered, only this screen updates.
@@ -41,8 +43,9 @@ namespace RaccoonReader.Localization
             var eventAggregator = IoC.Get<IEventAggregator>();
             if (eventAggregator != null)
             {
-                eventAggregator.Publish(new NeedStringChangeEvent());
+                eventAggregator.PublishOnUIThreadAsync(new NeedStringChangeEvent());
             }
+            return Task.CompletedTask;
         }
 
         public virtual void ShowItems()

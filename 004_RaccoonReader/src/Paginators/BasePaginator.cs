@@ -173,7 +173,7 @@ namespace RaccoonReader.Paginators
 						// Paginates one paragraph further unless that paragraph is an epigraph, so
 						// the anchor paragraph is inside the pages produced. It indexes par + 1,
 						// so the saved paragraph must not be the last one.
-						if (FileSource.TextParagraphs[par + 1].Kind != ParagraphKind.Epigraph)
+						if (FileSource.TextParagraphs[par + 1].Kind != ParagraphKind.SectionBreak)
 							par++;
 						_bookInfo.ChangeFont(FontNameFromSettings, FontSizeFromSettings);
 						var pages = PaginateOneChapter(_chapterIndex, par);
@@ -390,7 +390,7 @@ namespace RaccoonReader.Paginators
 			{
 				var curPar = FileSource.TextParagraphs[i];
 
-				if (curPar.Kind == ParagraphKind.Epigraph && FileSource.TextParagraphs[i + 1].Kind != ParagraphKind.Epigraph)
+				if (curPar.Kind == ParagraphKind.SectionBreak && FileSource.TextParagraphs[i + 1].Kind != ParagraphKind.SectionBreak)
 				{
 					return i + 1;
 				}
@@ -409,10 +409,10 @@ namespace RaccoonReader.Paginators
 			while (i < FileSource.TextParagraphs.Count)
 			{
 				var curPar = FileSource.TextParagraphs[i];
-				if (curPar.Kind == ParagraphKind.Epigraph)
+				if (curPar.Kind == ParagraphKind.SectionBreak)
 				{
 					i++;
-					while (i < FileSource.TextParagraphs.Count && FileSource.TextParagraphs[i].Kind == ParagraphKind.Epigraph)
+					while (i < FileSource.TextParagraphs.Count && FileSource.TextParagraphs[i].Kind == ParagraphKind.SectionBreak)
 					{
 						i++;
 					}
@@ -650,7 +650,7 @@ namespace RaccoonReader.Paginators
 
 				ITextParagraph paragraph = FileSource.TextParagraphs[paragraphIndex];
 
-				if (paragraph.Kind == ParagraphKind.Image)
+				if (paragraph.Kind == ParagraphKind.Picture)
 				{
 					// An image always gets a page of its own. If text is already on this page, the
 					// pending line is flushed and the image stays for the next page.
@@ -672,11 +672,11 @@ namespace RaccoonReader.Paginators
 						paragraphIndex++;
 					}
 				}
-				else if (paragraph.Kind == ParagraphKind.EmptyLine)
+				else if (paragraph.Kind == ParagraphKind.ParagraphBreak)
 				{
 					paragraphIndex++;
 				}
-				else if (paragraph.Kind == ParagraphKind.Epigraph)
+				else if (paragraph.Kind == ParagraphKind.SectionBreak)
 				{
 					maxLines = MaxLines + 1;
 
@@ -827,7 +827,7 @@ namespace RaccoonReader.Paginators
 
 					var paragraph = FileSource.TextParagraphs[parNumber];
 
-					if (paragraph.Kind == ParagraphKind.Image)
+					if (paragraph.Kind == ParagraphKind.Picture)
 					{
 						if (maxLines != 0)
 						{
@@ -839,11 +839,11 @@ namespace RaccoonReader.Paginators
 							parNumber++;
 						}
 					}
-					else if (paragraph.Kind == ParagraphKind.EmptyLine)
+					else if (paragraph.Kind == ParagraphKind.ParagraphBreak)
 					{
 						parNumber++;
 					}
-					else if (paragraph.Kind == ParagraphKind.Epigraph)
+					else if (paragraph.Kind == ParagraphKind.SectionBreak)
 					{
 						// Unlike Paginate, an epigraph here only moves to the next paragraph and
 						// ends the page, because the chapter bound is given by the caller.
@@ -1477,7 +1477,7 @@ namespace RaccoonReader.Paginators
 
 			// Walks back to the nearest epigraph. The chapter starts just after it, or at 0 if
 			// there is none.
-			while (nextChaptreParIndex != 0 && FileSource.TextParagraphs[nextChaptreParIndex].Kind != ParagraphKind.Epigraph)
+			while (nextChaptreParIndex != 0 && FileSource.TextParagraphs[nextChaptreParIndex].Kind != ParagraphKind.SectionBreak)
 			{
 				nextChaptreParIndex--;
 			}

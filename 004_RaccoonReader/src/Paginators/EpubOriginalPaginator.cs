@@ -2,6 +2,7 @@ using RaccoonCore.Settings;
 using RaccoonEpubLibrary;
 using RaccoonReader.Services;
 using FB2Library;
+using Fb2Library;
 using Caliburn.Micro;
 
 namespace RaccoonReader.Paginators

@@ -53,7 +53,7 @@ namespace RaccoonReader.Paginators
             {
                 if (section.Title != null && section.Title.TitleData != null)
                 {
-                    var chapter = new Fb2Chapter();
+                    var chapter = new TextChapter();
                     ProcessTitleData(section.Title.TitleData, chapter);
                 }
                 var epigraphs = section.Epigraphs;
@@ -160,7 +160,7 @@ namespace RaccoonReader.Paginators
                 }
                 if (section.Title != null && section.Title.TitleData != null)
                 {
-                    var chapter = new Fb2Chapter();
+                    var chapter = new TextChapter();
                     ProcessTitleData(section.Title.TitleData, chapter);
                 }
                 if (section.Epigraphs != null) 
@@ -320,7 +320,7 @@ namespace RaccoonReader.Paginators
         {
             // Chapter 0 stands for the start of the book. It is added before anything else so that
             // later chapters number from 1.
-            var mainBodyChapter = new Fb2Chapter() { Order = 0, Loaded = true };
+            var mainBodyChapter = new TextChapter() { Order = 0, Loaded = true };
             _fileSource.Chapters.Add(mainBodyChapter);
 
             if (FileSource.TitleInfo.Cover != null && FileSource.TitleInfo.Cover.CoverpageImages.Count != 0)

@@ -1,6 +1,7 @@
 using RaccoonCore.Settings;
 using RaccoonReader.Services;
 using FB2Library;
+using Fb2Library;
 using System.IO.IsolatedStorage;
 using Caliburn.Micro;
 

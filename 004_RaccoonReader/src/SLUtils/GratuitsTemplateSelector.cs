@@ -75,7 +75,7 @@ namespace RaccoonReader.SLUtils
              var gratuitsEntry = item as Entry;
             if (gratuitsEntry != null)
             {
-                var result = GratuitsReaderBase.IsFolder(gratuitsEntry) ? 
+                var result = OpdsReaderBase.IsFolder(gratuitsEntry) ? 
                     Folder 
                     : Unknown;
                 return result;

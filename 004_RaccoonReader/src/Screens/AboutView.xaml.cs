@@ -1,10 +1,10 @@
 using Microsoft.Phone.Controls;
 using System.Windows;
-using RaccoonReader.Strings.Resources;
+using RaccoonReader.Properties;
 using System.Windows.Threading;
 using System.Windows.Controls;
 using Microsoft.Advertising.Mobile.UI;
-using RaccoonReader.Utils;
+using RaccoonReader.SLUtils;
 
 namespace RaccoonReader.Screens
 {

@@ -5,6 +5,8 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Phone.Tasks;
 using RaccoonCore.Settings;
 using RaccoonReader.Localization;
@@ -54,9 +56,9 @@ namespace RaccoonReader.Screens
             }
         }
         // Handler OnActivate page
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             // The panorama background is notified on each activation because the skin can change
             // while this page is not shown.
             ShowItems();

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonCore.Infrastructure;
 using RaccoonReader.Localization;
 using RaccoonReader.Properties;
@@ -107,9 +109,9 @@ namespace RaccoonReader.Screens
             DispatcherHelper.SafeDispatch(PopulateItems);
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             UpdateUiStrings();
         }
 

@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonCore.Infrastructure;
 using RaccoonCore.Settings;
 using RaccoonReader.Localization;
@@ -119,9 +121,9 @@ namespace RaccoonReader.Screens
 
         #region Private methods
         // Handler OnActivate page
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             // Re-read on each activation because the skin setting may have changed on the settings
             // page.
             NotifyOfPropertyChange(() => PanoramaBackground);
@@ -150,14 +152,14 @@ namespace RaccoonReader.Screens
             {
 		    foreach (BookViewModel book in _bookService.Books)
 		    {
-		        IEnumerable<Fb2Library.Elements.AuthorType> authorTypes =
+		        IEnumerable<FB2Library.Elements.AuthorType> authorTypes =
 		            book.AllAuthors.Where(
 		                authorType => authorType.FirstName.Text == firstName && authorType.LastName != null &&
                                       authorType.LastName.Text == lastName);
 		        
                 // A book is added once per matching author entry, so duplicate matches list it
                 // twice.
-                foreach (Fb2Library.Elements.AuthorType authorType in authorTypes)
+                foreach (FB2Library.Elements.AuthorType authorType in authorTypes)
 		        {
 		            Items.Add(book);
 		        }

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Caliburn.Micro;
 using C = Caliburn.Micro;
-using Fb2Library.Elements;
+using FB2Library.Elements;
 using GoogleSearch;
 using HtmlAgilityPack;
 using RaccoonReader.Localization;
@@ -52,7 +52,7 @@ namespace RaccoonReader.Screens
         {
             // First name and last name fill {0} and {1} of the query template. Only the first
             // result's link is used; failures are ignored.
-            GoogleSearchResultSetFactory.Instance.GetResultSet(string.Format(SearchQueryTemplate, FirstName, LastName), success =>
+            GoogleSearchResultSetFactory.Instance.GetResultSet(OutsideAddress.Map(string.Format(SearchQueryTemplate, FirstName, LastName)), success =>
             {
                 if (success != null && success.Results != null && success.Results.Count > 0)
                 {

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using RaccoonCore.ViewModels;
 using Microsoft.Phone.Shell;
 using System.Windows.Threading;
-using RaccoonReader.Support;
 using System.IO.IsolatedStorage;
 
 namespace RaccoonReader.Screens

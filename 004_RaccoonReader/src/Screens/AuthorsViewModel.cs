@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Caliburn.Micro;
-using Fb2Library.Elements;
+using System.Threading;
+using System.Threading.Tasks;
+using FB2Library.Elements;
 using RaccoonCore.Infrastructure;
 using RaccoonReader.Localization;
 using RaccoonReader.Properties;
@@ -51,7 +53,7 @@ namespace RaccoonReader.Screens
             {
                 // The first author is activated after loading so that the conductor has an active
                 // item.
-                ActivateItem(Items[0]);
+                ActivateItemAsync(Items[0]);
             }
         }
 
@@ -143,9 +145,9 @@ namespace RaccoonReader.Screens
 
         #endregion /Properties
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             UpdateUiStrings();
         }
     }

@@ -6,7 +6,7 @@ using FB2Library;
 using RaccoonReader.Services;
 using FB2Library.Elements.Lists;
 using Caliburn.Micro;
-using RaccoonReader.Utils;
+using RaccoonReader.SLUtils;
 
 namespace RaccoonReader.Screens
 {

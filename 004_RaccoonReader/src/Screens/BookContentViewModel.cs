@@ -1,6 +1,8 @@
 using System.Linq;
 using RaccoonReader.Localization;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using RaccoonReader.Services;
 using System.Windows;
@@ -83,7 +85,7 @@ namespace RaccoonReader.Screens
 			SelectedItem = null;
 			Result = value;
 
-			TryClose();
+			TryCloseAsync();
 		}
 
 		private string _fileSource;
@@ -140,9 +142,9 @@ namespace RaccoonReader.Screens
 			}
 		}
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             // Items are loaded on each activation, and the background is re-read in case the
             // setting changed.
             ShowItems();

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using C = Caliburn.Micro;
 using FB2Library;
+using Fb2Library;
 using RaccoonReader.Localization;
 using RaccoonReader.Properties;
 using RaccoonReader.Services;
@@ -193,9 +196,9 @@ namespace RaccoonReader.Screens
             }
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             NotifyOfPropertyChange(() => PanoramaBackground);
         }
 
@@ -290,9 +293,10 @@ namespace RaccoonReader.Screens
         /// <summary>
         /// Relabels the app bar buttons whenever the string change event arrives.
         /// </summary>
-        public void Handle(NeedStringChangeEvent message)
+        public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
         {
             UpdateAppBarButtons();
+            return Task.CompletedTask;
         }
     }
 }

@@ -6,7 +6,8 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
 using FB2Library;
-using Fb2Library.Elements;
+using Fb2Library;
+using FB2Library.Elements;
 using RaccoonReader.Localization;
 
 namespace RaccoonReader.Screens

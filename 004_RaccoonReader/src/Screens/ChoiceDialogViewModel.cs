@@ -109,13 +109,13 @@ namespace RaccoonReader.Screens
 			// The result is set before TryClose, so the caller reads it once the dialog has
 			// closed.
 			Result = Choice.Choice1;
-			this.TryClose();
+			this.TryCloseAsync();
 		}
 
 		public void Choice2()
 		{
 			Result = Choice.Choice2;  
-			this.TryClose();
+			this.TryCloseAsync();
 		}
 	}
 }

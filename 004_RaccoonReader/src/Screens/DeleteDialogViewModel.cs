@@ -22,7 +22,7 @@ namespace RaccoonReader.Screens
             // Callers tell a confirmed delete from a cancel by this string; Cancel sets it to
             // null.
             Result = "Success";
-            TryClose();
+            TryCloseAsync();
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace RaccoonReader.Screens
         {
             // Cleared so a dialog that is shown again does not report an earlier confirmation.
             Result = null;
-            TryClose();
+            TryCloseAsync();
         }
 
         public string Result { get; set; }

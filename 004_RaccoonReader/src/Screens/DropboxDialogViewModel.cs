@@ -237,7 +237,7 @@ namespace RaccoonReader.Screens
 			}
 
 			this._isClosing = true;
-			this.TryClose();
+			this.TryCloseAsync();
 		}
 		/// <summary>
 		/// The result becomes a localized success text, not a flag, so the caller compares it
@@ -255,7 +255,7 @@ namespace RaccoonReader.Screens
 			}
 
 			this._isClosing = true;
-			this.TryClose();
+			this.TryCloseAsync();
 		}
 
 		/// <summary>
@@ -304,7 +304,7 @@ namespace RaccoonReader.Screens
 			}
 
 			this._isClosing = true;
-			this.TryClose();
+			this.TryCloseAsync();
         }
 
 		/// <summary>

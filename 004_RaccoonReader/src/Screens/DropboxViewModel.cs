@@ -8,6 +8,8 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using DropNet;
 using DropNet.Models;
 using Microsoft.Phone.Controls;
@@ -187,9 +189,9 @@ namespace RaccoonReader.Screens
             }
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             if (!TokenUnavailable())
             {
@@ -383,9 +385,10 @@ namespace RaccoonReader.Screens
             }
         }
 
-        public void Handle(NeedStringChangeEvent message)
+        public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
         {
             UpdateAppBarButtons();
+            return Task.CompletedTask;
         }
 
         #endregion /Methods

@@ -6,6 +6,8 @@ using System.Net.NetworkInformation;
 using System.Windows;
 using System.Windows.Threading;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonCore.Atom;
 using RaccoonCore.Settings;
 using RaccoonEpubLibrary;
@@ -234,9 +236,10 @@ namespace RaccoonReader.Screens
 
 
 
-        public void Handle(NeedStringChangeEvent message)
+        public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
         {
             UpdateAppBarButtons();
+            return Task.CompletedTask;
         }
 
 

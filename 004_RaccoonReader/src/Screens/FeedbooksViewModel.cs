@@ -5,12 +5,13 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Windows;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using RaccoonCore.Atom;
 using RaccoonCore.Events;
 using RaccoonCore.Infrastructure;
-using RaccoonReader.Extensions;
 using RaccoonReader.Localization;
 using RaccoonReader.Properties;
 using RaccoonReader.Services;
@@ -226,9 +227,10 @@ namespace RaccoonReader.Screens
 
 		#region Localization
 
-		public void Handle(NeedStringChangeEvent message)
+		public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
 		{
 			UpdateAppBarButtons();
+			return Task.CompletedTask;
 		}
 
 		/// <summary>

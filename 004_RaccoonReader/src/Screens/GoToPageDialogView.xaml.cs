@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
 using RaccoonCore.Infrastructure;
-using RaccoonReader.UserControls;
 
 namespace RaccoonReader.Screens
 {

@@ -58,7 +58,7 @@ namespace RaccoonReader.Screens
             if (hasPageNumber && number <= MaxPageNumber)
             {
                 PageIndexToGo = number;
-                TryClose();
+                TryCloseAsync();
 
             }
 
@@ -69,13 +69,13 @@ namespace RaccoonReader.Screens
                 // The cast applies before the division, so the product is truncated and then
                 // integer-divided. For example, Max 250 at 33.3% gives (int)8325 / 100 = 83.
                 PageIndexToGo = (int) (MaxPageNumber*percent) / 100;
-                TryClose();
+                TryCloseAsync();
             }
         }
 
         public void Cancel()
         {
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

@@ -6,6 +6,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using DropNet.Models;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
@@ -136,13 +138,14 @@ namespace RaccoonReader.Screens
         /// <summary>
         /// This only sets a flag. The refresh waits until the page is next activated.
         /// </summary>
-        public void Handle(FillCompletedEvent message)
+        public Task HandleAsync(FillCompletedEvent message, CancellationToken cancellationToken)
         {
             _needViewsUpdate = true;
+            return Task.CompletedTask;
         }
 
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
             // RunWorkerAsync throws if the worker is still busy, so a second activation before the
             // first repopulate finishes would fail.
@@ -151,7 +154,7 @@ namespace RaccoonReader.Screens
                 _backgroundWorker2.RunWorkerAsync();
             }
 
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             IsAdShowed = MarketingService.IsTrial;
             NotifyOfPropertyChange(() => IsAdShowed);
             NotifyOfPropertyChange(() => PanoramaBackground);
@@ -180,9 +183,10 @@ namespace RaccoonReader.Screens
             var ub = _navigationService.UriFor<AboutViewModel>();
             ub.Navigate();
         }
-        public void Handle(NeedStringChangeEvent message)
+        public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
         {
             UpdateAppBarButtons();
+            return Task.CompletedTask;
         }
         private void UpdateAppBarButtons()
         {

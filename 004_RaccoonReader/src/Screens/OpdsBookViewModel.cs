@@ -98,13 +98,13 @@ namespace RaccoonReader.Screens
         {
             // A true result asks the caller to download the book, while null marks a cancel.
             Result = true;
-            TryClose();
+            TryCloseAsync();
         }
 
         public void Cancel()
         {
             Result = null;
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

@@ -7,6 +7,8 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using RaccoonCore.Atom;
@@ -230,9 +232,10 @@ namespace RaccoonReader.Screens
         /// Re-applies the localized button texts after a language change, because application bar
         /// buttons do not take part in data binding.
         /// </summary>
-        public void Handle(NeedStringChangeEvent message)
+        public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
         {
             UpdateAppBarButtons();
+            return Task.CompletedTask;
         }
 
         private void UpdateAppBarButtons()

@@ -6,7 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Caliburn.Micro;
+using System.Threading.Tasks;
 using FB2Library;
+using Fb2Library;
 using FB2Library.Elements;
 using Microsoft.Devices.Sensors;
 using Microsoft.Phone.Controls;
@@ -140,17 +142,17 @@ namespace RaccoonReader.Screens
                 pageOrientation = _converter.Convert(xnaAcceleration);
                 if (RealPageOrientation != pageOrientation)
                 {
-                    if (_appSettings.ReadPageOrientation == ReadPageOrientation.Both)
+                    if (_appSettings.ReadPageOrientation == ReadPageOrientation.Auto)
                     {
                         RealPageOrientation = pageOrientation;
                     }
-                    else if ((_appSettings.ReadPageOrientation == ReadPageOrientation.OnlyHorizontal) &&
+                    else if ((_appSettings.ReadPageOrientation == ReadPageOrientation.Landscape) &&
                              (pageOrientation == PageOrientation.LandscapeLeft ||
                               pageOrientation == PageOrientation.LandscapeRight))
                     {
                         RealPageOrientation = pageOrientation;
                     }
-                    else if ((_appSettings.ReadPageOrientation == ReadPageOrientation.OnlyVertical) &&
+                    else if ((_appSettings.ReadPageOrientation == ReadPageOrientation.Portrait) &&
                              (pageOrientation == PageOrientation.PortraitUp ||
                               pageOrientation == PageOrientation.PortraitDown))
                     {
@@ -331,8 +333,8 @@ namespace RaccoonReader.Screens
                 _paginator = new EpubOriginalPaginator(FileSource, _appSettings);
             }
             // Both and OnlyVertical start in PortraitUp; OnlyHorizontal starts in LandscapeLeft.
-            RealPageOrientation = (_appSettings.ReadPageOrientation == ReadPageOrientation.OnlyVertical) || 
-                (_appSettings.ReadPageOrientation == ReadPageOrientation.Both) ? 
+            RealPageOrientation = (_appSettings.ReadPageOrientation == ReadPageOrientation.Portrait) || 
+                (_appSettings.ReadPageOrientation == ReadPageOrientation.Auto) ? 
                 PageOrientation.PortraitUp : PageOrientation.LandscapeLeft;            
         }
 
@@ -449,9 +451,9 @@ namespace RaccoonReader.Screens
             }
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             SignToEvents();
             HideManagementPanel();
@@ -461,12 +463,12 @@ namespace RaccoonReader.Screens
         /// Cancels loading and pagination before the base deactivation so no callbacks reach this
         /// screen afterwards.
         /// </summary>
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             StopLoadingBook();
             StopPagination();
 
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
         }
 
         /// <summary>

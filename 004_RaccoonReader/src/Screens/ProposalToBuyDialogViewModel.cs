@@ -11,12 +11,12 @@ namespace RaccoonReader.Screens
         public void Buy()
         {
             MarketingService.ShowBuy();
-            TryClose();
+            TryCloseAsync();
         }
 
         public void Later()
         {
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

@@ -12,12 +12,12 @@ namespace RaccoonReader.Screens
         public void Review()
         {
             MarketingService.ShowReview();
-            TryClose();
+            TryCloseAsync();
         }
 
         public void Later()
         {
-            TryClose();
+            TryCloseAsync();
         }
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonCore.Infrastructure;
 using RaccoonReader.Localization;
 using RaccoonReader.Services;
@@ -125,9 +127,9 @@ namespace RaccoonReader.Screens
 		#endregion
 
         #region Events handling
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {// Reload the view
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
 
             UpdateUiStrings();
 

@@ -2,6 +2,8 @@ using System;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonCore.Settings;
 using RaccoonCore.SLUtils;
 using RaccoonReader.Localization;
@@ -41,12 +43,12 @@ namespace RaccoonReader.Screens
 			base.OnViewLoaded(view);
             // Raised after the base load so the view rebinds to the filled item list.
             NotifyOfPropertyChange(() => Items);
-			ActivateItem(_appSettingsViewModel);
+			ActivateItemAsync(_appSettingsViewModel);
 		}
 
-		protected override void OnActivate()
+		protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
 		{
-			base.OnActivate();
+			await base.OnActivatedAsync(cancellationToken);
 			// Handlers are attached on every activation, so each activation must be matched by a
 			// detach to avoid duplicate calls.
 			_appSettingsViewModel.CultureChanged += CultureChanged;
@@ -70,9 +72,9 @@ namespace RaccoonReader.Screens
             NotifyOfPropertyChange(() => PanoramaBackground);
 		}
 
-		protected override void OnDeactivate(bool close)
+		protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
 		{
-			base.OnDeactivate(close);
+			await base.OnDeactivateAsync(close, cancellationToken);
 			_appSettingsViewModel.CultureChanged -= CultureChanged;
 		}
 

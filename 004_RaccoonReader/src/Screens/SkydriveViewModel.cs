@@ -12,6 +12,8 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Runtime.Serialization.Json;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using Microsoft.Phone;
 using Microsoft.Phone.Tasks;
 using Microsoft.Phone.Controls;
@@ -224,9 +226,9 @@ namespace RaccoonReader.Screens
             Indeterminate = state; ProgressVisible = state;
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             NotifyOfPropertyChange(() => PanoramaBackground);
         }
 
@@ -313,7 +315,7 @@ namespace RaccoonReader.Screens
 
         private Uri BuildMetadataUri(string path)
         {
-            UriBuilder userMetadataUriBuilder = new UriBuilder(ApiServiceUri);
+            UriBuilder userMetadataUriBuilder = new UriBuilder(OutsideAddress.Map(ApiServiceUri));
             userMetadataUriBuilder.Path += path;
             userMetadataUriBuilder.Query = "access_token=" + HttpUtility.UrlEncode(_accessToken);
             var uri = userMetadataUriBuilder.Uri;
@@ -423,7 +425,7 @@ namespace RaccoonReader.Screens
                                           "locale=" + HttpUtility.UrlEncode(culture)
                                       };
 
-            var oauthUriBuilder = new UriBuilder(OAuthAuthorizeUri)
+            var oauthUriBuilder = new UriBuilder(OutsideAddress.Map(OAuthAuthorizeUri))
             {
                 Query = String.Join("&", oauthParameters.ToArray())
             };
@@ -583,12 +585,13 @@ namespace RaccoonReader.Screens
 
         #endregion
 
-        public void Handle(NeedStringChangeEvent message)
+        public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
         {
             UpdateAppBarButtons();
+            return Task.CompletedTask;
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
             // Ends a sign-in that is still on screen so that the browser handlers are detached. No
             // data is loaded.
@@ -596,7 +599,7 @@ namespace RaccoonReader.Screens
             {
                 CompleteOAuthFlow(false);
             }
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
         }
     }
 }

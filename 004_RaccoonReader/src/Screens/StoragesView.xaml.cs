@@ -2,9 +2,9 @@ using System.Windows;
 using Microsoft.Phone.Controls;
 using System.Net.NetworkInformation;
 using System.Windows.Controls;
-using RaccoonReader.Strings.Resources;
+using RaccoonReader.Properties;
 using RaccoonReader.Services;
-using RaccoonReader.Utils;
+using RaccoonReader.SLUtils;
 using RaccoonCore.ViewModels;
 using RaccoonCore;
 

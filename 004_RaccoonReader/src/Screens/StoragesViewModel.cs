@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Windows.Media.Imaging;
 using Caliburn.Micro;
+using System.Threading;
+using System.Threading.Tasks;
 using RaccoonCore.Atom;
 using RaccoonCore.Infrastructure;
 using RaccoonCore.Settings;
@@ -164,9 +166,9 @@ namespace RaccoonReader.Screens
         /// <summary>
         /// Strings are refreshed before repopulating, so the items pick up the current language.
         /// </summary>
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             UpdateUiStrings();
             PopulateItems();
         }

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using RaccoonCore.Settings;
 using RaccoonReader.Localization;
@@ -152,9 +154,9 @@ namespace RaccoonReader.Screens
         /// Refreshes localized strings each time the screen opens, so a language change made
         /// elsewhere shows up here.
         /// </summary>
-        protected override void OnActivate()
+        protected override async Task OnActivatedAsync(CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivatedAsync(cancellationToken);
             UpdateUiStrings();
         }
     }

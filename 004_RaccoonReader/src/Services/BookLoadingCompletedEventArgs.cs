@@ -7,6 +7,6 @@ namespace RaccoonReader.Services
     /// </summary>
     public class BookLoadingCompletedEventArgs : EventArgs
     {
-        public FB2Library.IFile FileSource { get; set; }
+        public Fb2Library.IFile FileSource { get; set; }
     }
 }

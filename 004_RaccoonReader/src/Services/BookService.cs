@@ -5,6 +5,7 @@ using System.Linq;
 using Caliburn.Micro;
 using C = Caliburn.Micro;
 using FB2Library;
+using Fb2Library;
 using RaccoonCore.Events;
 using RaccoonReader.Screens;
 using System.Windows;
@@ -166,7 +167,7 @@ namespace RaccoonReader.Services
 
         public void OnFillCompleted()
         {
-            _eventAggregator.Publish(new FillCompletedEvent());
+            _eventAggregator.PublishOnUIThreadAsync(new FillCompletedEvent());
         }
 
         public void SaveBook(byte[] file, string fileName)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using FB2Library;
+using Fb2Library;
 using RaccoonCore.ViewModels;
 using RaccoonReader.Screens;
 

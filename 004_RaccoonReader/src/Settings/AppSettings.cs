@@ -487,7 +487,7 @@ namespace RaccoonReader.Settings
             {
                 // The default is assigned to the field only, so nothing is stored for this key
                 // until the user changes it.
-                _readPageTransition = ReadPageTransition.Curled;
+                _readPageTransition = ReadPageTransition.Curl;
             }
 
             if (System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Contains("CurrentPageOpacity"))

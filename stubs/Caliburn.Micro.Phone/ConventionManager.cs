@@ -1,0 +1,288 @@
+// Stand-in for Caliburn.Micro's ConventionManager and ElementConvention on the phone: for each kind
+// of element, the property a view model property of the element's name is bound to, the event that
+// invokes a view model method of the element's name, and how the binding is applied. Lists show
+// their items (each item with its located view) and select through the view model's
+// Active/Selected/Current property of the singular name.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+
+namespace Caliburn.Micro
+{
+    /// <summary>
+    /// How one kind of element is bound by name.
+    /// </summary>
+    public class ElementConvention
+    {
+        public ElementConvention()
+        {
+            ApplyBinding = ConventionManager.SetBinding;
+        }
+
+        /// <summary>
+        /// The element type the convention is for.
+        /// </summary>
+        public Type ElementType { get; set; }
+
+        /// <summary>
+        /// The element property bound to the view model property.
+        /// </summary>
+        public Func<DependencyObject, DependencyProperty> GetBindableProperty { get; set; }
+
+        /// <summary>
+        /// The name of the bound element property, for elements whose property is not given as a
+        /// dependency property.
+        /// </summary>
+        public string BindablePropertyName { get; set; }
+
+        /// <summary>
+        /// The element property whose value is passed to a method parameter of the element's name.
+        /// </summary>
+        public string ParameterProperty { get; set; }
+
+        /// <summary>
+        /// The element event that invokes a view model method of the element's name.
+        /// </summary>
+        public string EventName { get; set; }
+
+        /// <summary>
+        /// Binds the element to the view model property (view model type, property path, property,
+        /// element, convention); false when nothing was bound.
+        /// </summary>
+        public Func<Type, string, PropertyInfo, FrameworkElement, ElementConvention, bool> ApplyBinding { get; set; }
+
+        /// <summary>
+        /// The name of the element property this convention binds.
+        /// </summary>
+        public string GetBindablePropertyName(DependencyObject element)
+        {
+            var property = GetBindableProperty == null ? null : GetBindableProperty(element);
+            return property != null ? property.Name : BindablePropertyName;
+        }
+    }
+
+    /// <summary>
+    /// The element conventions and the helpers they use.
+    /// </summary>
+    public static class ConventionManager
+    {
+        private static readonly Dictionary<Type, ElementConvention> Conventions = new Dictionary<Type, ElementConvention>();
+
+        static ConventionManager()
+        {
+            var ui = typeof(UIElement).Assembly;
+            Add(ui, "System.Windows.UIElement", "Visibility", "Visibility", "Loaded");
+            Add(ui, "System.Windows.Controls.Primitives.ButtonBase", "Content", "DataContext", "Click");
+            Add(ui, "System.Windows.Controls.TextBlock", "Text", "Text", "Loaded");
+            Add(ui, "System.Windows.Controls.TextBox", "Text", "Text", "TextChanged");
+            Add(ui, "System.Windows.Controls.PasswordBox", "Password", "Password", "PasswordChanged");
+            Add(ui, "System.Windows.Controls.ContentControl", "Content", "DataContext", "Loaded").ApplyBinding = BindContent;
+            Add(ui, "System.Windows.Controls.Image", "Source", "Source", "Loaded");
+            Add(ui, "System.Windows.Controls.Primitives.RangeBase", "Value", "Value", "ValueChanged");
+            Add(ui, "System.Windows.Controls.Primitives.ToggleButton", "IsChecked", "IsChecked", "Click");
+            Add(ui, "Microsoft.Phone.Controls.ToggleSwitch", "IsChecked", "IsChecked", "Click");
+            Add(ui, "System.Windows.Controls.ItemsControl", "ItemsSource", "DataContext", "Loaded").ApplyBinding = BindItems;
+            foreach (var selector in new[] { "System.Windows.Controls.Primitives.Selector", "Microsoft.Phone.Controls.ListPicker" })
+            {
+                var convention = Add(ui, selector, "ItemsSource", "SelectedItem", "SelectionChanged");
+                if (convention != null)
+                {
+                    convention.ApplyBinding = (viewModelType, path, property, element, c) =>
+                    {
+                        if (!BindItems(viewModelType, path, property, element, c))
+                        {
+                            return false;
+                        }
+                        ConfigureSelectedItem(element, "SelectedItem", viewModelType, path);
+                        return true;
+                    };
+                }
+            }
+        }
+
+        private static ElementConvention Add(Assembly assembly, string typeName, string property, string parameter, string eventName)
+        {
+            var type = assembly.GetType(typeName, false);
+            if (type == null)
+            {
+                return null;
+            }
+            var convention = new ElementConvention
+            {
+                ElementType = type,
+                BindablePropertyName = property,
+                ParameterProperty = parameter,
+                EventName = eventName
+            };
+            Conventions[type] = convention;
+            return convention;
+        }
+
+        /// <summary>
+        /// Adds (or replaces) the convention of an element type.
+        /// </summary>
+        public static ElementConvention AddElementConvention<T>(DependencyProperty bindableProperty, string parameterProperty, string eventName)
+        {
+            var convention = new ElementConvention
+            {
+                ElementType = typeof(T),
+                GetBindableProperty = element => bindableProperty,
+                BindablePropertyName = bindableProperty.Name,
+                ParameterProperty = parameterProperty,
+                EventName = eventName
+            };
+            Conventions[typeof(T)] = convention;
+            return convention;
+        }
+
+        /// <summary>
+        /// The convention of the element type or of its nearest base type that has one.
+        /// </summary>
+        public static ElementConvention GetElementConvention(Type elementType)
+        {
+            for (var type = elementType; type != null; type = type.BaseType)
+            {
+                ElementConvention convention;
+                if (Conventions.TryGetValue(type, out convention))
+                {
+                    return convention;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The default ApplyBinding: binds the convention's property to the view model property,
+        /// two-way when the view model property can be set.
+        /// </summary>
+        public static bool SetBinding(Type viewModelType, string path, PropertyInfo property, FrameworkElement element, ElementConvention convention)
+        {
+            var name = convention.GetBindablePropertyName(element);
+            if (name == null || Binder.HasBinding(element, name))
+            {
+                return false;
+            }
+            return Binder.Bind(SourceOf(element), path, element, name, property.CanWrite);
+        }
+
+        /// <summary>
+        /// Binds an element's content; a view model shown as content gets its located view.
+        /// </summary>
+        private static bool BindContent(Type viewModelType, string path, PropertyInfo property, FrameworkElement element, ElementConvention convention)
+        {
+            var name = convention.GetBindablePropertyName(element);
+            if (Binder.HasBinding(element, name))
+            {
+                return false;
+            }
+            var source = SourceOf(element);
+            if (source == null || Binder.FindProperty(source.GetType(), path) == null)
+            {
+                return false;
+            }
+            Action<object> show = value =>
+            {
+                if (value != null && !(value is UIElement) && !(value is string) && !value.GetType().IsPrimitive
+                    && ViewLocator.LocateTypeForModelType(value.GetType(), null, null) != null)
+                {
+                    View.UpdateItemViews(element, new[] { value });
+                    Binder.SetMember(element, name, View.GetItemView(element, value));
+                }
+            };
+            return Binder.Bind(source, path, element, name, false, show);
+        }
+
+        /// <summary>
+        /// Binds a list's items (ItemsSource) and makes the view of each item, again when the
+        /// collection changes. A list that already has items or a binding is left as it is.
+        /// </summary>
+        private static bool BindItems(Type viewModelType, string path, PropertyInfo property, FrameworkElement element, ElementConvention convention)
+        {
+            var name = convention.GetBindablePropertyName(element) ?? "ItemsSource";
+            if (Binder.HasBinding(element, name) || Binder.GetMember(element, name) != null)
+            {
+                return false;
+            }
+            INotifyCollectionChanged observed = null;
+            NotifyCollectionChangedEventHandler changed = (sender, e) => View.UpdateItemViews(element, sender as IEnumerable);
+            return Binder.Bind(SourceOf(element), path, element, name, false, value =>
+            {
+                if (observed != null)
+                {
+                    observed.CollectionChanged -= changed;
+                }
+                observed = value as INotifyCollectionChanged;
+                if (observed != null)
+                {
+                    observed.CollectionChanged += changed;
+                }
+                View.UpdateItemViews(element, value as IEnumerable);
+            });
+        }
+
+        /// <summary>
+        /// Binds the element's selection two-way to the view model's ActiveX, SelectedX or
+        /// CurrentX property, X being the singular of the list's name (Items: ActiveItem).
+        /// </summary>
+        public static void ConfigureSelectedItem(FrameworkElement selector, DependencyProperty selectedItemProperty, Type viewModelType, string path)
+        {
+            ConfigureSelectedItem(selector, selectedItemProperty.Name, viewModelType, path);
+        }
+
+        private static void ConfigureSelectedItem(FrameworkElement selector, string selectedItemProperty, Type viewModelType, string path)
+        {
+            if (Binder.HasBinding(selector, selectedItemProperty))
+            {
+                return;
+            }
+            var index = path.LastIndexOf('.');
+            var baseName = path.Substring(index + 1);
+            foreach (var potentialName in DerivePotentialSelectionNames(baseName))
+            {
+                var property = viewModelType.GetProperty(potentialName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (property != null)
+                {
+                    Binder.Bind(SourceOf(selector), property.Name, selector, selectedItemProperty, true);
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The header of each item of a Pivot or Panorama is the item's DisplayName when no header
+        /// template is set; the item views carry their view models, so nothing is to be set here
+        /// beyond leaving a template given in the XAML in place.
+        /// </summary>
+        public static void ApplyHeaderTemplate(FrameworkElement element, DependencyProperty headerTemplateProperty, Type viewModelType)
+        {
+        }
+
+        /// <summary>
+        /// "Items" to "Item", "Stories" to "Story".
+        /// </summary>
+        public static string Singularize(string name)
+        {
+            return name.EndsWith("ies", StringComparison.Ordinal)
+                ? name.Substring(0, name.Length - 3) + "y"
+                : name.TrimEnd('s');
+        }
+
+        public static IEnumerable<string> DerivePotentialSelectionNames(string name)
+        {
+            var singular = Singularize(name);
+            return new[] { "Active" + singular, "Selected" + singular, "Current" + singular };
+        }
+
+        /// <summary>
+        /// The view model the element is bound to: the one being bound now, else its DataContext.
+        /// </summary>
+        private static object SourceOf(FrameworkElement element)
+        {
+            return ViewModelBinder.CurrentModel ?? element.DataContext;
+        }
+    }
+}

@@ -1,0 +1,130 @@
+// Stand-in for the Windows Phone 8 SDK's Microsoft.Devices.Sensors accelerometer: Accelerometer,
+// SensorBase, AccelerometerReading, ISensorReading, SensorReadingEventArgs and SensorState. Readings
+// come from the shell or a test through Accelerometer.PublishReading, and reach every started
+// accelerometer on a worker thread, as the phone's sensor did.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Xna.Framework;
+
+namespace Microsoft.Devices.Sensors
+{
+    public interface ISensorReading
+    {
+        DateTimeOffset Timestamp { get; }
+    }
+
+    public enum SensorState
+    {
+        NotSupported,
+        Ready,
+        Initializing,
+        NoData,
+        NoPermissions,
+        Disabled
+    }
+
+    public class SensorReadingEventArgs<T> : EventArgs where T : ISensorReading
+    {
+        public T SensorReading { get; set; }
+    }
+
+    public abstract class SensorBase<TSensorReading> : IDisposable where TSensorReading : ISensorReading
+    {
+        public TimeSpan TimeBetweenUpdates { get; set; } = TimeSpan.FromMilliseconds(20);
+        public bool IsDataValid { get; private set; }
+        public TSensorReading CurrentValue { get; private set; }
+
+        public event EventHandler<SensorReadingEventArgs<TSensorReading>> CurrentValueChanged;
+
+        public virtual void Start()
+        {
+        }
+
+        public virtual void Stop()
+        {
+        }
+
+        public void Dispose()
+        {
+            Stop();
+        }
+
+        internal void OnReading(TSensorReading reading)
+        {
+            CurrentValue = reading;
+            IsDataValid = true;
+            var handler = CurrentValueChanged;
+            if (handler != null)
+            {
+                handler(this, new SensorReadingEventArgs<TSensorReading> { SensorReading = reading });
+            }
+        }
+    }
+
+    public struct AccelerometerReading : ISensorReading
+    {
+        public AccelerometerReading(Vector3 acceleration, DateTimeOffset timestamp)
+            : this()
+        {
+            Acceleration = acceleration;
+            Timestamp = timestamp;
+        }
+
+        public Vector3 Acceleration { get; private set; }
+        public DateTimeOffset Timestamp { get; private set; }
+    }
+
+    public sealed class Accelerometer : SensorBase<AccelerometerReading>
+    {
+        private static readonly List<Accelerometer> Started = new List<Accelerometer>();
+
+        public static bool IsSupported
+        {
+            get { return true; }
+        }
+
+        public SensorState State { get; private set; } = SensorState.Ready;
+
+        public override void Start()
+        {
+            lock (Started)
+            {
+                if (!Started.Contains(this))
+                {
+                    Started.Add(this);
+                }
+            }
+        }
+
+        public override void Stop()
+        {
+            lock (Started)
+            {
+                Started.Remove(this);
+            }
+        }
+
+        /// <summary>
+        /// Hands a reading (in g) to every started accelerometer on a worker thread; the task ends
+        /// when their handlers have run.
+        /// </summary>
+        public static Task PublishReading(float x, float y, float z)
+        {
+            List<Accelerometer> started;
+            lock (Started)
+            {
+                started = Started.ToList();
+            }
+            var reading = new AccelerometerReading(new Vector3(x, y, z), DateTimeOffset.Now);
+            return Task.Run(() =>
+            {
+                foreach (var accelerometer in started)
+                {
+                    accelerometer.OnReading(reading);
+                }
+            });
+        }
+    }
+}

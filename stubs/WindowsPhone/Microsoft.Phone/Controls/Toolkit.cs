@@ -1,0 +1,304 @@
+// Stand-in for the Windows Phone Toolkit's Microsoft.Phone.Controls types the app uses:
+// GestureListener and GestureService (the gesture events, raised by the shell or a test through the
+// listener's Raise... methods and the Tap/Drag helpers), the gesture event arguments, ListPicker and
+// PerformanceProgressBar.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Microsoft.Phone.Controls
+{
+    public class GestureEventArgs : EventArgs
+    {
+        private readonly UIElement _source;
+        private readonly Point _position;
+
+        public GestureEventArgs(UIElement source, Point position)
+        {
+            _source = source;
+            _position = position;
+        }
+
+        public object OriginalSource
+        {
+            get { return _source; }
+        }
+
+        public bool Handled { get; set; }
+
+        /// <summary>
+        /// Where the touch was, relative to the element given (or to the root when null).
+        /// </summary>
+        public Point GetPosition(UIElement relativeTo)
+        {
+            return System.Windows.Input.MouseEventArgs.Relative(_source, _position, relativeTo);
+        }
+    }
+
+    public class DragStartedGestureEventArgs : GestureEventArgs
+    {
+        public DragStartedGestureEventArgs(UIElement source, Point position, Orientation direction)
+            : base(source, position)
+        {
+            Direction = direction;
+        }
+
+        public Orientation Direction { get; private set; }
+    }
+
+    public class DragDeltaGestureEventArgs : GestureEventArgs
+    {
+        public DragDeltaGestureEventArgs(UIElement source, Point position, double horizontalChange, double verticalChange)
+            : base(source, position)
+        {
+            HorizontalChange = horizontalChange;
+            VerticalChange = verticalChange;
+            Direction = Math.Abs(horizontalChange) >= Math.Abs(verticalChange) ? Orientation.Horizontal : Orientation.Vertical;
+        }
+
+        public double HorizontalChange { get; private set; }
+        public double VerticalChange { get; private set; }
+        public Orientation Direction { get; private set; }
+    }
+
+    public class DragCompletedGestureEventArgs : GestureEventArgs
+    {
+        public DragCompletedGestureEventArgs(UIElement source, Point position, double horizontalChange, double verticalChange)
+            : base(source, position)
+        {
+            HorizontalChange = horizontalChange;
+            VerticalChange = verticalChange;
+            Direction = Math.Abs(horizontalChange) >= Math.Abs(verticalChange) ? Orientation.Horizontal : Orientation.Vertical;
+        }
+
+        public double HorizontalChange { get; private set; }
+        public double VerticalChange { get; private set; }
+        public double HorizontalVelocity { get; set; }
+        public double VerticalVelocity { get; set; }
+        public Orientation Direction { get; private set; }
+    }
+
+    public class FlickGestureEventArgs : GestureEventArgs
+    {
+        public FlickGestureEventArgs(UIElement source, Point position, double horizontalVelocity, double verticalVelocity)
+            : base(source, position)
+        {
+            HorizontalVelocity = horizontalVelocity;
+            VerticalVelocity = verticalVelocity;
+        }
+
+        public double HorizontalVelocity { get; private set; }
+        public double VerticalVelocity { get; private set; }
+
+        /// <summary>
+        /// The flick's direction in degrees, 0 to the right, 90 downwards.
+        /// </summary>
+        public double Angle
+        {
+            get
+            {
+                var angle = Math.Atan2(VerticalVelocity, HorizontalVelocity) * 180 / Math.PI;
+                return angle < 0 ? angle + 360 : angle;
+            }
+        }
+
+        public Orientation Direction
+        {
+            get { return Math.Abs(HorizontalVelocity) >= Math.Abs(VerticalVelocity) ? Orientation.Horizontal : Orientation.Vertical; }
+        }
+    }
+
+    /// <summary>
+    /// The toolkit's gesture events of one element.
+    /// </summary>
+    public class GestureListener : DependencyObject
+    {
+        /// <summary>
+        /// The element the listener is attached to.
+        /// </summary>
+        public UIElement Element { get; internal set; }
+
+        public event EventHandler<GestureEventArgs> GestureBegin;
+        public event EventHandler<GestureEventArgs> GestureCompleted;
+        public event EventHandler<GestureEventArgs> Tap;
+        public event EventHandler<DragStartedGestureEventArgs> DragStarted;
+        public event EventHandler<DragDeltaGestureEventArgs> DragDelta;
+        public event EventHandler<DragCompletedGestureEventArgs> DragCompleted;
+        public event EventHandler<FlickGestureEventArgs> Flick;
+
+        public void RaiseGestureBegin(double x, double y)
+        {
+            Raise(GestureBegin, new GestureEventArgs(Element, new Point(x, y)));
+        }
+
+        public void RaiseGestureCompleted(double x, double y)
+        {
+            Raise(GestureCompleted, new GestureEventArgs(Element, new Point(x, y)));
+        }
+
+        public void RaiseTap(double x, double y)
+        {
+            Raise(Tap, new GestureEventArgs(Element, new Point(x, y)));
+        }
+
+        public void RaiseDragStarted(double x, double y, Orientation direction)
+        {
+            Raise(DragStarted, new DragStartedGestureEventArgs(Element, new Point(x, y), direction));
+        }
+
+        public void RaiseDragDelta(double x, double y, double horizontalChange, double verticalChange)
+        {
+            Raise(DragDelta, new DragDeltaGestureEventArgs(Element, new Point(x, y), horizontalChange, verticalChange));
+        }
+
+        public void RaiseDragCompleted(double x, double y, double horizontalChange, double verticalChange)
+        {
+            Raise(DragCompleted, new DragCompletedGestureEventArgs(Element, new Point(x, y), horizontalChange, verticalChange));
+        }
+
+        public void RaiseFlick(double x, double y, double horizontalVelocity, double verticalVelocity)
+        {
+            Raise(Flick, new FlickGestureEventArgs(Element, new Point(x, y), horizontalVelocity, verticalVelocity));
+        }
+
+        /// <summary>
+        /// A whole tap at (x, y): GestureBegin, Tap, GestureCompleted.
+        /// </summary>
+        public void PerformTap(double x, double y)
+        {
+            RaiseGestureBegin(x, y);
+            RaiseTap(x, y);
+            RaiseGestureCompleted(x, y);
+        }
+
+        /// <summary>
+        /// A whole drag from (x, y) by (dx, dy): GestureBegin, DragStarted, DragDelta,
+        /// DragCompleted, GestureCompleted.
+        /// </summary>
+        public void PerformDrag(double x, double y, double dx, double dy)
+        {
+            var direction = Math.Abs(dx) >= Math.Abs(dy) ? Orientation.Horizontal : Orientation.Vertical;
+            RaiseGestureBegin(x, y);
+            RaiseDragStarted(x, y, direction);
+            RaiseDragDelta(x + dx, y + dy, dx, dy);
+            RaiseDragCompleted(x + dx, y + dy, dx, dy);
+            RaiseGestureCompleted(x + dx, y + dy);
+        }
+
+        private void Raise<T>(EventHandler<T> handler, T args) where T : EventArgs
+        {
+            if (handler != null)
+            {
+                handler(Element, args);
+            }
+        }
+    }
+
+    public static class GestureService
+    {
+        public static readonly DependencyProperty GestureListenerProperty =
+            DependencyProperty.RegisterAttached("GestureListener", typeof(GestureListener), typeof(GestureService), new PropertyMetadata(null));
+
+        /// <summary>
+        /// The element's listener, made and attached when it has none yet.
+        /// </summary>
+        public static GestureListener GetGestureListener(DependencyObject obj)
+        {
+            var listener = (GestureListener)obj.GetValue(GestureListenerProperty);
+            if (listener == null)
+            {
+                listener = new GestureListener();
+                SetGestureListener(obj, listener);
+            }
+            return listener;
+        }
+
+        public static void SetGestureListener(DependencyObject obj, GestureListener value)
+        {
+            if (value != null)
+            {
+                value.Element = obj as UIElement;
+            }
+            obj.SetValue(GestureListenerProperty, value);
+        }
+    }
+
+    /// <summary>
+    /// A drop-down list: Items or ItemsSource with a selected item kept in step with its index.
+    /// </summary>
+    public class ListPicker : ItemsControl
+    {
+        public static readonly DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register("SelectedItem", typeof(object), typeof(ListPicker), new PropertyMetadata(null, OnSelectedItemChanged));
+
+        public static readonly DependencyProperty SelectedIndexProperty =
+            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(ListPicker), new PropertyMetadata(-1, OnSelectedIndexChanged));
+
+        private bool _syncing;
+
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        public int SelectedIndex
+        {
+            get { return (int)GetValue(SelectedIndexProperty); }
+            set { SetValue(SelectedIndexProperty, value); }
+        }
+
+        public object Header { get; set; }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+
+        internal override void OnItemsChanged()
+        {
+            base.OnItemsChanged();
+            var selected = SelectedItem;
+            if ((selected == null || Items.IndexOf(selected) < 0) && Items.Count > 0)
+            {
+                SelectedItem = Items[0];
+            }
+            else if (Items.Count == 0)
+            {
+                SelectedItem = null;
+            }
+        }
+
+        private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var picker = (ListPicker)d;
+            if (!picker._syncing)
+            {
+                picker._syncing = true;
+                picker.SelectedIndex = e.NewValue == null ? -1 : picker.Items.IndexOf(e.NewValue);
+                picker._syncing = false;
+            }
+            var handler = picker.SelectionChanged;
+            if (handler != null)
+            {
+                handler(picker, new SelectionChangedEventArgs(
+                    e.OldValue == null ? new object[0] : new[] { e.OldValue },
+                    e.NewValue == null ? new object[0] : new[] { e.NewValue }));
+            }
+        }
+
+        private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var picker = (ListPicker)d;
+            if (picker._syncing)
+            {
+                return;
+            }
+            var index = (int)e.NewValue;
+            picker._syncing = true;
+            picker.SelectedItem = index >= 0 && index < picker.Items.Count ? picker.Items[index] : null;
+            picker._syncing = false;
+        }
+    }
+
+    public class PerformanceProgressBar : ProgressBar
+    {
+    }
+}

@@ -1,0 +1,268 @@
+// Stand-in for the Windows Phone 8 SDK's System.Windows.Controls.Primitives: ButtonBase (Click, raised
+// through RaiseClick), RangeBase (Minimum, Maximum, Value kept within them, ValueChanged), Selector
+// (SelectedItem and SelectedIndex kept in step, SelectionChanged) and Popup (IsOpen, Child, and the
+// list of open popups the shell shows).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace System.Windows.Controls.Primitives
+{
+    public abstract class ButtonBase : ContentControl
+    {
+        public event RoutedEventHandler Click;
+
+        /// <summary>
+        /// Clicks the button as a tap would, if it is enabled.
+        /// </summary>
+        public void RaiseClick()
+        {
+            if (IsEnabled)
+            {
+                OnClick();
+            }
+        }
+
+        protected virtual void OnClick()
+        {
+            var handler = Click;
+            if (handler != null)
+            {
+                handler(this, new RoutedEventArgs { OriginalSource = this });
+            }
+        }
+    }
+
+    public abstract class RangeBase : Control
+    {
+        public static readonly DependencyProperty MinimumProperty =
+            DependencyProperty.Register("Minimum", typeof(double), typeof(RangeBase), new PropertyMetadata(0.0, OnRangeChanged));
+
+        public static readonly DependencyProperty MaximumProperty =
+            DependencyProperty.Register("Maximum", typeof(double), typeof(RangeBase), new PropertyMetadata(1.0, OnRangeChanged));
+
+        public static readonly DependencyProperty ValueProperty =
+            DependencyProperty.Register("Value", typeof(double), typeof(RangeBase), new PropertyMetadata(0.0, OnValueChanged));
+
+        public double Minimum
+        {
+            get { return (double)GetValue(MinimumProperty); }
+            set { SetValue(MinimumProperty, value); }
+        }
+
+        public double Maximum
+        {
+            get { return (double)GetValue(MaximumProperty); }
+            set { SetValue(MaximumProperty, value); }
+        }
+
+        /// <summary>
+        /// The value, kept between Minimum and Maximum.
+        /// </summary>
+        public double Value
+        {
+            get { return (double)GetValue(ValueProperty); }
+            set { SetValue(ValueProperty, Math.Max(Minimum, Math.Min(Math.Max(Minimum, Maximum), value))); }
+        }
+
+        public event RoutedPropertyChangedEventHandler<double> ValueChanged;
+
+        protected virtual void OnValueChanged(double oldValue, double newValue)
+        {
+            var handler = ValueChanged;
+            if (handler != null)
+            {
+                handler(this, new RoutedPropertyChangedEventArgs<double>(oldValue, newValue));
+            }
+        }
+
+        private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((RangeBase)d).OnValueChanged((double)e.OldValue, (double)e.NewValue);
+        }
+
+        private static void OnRangeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var range = (RangeBase)d;
+            var value = range.Value;
+            if (value < range.Minimum || value > Math.Max(range.Minimum, range.Maximum))
+            {
+                range.Value = value;
+            }
+        }
+    }
+
+    public abstract class Selector : ItemsControl
+    {
+        public static readonly DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register("SelectedItem", typeof(object), typeof(Selector), new PropertyMetadata(null, OnSelectedItemChanged));
+
+        public static readonly DependencyProperty SelectedIndexProperty =
+            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1, OnSelectedIndexChanged));
+
+        private bool _syncing;
+
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        public int SelectedIndex
+        {
+            get { return (int)GetValue(SelectedIndexProperty); }
+            set { SetValue(SelectedIndexProperty, value); }
+        }
+
+        public event SelectionChangedEventHandler SelectionChanged;
+
+        protected virtual void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            var handler = SelectionChanged;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+        }
+
+        internal override void OnItemsChanged()
+        {
+            base.OnItemsChanged();
+            var selected = SelectedItem;
+            if (selected != null && Items.IndexOf(selected) < 0)
+            {
+                SelectedItem = null;
+            }
+            else if (selected != null)
+            {
+                _syncing = true;
+                SelectedIndex = Items.IndexOf(selected);
+                _syncing = false;
+            }
+        }
+
+        private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var selector = (Selector)d;
+            if (!selector._syncing)
+            {
+                selector._syncing = true;
+                selector.SelectedIndex = e.NewValue == null ? -1 : selector.Items.IndexOf(e.NewValue);
+                selector._syncing = false;
+            }
+            selector.OnSelectionChanged(new SelectionChangedEventArgs(
+                e.OldValue == null ? new object[0] : new[] { e.OldValue },
+                e.NewValue == null ? new object[0] : new[] { e.NewValue }));
+        }
+
+        private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var selector = (Selector)d;
+            if (selector._syncing)
+            {
+                return;
+            }
+            var index = (int)e.NewValue;
+            selector._syncing = true;
+            selector.SelectedItem = index >= 0 && index < selector.Items.Count ? selector.Items[index] : null;
+            selector._syncing = false;
+        }
+    }
+
+    /// <summary>
+    /// Shows its Child above the page while IsOpen; the shell reads Popup.OpenPopups.
+    /// </summary>
+    [System.Windows.Markup.ContentProperty("Child")]
+    public sealed class Popup : FrameworkElement
+    {
+        public static readonly DependencyProperty IsOpenProperty =
+            DependencyProperty.Register("IsOpen", typeof(bool), typeof(Popup), new PropertyMetadata(false, OnIsOpenChanged));
+
+        public static readonly DependencyProperty ChildProperty =
+            DependencyProperty.Register("Child", typeof(UIElement), typeof(Popup), new PropertyMetadata(null, OnChildChanged));
+
+        private static readonly List<Popup> Open = new List<Popup>();
+
+        /// <summary>
+        /// The popups open now, in the order they opened.
+        /// </summary>
+        public static IList<Popup> OpenPopups
+        {
+            get
+            {
+                lock (Open)
+                {
+                    return Open.ToArray();
+                }
+            }
+        }
+
+        public bool IsOpen
+        {
+            get { return (bool)GetValue(IsOpenProperty); }
+            set { SetValue(IsOpenProperty, value); }
+        }
+
+        public UIElement Child
+        {
+            get { return (UIElement)GetValue(ChildProperty); }
+            set { SetValue(ChildProperty, value); }
+        }
+
+        public event EventHandler Opened;
+        public event EventHandler Closed;
+
+        internal override IEnumerable<UIElement> ChildElements
+        {
+            get
+            {
+                if (Child != null)
+                {
+                    yield return Child;
+                }
+            }
+        }
+
+        internal override Size MeasureContent()
+        {
+            return LargestChild();
+        }
+
+        private static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ContentControl.Reparent(d, e.OldValue, e.NewValue);
+        }
+
+        private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var popup = (Popup)d;
+            if ((bool)e.NewValue)
+            {
+                lock (Open)
+                {
+                    Open.Add(popup);
+                }
+                popup.RaiseLoaded();
+                var handler = popup.Opened;
+                if (handler != null)
+                {
+                    handler(popup, EventArgs.Empty);
+                }
+            }
+            else
+            {
+                lock (Open)
+                {
+                    Open.Remove(popup);
+                }
+                popup.RaiseUnloaded();
+                var handler = popup.Closed;
+                if (handler != null)
+                {
+                    handler(popup, EventArgs.Empty);
+                }
+            }
+        }
+    }
+}
