@@ -10,6 +10,7 @@ namespace RaccoonReader.Tests
     /// <summary>
     /// Job 26, the bitmap font: glyphs are measured once and drawn tinted where the pen is.
     /// </summary>
+    [Collection("Phone")]
     public class BitmapFontTests
     {
         [Fact]

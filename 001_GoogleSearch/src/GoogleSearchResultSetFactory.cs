@@ -15,8 +15,8 @@ namespace GoogleSearch
     public class GoogleSearchResultSetFactory : IGoogleSearchResultSetFactory
     {
         /// <summary>
-        /// These lists are instance fields, so every GetResultSet call appends to the same lists
-        /// and each returned set shares them.
+        /// These lists are instance fields; each GetResultSet call starts them anew, so a returned
+        /// set holds only its own search's links.
         /// </summary>
         List<GoogleSearchResult> _results = new List<GoogleSearchResult>();
         List<RelatedTermLink> _relatedTermLinks = new List<RelatedTermLink>();
@@ -50,7 +50,9 @@ namespace GoogleSearch
 
             HtmlNode n = googleSet.Content;
 
-            
+            _results = new List<GoogleSearchResult>();
+            _relatedTermLinks = new List<RelatedTermLink>();
+            _pagingLinks = new List<PagingLink>();
 
             GetSearchResults(n, _results);
             GetRelatedTermLinks(n, _relatedTermLinks);
@@ -65,6 +67,7 @@ namespace GoogleSearch
             googleSet.RelatedTermLinks = _relatedTermLinks;
             googleSet.PagingLinks = _pagingLinks; 
 
+            success(googleSet);
             return googleSet;
         }
 
@@ -398,7 +401,7 @@ namespace GoogleSearch
             //The important part of the link is the part containing "imgurl=". We want everything after that
             List<string> linkList = googleLink.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
             string shortimglink = linkList.FirstOrDefault(s => s.Contains("imgurl="));
-            string imglink = !string.IsNullOrEmpty(shortimglink) ? shortimglink.Substring(7, shortimglink.Length - 7) : string.Empty;
+            string imglink = !string.IsNullOrEmpty(shortimglink) ? shortimglink.Substring(shortimglink.IndexOf("imgurl=") + 7) : string.Empty;
             //Sometimes the link ends with "&amp". These are not necessary, so we remove it.
             if (imglink.EndsWith("&amp"))
             {

@@ -1,15 +1,15 @@
 // Stand-in for Caliburn.Micro's ConventionManager and ElementConvention on the phone: for each kind
 // of element, the property a view model property of the element's name is bound to, the event that
 // invokes a view model method of the element's name, and how the binding is applied. Lists show
-// their items (each item with its located view) and select through the view model's
-// Active/Selected/Current property of the singular name.
+// their items (each through the default item template, with its located view) and select through
+// the view model's Active/Selected/Current property of the singular name. A property the XAML
+// already binds ({Binding}) is left to that binding.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace Caliburn.Micro
 {
@@ -162,11 +162,30 @@ namespace Caliburn.Micro
         public static bool SetBinding(Type viewModelType, string path, PropertyInfo property, FrameworkElement element, ElementConvention convention)
         {
             var name = convention.GetBindablePropertyName(element);
-            if (name == null || Binder.HasBinding(element, name))
+            if (name == null || HasBinding(element, name))
             {
                 return false;
             }
             return Binder.Bind(SourceOf(element), path, element, name, property.CanWrite);
+        }
+
+        /// <summary>
+        /// True when the element property already has a binding (one from the XAML).
+        /// </summary>
+        public static bool HasBinding(FrameworkElement element, DependencyProperty property)
+        {
+            return element.GetBindingExpression(property) != null;
+        }
+
+        /// <summary>
+        /// True when the named element property has a binding: one from the XAML on its dependency
+        /// property, or one a convention made.
+        /// </summary>
+        private static bool HasBinding(FrameworkElement element, string name)
+        {
+            var field = element.GetType().GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+            var property = field == null ? null : field.GetValue(null) as DependencyProperty;
+            return property != null && HasBinding(element, property) || Binder.HasBinding(element, name);
         }
 
         /// <summary>
@@ -175,7 +194,7 @@ namespace Caliburn.Micro
         private static bool BindContent(Type viewModelType, string path, PropertyInfo property, FrameworkElement element, ElementConvention convention)
         {
             var name = convention.GetBindablePropertyName(element);
-            if (Binder.HasBinding(element, name))
+            if (HasBinding(element, name))
             {
                 return false;
             }
@@ -184,44 +203,62 @@ namespace Caliburn.Micro
             {
                 return false;
             }
+            object shownModel = null;
+            UIElement shownView = null;
             Action<object> show = value =>
             {
                 if (value != null && !(value is UIElement) && !(value is string) && !value.GetType().IsPrimitive
                     && ViewLocator.LocateTypeForModelType(value.GetType(), null, null) != null)
                 {
-                    View.UpdateItemViews(element, new[] { value });
-                    Binder.SetMember(element, name, View.GetItemView(element, value));
+                    if (!ReferenceEquals(value, shownModel))
+                    {
+                        shownModel = value;
+                        shownView = View.CreateView(value);
+                    }
+                    Binder.SetMember(element, name, shownView);
                 }
             };
             return Binder.Bind(source, path, element, name, false, show);
         }
 
         /// <summary>
-        /// Binds a list's items (ItemsSource) and makes the view of each item, again when the
-        /// collection changes. A list that already has items or a binding is left as it is.
+        /// Binds a list's items (ItemsSource) and gives it the default item template. A list that
+        /// already has items or a binding is left as it is.
         /// </summary>
         private static bool BindItems(Type viewModelType, string path, PropertyInfo property, FrameworkElement element, ElementConvention convention)
         {
             var name = convention.GetBindablePropertyName(element) ?? "ItemsSource";
-            if (Binder.HasBinding(element, name) || Binder.GetMember(element, name) != null)
+            if (HasBinding(element, name) || Binder.GetMember(element, name) != null)
             {
                 return false;
             }
-            INotifyCollectionChanged observed = null;
-            NotifyCollectionChangedEventHandler changed = (sender, e) => View.UpdateItemViews(element, sender as IEnumerable);
-            return Binder.Bind(SourceOf(element), path, element, name, false, value =>
+            if (!Binder.Bind(SourceOf(element), path, element, name, false))
             {
-                if (observed != null)
-                {
-                    observed.CollectionChanged -= changed;
-                }
-                observed = value as INotifyCollectionChanged;
-                if (observed != null)
-                {
-                    observed.CollectionChanged += changed;
-                }
-                View.UpdateItemViews(element, value as IEnumerable);
-            });
+                return false;
+            }
+            ApplyItemTemplate(element as ItemsControl, property);
+            return true;
+        }
+
+        /// <summary>
+        /// Gives a list with no item template the default one, which shows each item's view, unless
+        /// its items are plain text or numbers.
+        /// </summary>
+        public static void ApplyItemTemplate(ItemsControl itemsControl, PropertyInfo property)
+        {
+            if (itemsControl == null || itemsControl.ItemTemplate != null)
+            {
+                return;
+            }
+            var itemType = new[] { property.PropertyType }.Concat(property.PropertyType.GetInterfaces())
+                .Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                .Select(t => t.GetGenericArguments()[0])
+                .FirstOrDefault();
+            if (itemType != null && (itemType == typeof(string) || itemType.IsPrimitive))
+            {
+                return;
+            }
+            itemsControl.ItemTemplate = View.DefaultItemTemplate;
         }
 
         /// <summary>
@@ -235,7 +272,7 @@ namespace Caliburn.Micro
 
         private static void ConfigureSelectedItem(FrameworkElement selector, string selectedItemProperty, Type viewModelType, string path)
         {
-            if (Binder.HasBinding(selector, selectedItemProperty))
+            if (HasBinding(selector, selectedItemProperty))
             {
                 return;
             }

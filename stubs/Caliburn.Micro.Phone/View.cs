@@ -1,12 +1,9 @@
-// Stand-in for Caliburn.Micro's phone View helpers: when a view counts as loaded, and the views of
-// the items of a list (each item's view is located like any view, or is a plain TextBlock of the
-// item's text when it has none). A view made for an item has the list as its owner: it is loaded
-// when the list is.
+// Stand-in for Caliburn.Micro's phone View helpers: when a view counts as loaded, the view shown for
+// a view model (located and bound, or a plain TextBlock of the model's name when it has none) and
+// the default item template, whose content shows the view of its item.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using System.Windows;
@@ -19,54 +16,32 @@ namespace Caliburn.Micro
     /// </summary>
     public static class View
     {
-        private static readonly ConditionalWeakTable<FrameworkElement, FrameworkElement> Owners =
-            new ConditionalWeakTable<FrameworkElement, FrameworkElement>();
-
-        private static readonly ConditionalWeakTable<FrameworkElement, List<KeyValuePair<object, UIElement>>> ItemViews =
-            new ConditionalWeakTable<FrameworkElement, List<KeyValuePair<object, UIElement>>>();
-
         /// <summary>
-        /// The list whose item this view shows, or null.
+        /// The item template a list bound by convention gets when it has none: a ContentControl that,
+        /// once loaded, shows the view of its DataContext (the item).
         /// </summary>
-        public static FrameworkElement GetOwner(FrameworkElement view)
-        {
-            FrameworkElement owner;
-            return view != null && Owners.TryGetValue(view, out owner) ? owner : null;
-        }
+        public static readonly DataTemplate DefaultItemTemplate = new DataTemplate { ContentFactory = CreateItemHost };
 
         /// <summary>
-        /// True when the element, or the list that shows it as an item, has been loaded.
+        /// True when the element has been loaded.
         /// </summary>
         public static bool IsLoaded(FrameworkElement element)
         {
-            for (var e = element; e != null; e = GetOwner(e))
-            {
-                if (e.IsLoaded)
-                {
-                    return true;
-                }
-            }
-            return false;
+            return element != null && element.IsLoaded;
         }
 
         /// <summary>
-        /// Runs the action once, on the first Loaded of the element or of a list that owns it.
+        /// Runs the action once, on the first Loaded of the element.
         /// </summary>
         internal static void WhenLoaded(FrameworkElement element, Action action)
         {
-            var done = false;
-            RoutedEventHandler handler = (sender, e) =>
+            RoutedEventHandler handler = null;
+            handler = (sender, e) =>
             {
-                if (!done)
-                {
-                    done = true;
-                    action();
-                }
+                element.Loaded -= handler;
+                action();
             };
-            for (var e = element; e != null; e = GetOwner(e))
-            {
-                e.Loaded += handler;
-            }
+            element.Loaded += handler;
         }
 
         /// <summary>
@@ -82,80 +57,37 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// The view shown for an item of a list, or null.
+        /// The view of a model: the model itself when it is an element, else its located view bound
+        /// to it, or a TextBlock of its DisplayName (or text) when it has no view.
         /// </summary>
-        public static UIElement GetItemView(FrameworkElement itemsControl, object item)
+        internal static UIElement CreateView(object model)
         {
-            List<KeyValuePair<object, UIElement>> views;
-            if (itemsControl == null || !ItemViews.TryGetValue(itemsControl, out views))
-            {
-                return null;
-            }
-            return views.FirstOrDefault(x => ReferenceEquals(x.Key, item)).Value;
-        }
-
-        /// <summary>
-        /// The views of a list's items, in the items' order.
-        /// </summary>
-        public static IList<UIElement> GetItemViews(FrameworkElement itemsControl)
-        {
-            List<KeyValuePair<object, UIElement>> views;
-            if (itemsControl == null || !ItemViews.TryGetValue(itemsControl, out views))
-            {
-                return new List<UIElement>();
-            }
-            return views.Select(x => x.Value).ToList();
-        }
-
-        /// <summary>
-        /// Makes the views of the items now in the list, keeping those already made.
-        /// </summary>
-        internal static void UpdateItemViews(FrameworkElement itemsControl, IEnumerable items)
-        {
-            var old = ItemViews.GetValue(itemsControl, x => new List<KeyValuePair<object, UIElement>>());
-            var views = new List<KeyValuePair<object, UIElement>>();
-            if (items != null)
-            {
-                foreach (var item in items.Cast<object>().ToList())
-                {
-                    var kept = old.FirstOrDefault(x => ReferenceEquals(x.Key, item));
-                    if (kept.Value != null)
-                    {
-                        old.Remove(kept);
-                        views.Add(kept);
-                    }
-                    else
-                    {
-                        views.Add(new KeyValuePair<object, UIElement>(item, CreateItemView(item, itemsControl)));
-                    }
-                }
-            }
-            old.Clear();
-            old.AddRange(views);
-        }
-
-        private static UIElement CreateItemView(object item, FrameworkElement owner)
-        {
-            var element = item as UIElement;
+            var element = model as UIElement;
             if (element != null)
             {
                 return element;
             }
-            var viewType = item == null ? null : ViewLocator.LocateTypeForModelType(item.GetType(), null, null);
-            UIElement view = viewType == null
-                ? new TextBlock { Text = Convert.ToString(item) }
-                : ViewLocator.LocateForModel(item, null, null);
-            var frameworkElement = view as FrameworkElement;
-            if (frameworkElement != null)
+            var view = model == null ? null : ViewLocator.TryLocateForModel(model);
+            if (view == null)
             {
-                Owners.AddOrUpdate(frameworkElement, owner);
-                frameworkElement.DataContext = item;
+                var named = model as IHaveDisplayName;
+                return new TextBlock { Text = named != null ? named.DisplayName : Convert.ToString(model) };
             }
-            if (viewType != null)
-            {
-                ViewModelBinder.Bind(item, view, null);
-            }
+            ViewModelBinder.Bind(model, view, null);
             return view;
+        }
+
+        private static DependencyObject CreateItemHost()
+        {
+            var host = new ContentControl();
+            host.Loaded += (sender, e) =>
+            {
+                if (host.Content == null)
+                {
+                    host.Content = CreateView(host.DataContext);
+                }
+            };
+            return host;
         }
 
         /// <summary>

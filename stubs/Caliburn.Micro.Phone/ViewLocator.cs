@@ -1,13 +1,16 @@
 // Stand-in for Caliburn.Micro's ViewLocator and ViewModelLocator on the phone: a view model
-// XViewModel has the view XView (or X, as MainPageViewModel has MainPage) in the same namespace,
-// and the other way round; a page's address is its view's path in the app, e.g.
-// /Screens/MainPage.xaml.
+// XViewModel has the view XView (or X, as MainPageViewModel has MainPage) in the same namespace, any
+// other model X the view XView, and the other way round; a view with no class of its own (an item
+// view) is the XAML of its name embedded in the app; a page's address is its view's path in the
+// app, e.g. /Screens/MainPage.xaml.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using WindowsPhone.Xaml;
 
 namespace Caliburn.Micro
 {
@@ -21,6 +24,38 @@ namespace Caliburn.Micro
         /// </summary>
         public static Type LocateTypeForModelType(Type modelType, DependencyObject displayLocation, object context)
         {
+            return TypeResolver.Find(ViewNames(modelType), modelType.Assembly, typeof(UIElement));
+        }
+
+        /// <summary>
+        /// The view of a view model: a new instance of its view type (or its view's XAML built), or
+        /// a TextBlock saying that no view was found.
+        /// </summary>
+        public static UIElement LocateForModel(object model, DependencyObject displayLocation, object context)
+        {
+            return TryLocateForModel(model) ?? new TextBlock { Text = "Cannot find view for " + model.GetType() + "." };
+        }
+
+        /// <summary>
+        /// The view of the model: an instance of its view type, else its view's XAML built, or null
+        /// when it has neither.
+        /// </summary>
+        internal static UIElement TryLocateForModel(object model)
+        {
+            var viewType = LocateTypeForModelType(model.GetType(), null, null);
+            if (viewType != null)
+            {
+                return (UIElement)Activator.CreateInstance(viewType);
+            }
+            var xaml = FindViewXaml(model.GetType());
+            return xaml == null ? null : XamlLoader.Load(xaml) as UIElement;
+        }
+
+        /// <summary>
+        /// The full names the view of a model type may have.
+        /// </summary>
+        private static List<string> ViewNames(Type modelType)
+        {
             var name = modelType.FullName;
             var candidates = new List<string>();
             if (name.EndsWith("ViewModel", StringComparison.Ordinal))
@@ -28,21 +63,36 @@ namespace Caliburn.Micro
                 candidates.Add(name.Substring(0, name.Length - "Model".Length));
                 candidates.Add(name.Substring(0, name.Length - "ViewModel".Length));
             }
-            return TypeResolver.Find(candidates, modelType.Assembly, typeof(UIElement));
+            else
+            {
+                candidates.Add(name + "View");
+            }
+            return candidates;
         }
 
         /// <summary>
-        /// The view of a view model: a new instance of its view type, or a TextBlock saying that no
-        /// view was found.
+        /// The text of the XAML file named as the model's view (e.g. BookView.xaml), embedded in the
+        /// model's assembly or the app's, or null.
         /// </summary>
-        public static UIElement LocateForModel(object model, DependencyObject displayLocation, object context)
+        private static string FindViewXaml(Type modelType)
         {
-            var viewType = LocateTypeForModelType(model.GetType(), displayLocation, context);
-            if (viewType == null)
+            var assemblies = new[] { modelType.Assembly, Application.Current == null ? null : Application.Current.GetType().Assembly };
+            foreach (var name in ViewNames(modelType).Select(x => x.Substring(x.LastIndexOf('.') + 1) + ".xaml"))
             {
-                return new TextBlock { Text = "Cannot find view for " + model.GetType() + "." };
+                foreach (var assembly in assemblies.Where(x => x != null && !x.IsDynamic).Distinct())
+                {
+                    var resource = assembly.GetManifestResourceNames()
+                        .FirstOrDefault(x => x == name || x.EndsWith("/" + name, StringComparison.Ordinal));
+                    if (resource != null)
+                    {
+                        using (var reader = new StreamReader(assembly.GetManifestResourceStream(resource)))
+                        {
+                            return reader.ReadToEnd();
+                        }
+                    }
+                }
             }
-            return (UIElement)Activator.CreateInstance(viewType);
+            return null;
         }
 
         /// <summary>

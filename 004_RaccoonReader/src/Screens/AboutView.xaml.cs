@@ -15,6 +15,7 @@ namespace RaccoonReader.Screens
         /// </summary>
         public AboutView()
         {
+            InitializeComponent();
         }
     }
 }

@@ -46,6 +46,10 @@ namespace RaccoonReader.Screens
         private void GetAuthorPhotoAsync()
         {
             bool networkAvailable = NetworkInterface.GetIsNetworkAvailable();
+            if (networkAvailable)
+            {
+                GetPicture();
+            }
         }
 
         private void GetPicture()

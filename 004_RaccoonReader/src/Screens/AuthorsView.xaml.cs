@@ -18,6 +18,7 @@ namespace RaccoonReader.Screens
         /// </summary>
         public AuthorsView()
         {
+            InitializeComponent();
         }
     }
 }

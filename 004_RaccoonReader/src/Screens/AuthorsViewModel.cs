@@ -81,9 +81,10 @@ namespace RaccoonReader.Screens
         private void PopulateAuthors()
         {
             // Items belongs to the UI thread, so both clearing and adding are dispatched to it.
-            // The duplicate check below, however, reads Items from the worker thread while those
-            // dispatched changes may still be pending.
             DispatcherHelper.SafeDispatch(() => Items.Clear());
+            // The duplicate check reads the authors added in this run, not Items, whose dispatched
+            // changes may still be pending.
+            var added = new List<AuthorViewModel>();
 
             foreach (BookViewModel book in BookService.Books)
             {
@@ -96,19 +97,21 @@ namespace RaccoonReader.Screens
                     // The picture is requested for every author, even one that is dropped later as
                     // a duplicate.
                     author.GetPicure();
-                    if(Items.Any())
+                    if(added.Any())
                     {
                         AuthorViewModel author1 = author;
                         // Authors are treated as the same person when their first and last names
                         // match. Only the first occurrence is kept, and other fields are ignored.
-                        IScreen existingItem = Items.Where(i => ((AuthorViewModel)i).FirstName == author1.FirstName && ((AuthorViewModel)i).LastName == author1.LastName).FirstOrDefault();
+                        IScreen existingItem = added.Where(i => ((AuthorViewModel)i).FirstName == author1.FirstName && ((AuthorViewModel)i).LastName == author1.LastName).FirstOrDefault();
                         if (existingItem == null)
                         {
+                            added.Add(author);
                             DispatcherHelper.SafeDispatch(() => Items.Add(author));
                         }
                     }
                     else
                     {
+                        added.Add(author);
                         DispatcherHelper.SafeDispatch(() => Items.Add(author));  
                     }
                 }

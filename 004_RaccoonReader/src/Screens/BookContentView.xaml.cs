@@ -17,6 +17,7 @@ namespace RaccoonReader.Screens
         /// </summary>
         public BookContentView()
         {
+            InitializeComponent();
         }
     }
 }

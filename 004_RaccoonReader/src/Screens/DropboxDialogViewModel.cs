@@ -175,7 +175,7 @@ namespace RaccoonReader.Screens
 					{
 						// This page is the callback target; BrowserLoadCompleted treats any load
 						// of its "/about" path as the end of the sign-in.
-						var url = this._client.BuildAuthorizeUrl("http://www.ebook-app.example/about");
+						var url = this._client.BuildAuthorizeUrl(OutsideAddress.Map("http://www.ebook-app.example/about"));
 						// The handler is added on every login and never removed, so a second
 						// attempt in the same dialog raises it twice per page load.
 						_webBrowser.LoadCompleted += BrowserLoadCompleted;

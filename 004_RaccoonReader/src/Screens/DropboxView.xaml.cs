@@ -7,6 +7,7 @@ namespace RaccoonReader.Screens
         // Constructor
         public DropboxView()
         {
+            InitializeComponent();
         }
 	}
 }

@@ -27,7 +27,7 @@ namespace RaccoonReader.Screens
         #region Fields
         private const string RootDir = "/";
 
-        private const string Directory = @"Books\";
+        private const string Directory = @"Books/";
 
         private readonly IDropboxService _dropboxService;
         private readonly IAppSettings _appSettings;
@@ -162,7 +162,7 @@ namespace RaccoonReader.Screens
             UpdateAppBarButtons();
             if (TokenUnavailable())
             {
-                Login();
+                Coroutine.BeginExecute(Login().GetEnumerator());
             }
         }
 
@@ -250,7 +250,7 @@ namespace RaccoonReader.Screens
         {
             get
             {
-                // A file counts as already downloaded when a book exists under the "Books\" prefix
+                // A file counts as already downloaded when a book exists under the "Books/" prefix
                 // plus the file name. The file must also not be a folder, the library limit must
                 // not be reached, and no operation may be running.
                 return SelectedItem != null && !SelectedItem.Is_Dir

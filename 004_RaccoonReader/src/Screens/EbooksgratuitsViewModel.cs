@@ -365,11 +365,12 @@ namespace RaccoonReader.Screens
                                         {
                                             if (e.Error == null)
                                             {
-                                                // The whole response is read in one call into a
-                                                // buffer sized to the stream length.
-                                                var res = new byte[e.Result.Length];
+                                                // The whole response is read into one buffer; a network
+                                                // stream has no Length.
+                                                var resStream = new System.IO.MemoryStream();
 
-                                                e.Result.Read(res, 0, res.Length);
+                                                e.Result.CopyTo(resStream);
+                                                var res = resStream.ToArray();
 
                                                 var resFileName = FilterInvalidCharFromFileName(file.Title);
                                                 // Epub feeds always save as .epub; otherwise data

@@ -373,9 +373,10 @@ namespace RaccoonReader.Screens
 			{
 				if (e.Error == null)
 				{
-					// The whole response is read into one buffer sized to the stream length.
-					var buffer = new byte[e.Result.Length];
-					e.Result.Read(buffer, 0, buffer.Length);
+					// The whole response is read into one buffer; a network stream has no Length.
+					var bufferStream = new System.IO.MemoryStream();
+					e.Result.CopyTo(bufferStream);
+					var buffer = bufferStream.ToArray();
 					var title = FilterInvalidCharFromFileName(file.Title);
 
 					// For an epub reader the extension is always ".epub". Otherwise a buffer

@@ -16,6 +16,7 @@ namespace RaccoonReader.Screens
         /// </summary>
         public OpdsBookView()
         {
+            InitializeComponent();
         }
     }
 }

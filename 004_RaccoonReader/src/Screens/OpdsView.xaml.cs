@@ -23,6 +23,7 @@ namespace RaccoonReader.Screens
         /// </summary>
         public OpdsView()
         {
+            InitializeComponent();
         }
     }
 }

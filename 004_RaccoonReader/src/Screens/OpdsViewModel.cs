@@ -355,10 +355,11 @@ namespace RaccoonReader.Screens
                                      {
                                          if (e.Error == null)
                                          {
-                                             // The whole response is read in one Read call into a
-                                             // buffer sized by the stream length.
-                                             var bookData = new byte[e.Result.Length];
-                                             e.Result.Read(bookData, 0, bookData.Length);
+                                             // The whole response is read into one buffer; a network
+                                             // stream has no Length.
+                                             var bookStream = new System.IO.MemoryStream();
+                                             e.Result.CopyTo(bookStream);
+                                             var bookData = bookStream.ToArray();
 
                                              string fileName = FilterInvalidCharFromFileName(file.Title);
                                              // Non-epub files starting with the bytes 0x50 0x4B,

@@ -333,9 +333,11 @@ namespace RaccoonReader.Screens
                 _paginator = new EpubOriginalPaginator(FileSource, _appSettings);
             }
             // Both and OnlyVertical start in PortraitUp; OnlyHorizontal starts in LandscapeLeft.
-            RealPageOrientation = (_appSettings.ReadPageOrientation == ReadPageOrientation.Portrait) || 
+            _realPageOrientation = (_appSettings.ReadPageOrientation == ReadPageOrientation.Portrait) || 
                 (_appSettings.ReadPageOrientation == ReadPageOrientation.Auto) ? 
                 PageOrientation.PortraitUp : PageOrientation.LandscapeLeft;            
+            // Set without the setter's jump by page estimate, so a reopened book keeps its saved page.
+            _paginator.SetRealPageOrientation(_realPageOrientation);
         }
 
         /// <summary>
@@ -499,7 +501,6 @@ namespace RaccoonReader.Screens
 
             _paginator.Initialize();
 
-            _bookViewer.JumpToPage(_paginator.ChapterIndex, _paginator.PageOffsetIndex);
             PageTransition pageTransition = new SlideTransition();
             switch (_appSettings.ReadPageTransition)
             {
@@ -517,7 +518,9 @@ namespace RaccoonReader.Screens
                     break;
             }
 
+            pageTransition.IsXInverted = _realPageOrientation == PageOrientation.LandscapeLeft;
             _bookViewer.PageTransition = pageTransition;
+            _bookViewer.JumpToPage(_paginator.ChapterIndex, _paginator.PageOffsetIndex);
         }
 
         private void ShowWaitProgress()
@@ -885,6 +888,7 @@ BookContentItemViewModel bookTitlesViewModel = (BookContentItemViewModel) showDi
                 // Every change is written straight to settings, which OnViewLoaded reads to
                 // restore the slider.
                 _appSettings.CurrentPageOpacity = _brightnessOpacity;
+                _pageView.BrightnessMask.Opacity = _brightnessOpacity;
                 NotifyOfPropertyChange(() => BrightnessOpacity);
             }
         }

@@ -58,7 +58,7 @@ namespace RaccoonReader.Screens
         }
 
         private const string RootDir = "/";
-        private const string Directory = @"Books\";
+        private const string Directory = @"Books/";
 
         /// <summary>
         /// Both scopes are sent in one authorization request, so the user is asked to consent once.
@@ -482,7 +482,7 @@ namespace RaccoonReader.Screens
         {
             get
             {
-                // Only a file that is not already in the library under Books\, while the limit is
+                // Only a file that is not already in the library under Books/, while the limit is
                 // not reached and no download is running.
                 return SelectedItem != null && !SelectedItem.Is_Dir && !_bookService.BookExists(Directory + SelectedItem.Name) && !_bookService.LimitExceeds && IsEnabled;
             }
@@ -507,10 +507,10 @@ namespace RaccoonReader.Screens
             {
                 if (e.Error == null)
                 {
-                    // The whole response is held in memory in a buffer sized from the stream
-                    // length.
-                    byte[] b = new byte[e.Result.Length];
-                    e.Result.Read(b, 0, b.Length);
+                    // The whole response is held in memory; a network stream has no Length.
+                    var bStream = new System.IO.MemoryStream();
+                    e.Result.CopyTo(bStream);
+                    byte[] b = bStream.ToArray();
 
                     _bookService.SaveBook(b, file.Name);
 

@@ -28,7 +28,7 @@ namespace RaccoonReader.Services
     public static class FilesParser
     {
         private const string FolderName = "Books";
-        private const string Directory = FolderName + "\\";
+        private const string Directory = FolderName + "/";
 
         private static readonly List<string> Books = new List<string>
         {
@@ -100,11 +100,11 @@ namespace RaccoonReader.Services
                 {
                     // Files are deleted first because DeleteDirectory fails on a non-empty
                     // directory.
-                    var fileNames = isoStorage.GetFileNames(directoryName + "\\" + "*.*");
+                    var fileNames = isoStorage.GetFileNames(directoryName + "/" + "*.*");
                     if (fileNames.Length > 0)
                     {
                         foreach (var fileName in fileNames)
-                            isoStorage.DeleteFile(directoryName + "\\" + fileName);
+                            isoStorage.DeleteFile(directoryName + "/" + fileName);
                     }
                     isoStorage.DeleteDirectory(directoryName);
                 }
@@ -693,7 +693,7 @@ namespace RaccoonReader.Services
                         {
                             isoStorage.CreateDirectory(directoryName);
                         }
-                        string filePath = directoryName + "\\" + fileName;
+                        string filePath = directoryName + "/" + fileName;
                         if (isoStorage.FileExists(filePath))
 		                     return;
                         using (var stream1 = new IsolatedStorageFileStream(filePath, FileMode.Create, isoStorage))

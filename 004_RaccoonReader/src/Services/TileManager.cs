@@ -71,6 +71,8 @@ namespace RaccoonReader.Services
 
         public void ChoiceCompleted(object sender, ResultCompletionEventArgs args)
         {
+            // Once the choice is made, later coroutines must not pin the book again.
+            Coroutine.Completed -= ChoiceCompleted;
             if (_showDialog.Dialog.Result == Choice.Choice1)
             {
                 

@@ -156,6 +156,15 @@ namespace System.Windows
             OnValueChanged(dp, oldValue, value);
         }
 
+        /// <summary>
+        /// The value set on this object, or DependencyProperty.UnsetValue when none is.
+        /// </summary>
+        public object ReadLocalValue(DependencyProperty dp)
+        {
+            object value;
+            return _values.TryGetValue(dp, out value) ? value : DependencyProperty.UnsetValue;
+        }
+
         public void ClearValue(DependencyProperty dp)
         {
             if (!_values.ContainsKey(dp))
@@ -179,12 +188,20 @@ namespace System.Windows
             {
                 dp.Metadata.PropertyChangedCallback(this, args);
             }
+            OnPropertyChangedCallbackDone(args);
         }
 
         /// <summary>
         /// Called for every changed property before its callback.
         /// </summary>
         internal virtual void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Called for every changed property after its callback (a two-way binding writes it back).
+        /// </summary>
+        internal virtual void OnPropertyChangedCallbackDone(DependencyPropertyChangedEventArgs e)
         {
         }
     }

@@ -1,12 +1,14 @@
 // Stand-in for the Windows Phone 8 SDK's System.Windows.FrameworkElement and its helpers
 // (RoutedEventArgs, RoutedEventHandler, SizeChangedEventArgs/Handler): size, margin, alignment, name,
 // tag, DataContext (inherited from the Parent when unset), Parent, Resources, Style, name scopes
-// (RegisterName/FindName), Loaded/Unloaded and SizeChanged. A size not set is taken from the
+// (RegisterName/FindName), Loaded/Unloaded, SizeChanged and data bindings (SetBinding,
+// GetBindingExpression), which follow the DataContext. A size not set is taken from the
 // content (TextBlock, Image) or stretched from the parent; no real layout runs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
+using System.Windows.Data;
 
 namespace System.Windows
 {
@@ -61,6 +63,7 @@ namespace System.Windows
             DependencyProperty.Register("VerticalAlignment", typeof(VerticalAlignment), typeof(FrameworkElement), new PropertyMetadata(VerticalAlignment.Stretch));
 
         private readonly Dictionary<string, object> _names = new Dictionary<string, object>();
+        private Dictionary<DependencyProperty, BindingExpression> _bindings;
         private ResourceDictionary _resources;
         private UIElement _parent;
 
@@ -277,6 +280,10 @@ namespace System.Windows
                     RaiseSizeChanged(oldSize, newSize);
                 }
             }
+            if (e.Property == DataContextProperty)
+            {
+                OnInheritedDataContextChanged();
+            }
             base.OnPropertyChanged(e);
         }
 
@@ -324,6 +331,10 @@ namespace System.Windows
                 return;
             }
             _parent = parent;
+            if (ReadLocalValue(DataContextProperty) == DependencyProperty.UnsetValue)
+            {
+                OnInheritedDataContextChanged();
+            }
             var loadedParent = parent as FrameworkElement;
             if (loadedParent != null && loadedParent.IsLoaded && !loadedParent.DefersChildLoad && !IsLoaded)
             {
@@ -384,6 +395,14 @@ namespace System.Windows
             _names[name] = scopedElement;
         }
 
+        /// <summary>
+        /// The names registered in this element's scope (the shell lists the app bar's by them).
+        /// </summary>
+        internal IEnumerable<KeyValuePair<string, object>> ScopedNames
+        {
+            get { return _names; }
+        }
+
         public void UnregisterName(string name)
         {
             _names.Remove(name);
@@ -404,6 +423,71 @@ namespace System.Windows
                 }
             }
             return null;
+        }
+
+        #endregion
+
+        #region Bindings
+
+        /// <summary>
+        /// Binds the property to the DataContext as the binding says (replacing a binding it had).
+        /// </summary>
+        public BindingExpression SetBinding(DependencyProperty dp, Binding binding)
+        {
+            if (_bindings == null)
+            {
+                _bindings = new Dictionary<DependencyProperty, BindingExpression>();
+            }
+            BindingExpression old;
+            if (_bindings.TryGetValue(dp, out old))
+            {
+                old.Detach();
+            }
+            var expression = new BindingExpression(binding, this, dp);
+            _bindings[dp] = expression;
+            expression.OnDataContextChanged();
+            return expression;
+        }
+
+        /// <summary>
+        /// The binding of the property, or null when it has none.
+        /// </summary>
+        public BindingExpression GetBindingExpression(DependencyProperty dp)
+        {
+            BindingExpression expression;
+            return _bindings != null && _bindings.TryGetValue(dp, out expression) ? expression : null;
+        }
+
+        internal override void OnPropertyChangedCallbackDone(DependencyPropertyChangedEventArgs e)
+        {
+            var expression = GetBindingExpression(e.Property);
+            if (expression != null)
+            {
+                expression.OnTargetChanged(e.NewValue);
+            }
+            base.OnPropertyChangedCallbackDone(e);
+        }
+
+        /// <summary>
+        /// Lets the bindings of this element, and of the elements placed in it that inherit its
+        /// DataContext, take the DataContext now in force.
+        /// </summary>
+        private void OnInheritedDataContextChanged()
+        {
+            if (_bindings != null)
+            {
+                foreach (var expression in _bindings.Values.ToList())
+                {
+                    expression.OnDataContextChanged();
+                }
+            }
+            foreach (var child in ChildElements.OfType<FrameworkElement>())
+            {
+                if (child.ReadLocalValue(DataContextProperty) == DependencyProperty.UnsetValue)
+                {
+                    child.OnInheritedDataContextChanged();
+                }
+            }
         }
 
         #endregion

@@ -4,8 +4,9 @@
 // with their parameterless constructor, attributes converted to the property type, property
 // elements, attached properties (the owner's static SetX), content properties, resources with
 // x:Key, {StaticResource} (the elements' resources, then the application's with the theme), x:Name
-// registered in the root's name scope, event handlers of the root, and data templates kept as
-// markup to build on LoadContent.
+// registered in the root's name scope, event handlers of the root, {Binding Path, Mode} on
+// dependency properties (FrameworkElement.SetBinding), and data templates kept as markup to build
+// on LoadContent.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,6 +15,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Markup;
 using System.Xml;
 using System.Xml.Linq;
@@ -387,6 +389,12 @@ namespace WindowsPhone.Xaml
                 {
                     throw Error(element, target.GetType().Name + " has no settable property '" + localName + "'.");
                 }
+                var binding = ParseBinding(element, attribute.Value);
+                if (binding != null)
+                {
+                    SetBinding(target, element, localName, binding);
+                    return;
+                }
                 object value;
                 if (TryEvaluate(element, attribute.Value, property.PropertyType, out value))
                 {
@@ -396,7 +404,7 @@ namespace WindowsPhone.Xaml
 
             /// <summary>
             /// Sets Owner.Property on the target: its own property when the target is an Owner,
-            /// otherwise the attached property through Owner.SetProperty (or Owner.PropertyProperty).
+            /// otherwise the attached property through the static Owner.SetProperty(target, value).
             /// </summary>
             private void SetQualifiedProperty(object target, XElement element, XName ownerName, string propertyName, string text, XElement valueElement)
             {
@@ -426,31 +434,11 @@ namespace WindowsPhone.Xaml
                 var setter = owner.GetMethods(BindingFlags.Public | BindingFlags.Static)
                     .FirstOrDefault(m => m.Name == "Set" + propertyName && m.GetParameters().Length == 2
                         && m.GetParameters()[0].ParameterType.IsInstanceOfType(target));
-                var field = owner.GetField(propertyName + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
-                var dependencyProperty = field != null ? field.GetValue(null) as DependencyProperty : null;
-                Type valueType;
-                if (setter != null)
+                if (setter == null)
                 {
-                    valueType = setter.GetParameters()[1].ParameterType;
+                    throw Error(element, "No attached property " + owner.Name + "." + propertyName + " for " + target.GetType().Name + ".");
                 }
-                else if (dependencyProperty != null && target is DependencyObject)
-                {
-                    valueType = dependencyProperty.PropertyType ?? typeof(object);
-                }
-                else
-                {
-                    // Only a getter (the toolkit's GestureService.GetGestureListener): the element
-                    // describes the object the getter hands out.
-                    var getter = owner.GetMethod("Get" + propertyName, BindingFlags.Public | BindingFlags.Static);
-                    var existing = getter == null || valueElement == null ? null : getter.Invoke(null, new[] { target });
-                    var described = existing == null ? null : valueElement.Elements().SingleOrDefault();
-                    if (described == null || !existing.GetType().IsAssignableFrom(ResolveType(described.Name) ?? typeof(void)))
-                    {
-                        throw Error(element, "No attached property " + owner.Name + "." + propertyName + " for " + target.GetType().Name + ".");
-                    }
-                    Populate(existing, described);
-                    return;
-                }
+                var valueType = setter.GetParameters()[1].ParameterType;
 
                 object attachedValue;
                 if (valueElement != null)
@@ -466,14 +454,7 @@ namespace WindowsPhone.Xaml
                 {
                     return;
                 }
-                if (setter != null)
-                {
-                    setter.Invoke(null, new[] { target, attachedValue });
-                }
-                else
-                {
-                    ((DependencyObject)target).SetValue(dependencyProperty, attachedValue);
-                }
+                setter.Invoke(null, new[] { target, attachedValue });
             }
 
             private void HookEvent(object target, XElement element, EventInfo eventInfo, string handlerName)
@@ -505,9 +486,60 @@ namespace WindowsPhone.Xaml
             }
 
             /// <summary>
+            /// The binding an attribute describes ({Binding X}, {Binding X, Mode=TwoWay},
+            /// {Binding Path=X, Mode=TwoWay}), or null when it is no {Binding}.
+            /// </summary>
+            private Binding ParseBinding(XElement element, string text)
+            {
+                var trimmed = text.Trim();
+                if (!trimmed.StartsWith("{Binding", StringComparison.Ordinal) || !trimmed.EndsWith("}", StringComparison.Ordinal)
+                    || trimmed.Length > 9 && !char.IsWhiteSpace(trimmed[8]))
+                {
+                    return null;
+                }
+                var binding = new Binding(string.Empty);
+                var parts = trimmed.Substring(8, trimmed.Length - 9).Split(',');
+                for (var i = 0; i < parts.Length; i++)
+                {
+                    var part = parts[i].Trim();
+                    var equals = part.IndexOf('=');
+                    var key = equals < 0 ? (i == 0 ? "Path" : null) : part.Substring(0, equals).Trim();
+                    var value = equals < 0 ? part : part.Substring(equals + 1).Trim();
+                    if (key == "Path")
+                    {
+                        binding.Path = new PropertyPath(value);
+                    }
+                    else if (key == "Mode" && Enum.IsDefined(typeof(BindingMode), value))
+                    {
+                        binding.Mode = (BindingMode)Enum.Parse(typeof(BindingMode), value);
+                    }
+                    else if (part.Length > 0)
+                    {
+                        throw Error(element, "The stand-in's {Binding} takes a path and Mode=OneWay or TwoWay, not '" + part + "'.");
+                    }
+                }
+                return binding;
+            }
+
+            /// <summary>
+            /// Binds the property, which a static [Name]Property field of the element's type backs.
+            /// </summary>
+            private void SetBinding(object target, XElement element, string propertyName, Binding binding)
+            {
+                var field = target.GetType().GetField(propertyName + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy);
+                var dependencyProperty = field == null ? null : field.GetValue(null) as DependencyProperty;
+                var frameworkElement = target as FrameworkElement;
+                if (dependencyProperty == null || frameworkElement == null)
+                {
+                    throw Error(element, target.GetType().Name + "." + propertyName + " is no dependency property to bind.");
+                }
+                frameworkElement.SetBinding(dependencyProperty, binding);
+            }
+
+            /// <summary>
             /// The value of an attribute for a property of the given type: markup extensions
             /// ({StaticResource K}, {x:Null}) or the text converted. False for extensions the
-            /// stand-in leaves out ({Binding} and the like: the app binds by name).
+            /// stand-in leaves out.
             /// </summary>
             private bool TryEvaluate(XElement element, string text, Type type, out object value)
             {
@@ -684,12 +716,7 @@ namespace WindowsPhone.Xaml
                         var key = childElement == null ? null : (object)(string)childElement.Attribute(XName.Get("Key", XamlNamespace));
                         if (key == null)
                         {
-                            var style = value as Style;
-                            if (style == null || style.TargetType == null)
-                            {
-                                throw Error(childElement ?? element, "A resource needs an x:Key.");
-                            }
-                            key = style.TargetType;
+                            throw Error(childElement ?? element, "A resource needs an x:Key.");
                         }
                         dictionary[key] = value;
                         continue;
@@ -724,18 +751,6 @@ namespace WindowsPhone.Xaml
             {
                 var source = _source;
                 var resourceScope = _ancestors.ToList();
-                foreach (var attribute in element.Attributes().Where(a => !a.IsNamespaceDeclaration && a.Name.NamespaceName.Length == 0))
-                {
-                    var property = FindProperty(template.GetType(), attribute.Name.LocalName);
-                    if (property != null && property.CanWrite && property.PropertyType != typeof(Type))
-                    {
-                        object value;
-                        if (TryEvaluate(element, attribute.Value, property.PropertyType, out value))
-                        {
-                            SetProperty(template, property, value, element);
-                        }
-                    }
-                }
                 var content = element.Elements().FirstOrDefault(e => IsMarkupNamespace(e.Name.NamespaceName) && !e.Name.LocalName.Contains('.'));
                 if (content == null)
                 {
@@ -805,18 +820,6 @@ namespace WindowsPhone.Xaml
                 {
                     return new Uri(trimmed, UriKind.RelativeOrAbsolute);
                 }
-                if (type == typeof(Type))
-                {
-                    var colon = trimmed.IndexOf(':');
-                    var ns = colon < 0 ? element.GetDefaultNamespace() : element.GetNamespaceOfPrefix(trimmed.Substring(0, colon));
-                    var resolved = ns == null ? null : ResolveType(ns + trimmed.Substring(colon + 1));
-                    if (resolved == null)
-                    {
-                        throw Error(element, "Unknown type '" + trimmed + "'.");
-                    }
-                    return resolved;
-                }
-
                 switch (type.FullName)
                 {
                     case "System.Windows.Thickness":

@@ -165,16 +165,31 @@ namespace System.Windows.Controls
         }
     }
 
+    /// <summary>
+    /// Shows its Content: an element as it is, any other value through the ContentTemplate, whose
+    /// tree it makes and holds (the tree takes the presenter's DataContext).
+    /// </summary>
     [ContentProperty("Content")]
     public class ContentPresenter : FrameworkElement
     {
         public static readonly DependencyProperty ContentProperty =
             DependencyProperty.Register("Content", typeof(object), typeof(ContentPresenter), new PropertyMetadata(null, OnContentChanged));
 
+        public static readonly DependencyProperty ContentTemplateProperty =
+            DependencyProperty.Register("ContentTemplate", typeof(DataTemplate), typeof(ContentPresenter), new PropertyMetadata(null, OnContentTemplateChanged));
+
+        private UIElement _templateRoot;
+
         public object Content
         {
             get { return GetValue(ContentProperty); }
             set { SetValue(ContentProperty, value); }
+        }
+
+        public DataTemplate ContentTemplate
+        {
+            get { return (DataTemplate)GetValue(ContentTemplateProperty); }
+            set { SetValue(ContentTemplateProperty, value); }
         }
 
         internal override Size MeasureContent()
@@ -186,7 +201,7 @@ namespace System.Windows.Controls
         {
             get
             {
-                var element = Content as UIElement;
+                var element = _templateRoot ?? Content as UIElement;
                 if (element != null)
                 {
                     yield return element;
@@ -194,9 +209,23 @@ namespace System.Windows.Controls
             }
         }
 
+        private void ApplyTemplate()
+        {
+            var root = Content == null || Content is UIElement || ContentTemplate == null ? null : ContentTemplate.LoadContent() as UIElement;
+            var old = _templateRoot;
+            _templateRoot = root;
+            ContentControl.Reparent(this, old, root);
+        }
+
         private static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ContentControl.Reparent(d, e.OldValue, e.NewValue);
+            ((ContentPresenter)d).ApplyTemplate();
+        }
+
+        private static void OnContentTemplateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((ContentPresenter)d).ApplyTemplate();
         }
     }
 

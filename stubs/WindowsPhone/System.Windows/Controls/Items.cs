@@ -1,7 +1,8 @@
 // Stand-in for the Windows Phone 8 SDK's System.Windows.Controls item controls: ItemsControl (Items,
 // ItemsSource followed through INotifyCollectionChanged, ItemTemplate), ItemCollection, ListBox,
-// ListBoxItem, ProgressBar, Slider and the selection event types. Items that are elements get the
-// control as Parent; no item containers are generated.
+// ItemContainerGenerator, ProgressBar, Slider and the selection event types. Each item gets a
+// container: an item that is an element is its own, any other item a ContentPresenter showing it
+// with the ItemTemplate (its DataContext is the item), kept in step with the items.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -138,6 +139,22 @@ namespace System.Windows.Controls
         }
     }
 
+    /// <summary>
+    /// The containers of an ItemsControl's items, in the items' order.
+    /// </summary>
+    public sealed class ItemContainerGenerator
+    {
+        internal readonly List<UIElement> Containers = new List<UIElement>();
+
+        /// <summary>
+        /// The container of the item at the index, or null.
+        /// </summary>
+        public DependencyObject ContainerFromIndex(int index)
+        {
+            return index >= 0 && index < Containers.Count ? Containers[index] : null;
+        }
+    }
+
     [ContentProperty("Items")]
     public class ItemsControl : Control
     {
@@ -145,13 +162,19 @@ namespace System.Windows.Controls
             DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(ItemsControl), new PropertyMetadata(null, OnItemsSourceChanged));
 
         public static readonly DependencyProperty ItemTemplateProperty =
-            DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), new PropertyMetadata(null));
+            DependencyProperty.Register("ItemTemplate", typeof(DataTemplate), typeof(ItemsControl), new PropertyMetadata(null, OnItemTemplateChanged));
 
         private readonly ItemCollection _items;
+        private readonly ItemContainerGenerator _generator = new ItemContainerGenerator();
 
         public ItemsControl()
         {
             _items = new ItemCollection(this);
+        }
+
+        public ItemContainerGenerator ItemContainerGenerator
+        {
+            get { return _generator; }
         }
 
         public ItemCollection Items
@@ -173,11 +196,41 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> ChildElements
         {
-            get { return _items.OfType<UIElement>(); }
+            get { return _generator.Containers.ToList(); }
         }
 
+        /// <summary>
+        /// Makes the containers of the items now in the list, keeping those of items kept.
+        /// </summary>
         internal virtual void OnItemsChanged()
         {
+            var old = _generator.Containers.ToList();
+            var containers = new List<UIElement>();
+            foreach (var item in _items)
+            {
+                var container = item as UIElement
+                    ?? old.OfType<ContentPresenter>().FirstOrDefault(c => ReferenceEquals(c.Content, item) && !containers.Contains(c))
+                    ?? new ContentPresenter { DataContext = item, ContentTemplate = ItemTemplate, Content = item };
+                containers.Add(container);
+            }
+            _generator.Containers.Clear();
+            _generator.Containers.AddRange(containers);
+            foreach (var gone in old.Except(containers).OfType<ContentPresenter>())
+            {
+                gone.SetParent(null);
+            }
+            foreach (var container in containers.OfType<ContentPresenter>())
+            {
+                container.SetParent(this);
+            }
+        }
+
+        private static void OnItemTemplateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            foreach (var container in ((ItemsControl)d)._generator.Containers.OfType<ContentPresenter>())
+            {
+                container.ContentTemplate = (DataTemplate)e.NewValue;
+            }
         }
 
         private static void OnItemsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -133,6 +133,8 @@ namespace System.Windows.Controls.Primitives
             if (selected != null && Items.IndexOf(selected) < 0)
             {
                 SelectedItem = null;
+                // Also when the selection is being set from the index (a pick that replaced the items).
+                SelectedIndex = -1;
             }
             else if (selected != null)
             {
