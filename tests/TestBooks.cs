@@ -297,9 +297,7 @@ namespace RaccoonReader.Tests
             Until(() => main.Items.Count == 4);
             var all = (AllBooksViewModel)main.Items[1];
             Until(() => all.Items != null && all.Items.Count > 0, () => string.Join("\n", WindowsPhone.PhoneLog.Lines));
-            var book = all.Items.Cast<BookViewModel>().SingleOrDefault(b => b.FileName == "Books/" + fileName);
-            if (book == null) throw new Exception(string.Join(",", all.Items.Cast<BookViewModel>().Select(b => b.FileName)) + " LOG " + string.Join("\n", WindowsPhone.PhoneLog.Lines));
-            all.SelectedItem = book;
+            all.SelectedItem = all.Items.Cast<BookViewModel>().Single(b => b.FileName == "Books/" + fileName);
             var title = Screen<BookTitleViewModel>();
             Until(() => title.CanRead);
             title.Read();

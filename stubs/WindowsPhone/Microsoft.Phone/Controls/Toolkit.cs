@@ -234,8 +234,6 @@ namespace Microsoft.Phone.Controls
         public static readonly DependencyProperty SelectedIndexProperty =
             DependencyProperty.Register("SelectedIndex", typeof(int), typeof(ListPicker), new PropertyMetadata(-1, OnSelectedIndexChanged));
 
-        private bool _syncing;
-
         public object SelectedItem
         {
             get { return GetValue(SelectedItemProperty); }
@@ -255,25 +253,27 @@ namespace Microsoft.Phone.Controls
         internal override void OnItemsChanged()
         {
             base.OnItemsChanged();
+            // A picker always shows a choice: an item that left the list is replaced by the one now
+            // at its place (a relabelled list keeps its choice), else by the first.
             var selected = SelectedItem;
-            if ((selected == null || Items.IndexOf(selected) < 0) && Items.Count > 0)
-            {
-                SelectedItem = Items[0];
-            }
-            else if (Items.Count == 0)
+            if (Items.Count == 0)
             {
                 SelectedItem = null;
             }
+            else if (selected == null || Items.IndexOf(selected) < 0)
+            {
+                SelectedItem = Items[SelectedIndex >= 0 && SelectedIndex < Items.Count ? SelectedIndex : 0];
+            }
+            SelectedIndex = Items.IndexOf(SelectedItem);
         }
 
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var picker = (ListPicker)d;
-            if (!picker._syncing)
+            var index = e.NewValue == null ? -1 : picker.Items.IndexOf(e.NewValue);
+            if (picker.SelectedIndex != index)
             {
-                picker._syncing = true;
-                picker.SelectedIndex = e.NewValue == null ? -1 : picker.Items.IndexOf(e.NewValue);
-                picker._syncing = false;
+                picker.SelectedIndex = index;
             }
             var handler = picker.SelectionChanged;
             if (handler != null)
@@ -287,14 +287,12 @@ namespace Microsoft.Phone.Controls
         private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var picker = (ListPicker)d;
-            if (picker._syncing)
-            {
-                return;
-            }
             var index = (int)e.NewValue;
-            picker._syncing = true;
-            picker.SelectedItem = index >= 0 && index < picker.Items.Count ? picker.Items[index] : null;
-            picker._syncing = false;
+            var item = index >= 0 && index < picker.Items.Count ? picker.Items[index] : null;
+            if (!Equals(picker.SelectedItem, item))
+            {
+                picker.SelectedItem = item;
+            }
         }
     }
 

@@ -101,8 +101,6 @@ namespace System.Windows.Controls.Primitives
         public static readonly DependencyProperty SelectedIndexProperty =
             DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Selector), new PropertyMetadata(-1, OnSelectedIndexChanged));
 
-        private bool _syncing;
-
         public object SelectedItem
         {
             get { return GetValue(SelectedItemProperty); }
@@ -133,25 +131,21 @@ namespace System.Windows.Controls.Primitives
             if (selected != null && Items.IndexOf(selected) < 0)
             {
                 SelectedItem = null;
-                // Also when the selection is being set from the index (a pick that replaced the items).
-                SelectedIndex = -1;
             }
-            else if (selected != null)
-            {
-                _syncing = true;
-                SelectedIndex = Items.IndexOf(selected);
-                _syncing = false;
-            }
+            SelectedIndex = selected == null ? -1 : Items.IndexOf(selected);
         }
 
+        /// <summary>
+        /// Item and index are kept in step by comparing them, so a selection that a handler resets
+        /// while the pick is still being handled ends as the handler left it.
+        /// </summary>
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var selector = (Selector)d;
-            if (!selector._syncing)
+            var index = e.NewValue == null ? -1 : selector.Items.IndexOf(e.NewValue);
+            if (selector.SelectedIndex != index)
             {
-                selector._syncing = true;
-                selector.SelectedIndex = e.NewValue == null ? -1 : selector.Items.IndexOf(e.NewValue);
-                selector._syncing = false;
+                selector.SelectedIndex = index;
             }
             selector.OnSelectionChanged(new SelectionChangedEventArgs(
                 e.OldValue == null ? new object[0] : new[] { e.OldValue },
@@ -161,14 +155,12 @@ namespace System.Windows.Controls.Primitives
         private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var selector = (Selector)d;
-            if (selector._syncing)
-            {
-                return;
-            }
             var index = (int)e.NewValue;
-            selector._syncing = true;
-            selector.SelectedItem = index >= 0 && index < selector.Items.Count ? selector.Items[index] : null;
-            selector._syncing = false;
+            var item = index >= 0 && index < selector.Items.Count ? selector.Items[index] : null;
+            if (!Equals(selector.SelectedItem, item))
+            {
+                selector.SelectedItem = item;
+            }
         }
     }
 
