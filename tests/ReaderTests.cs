@@ -97,7 +97,7 @@ namespace RaccoonReader.Tests
             phone.Dialog<GoToPageDialogViewModel>();
             Type(phone, "PagePercent", "100");
             phone.Tap("Goto");
-            Assert.Equal(count + "/" + count, reader.PageNumberString);
+            Assert.Equal("Глава вторая", IoC.Get<Services.IBookService>().FileSource.TextParagraphs[phone.Place.Item1].Data);
         }
 
         private static void Type(PhoneApp phone, string name, string text)

@@ -207,6 +207,10 @@ namespace RaccoonReader.Tests
             return screen;
         }
 
+        /// <summary>
+        /// Starts the app as the phone does: the test's thread becomes the UI thread, the app is
+        /// made on it and Startup opens the first page.
+        /// </summary>
         public static PhoneApp Start()
         {
             var dispatcher = Deployment.Current.Dispatcher;
@@ -296,7 +300,7 @@ namespace RaccoonReader.Tests
             var main = Screen<MainPageViewModel>();
             Until(() => main.Items.Count == 4);
             var all = (AllBooksViewModel)main.Items[1];
-            Until(() => all.Items != null && all.Items.Count > 0, () => string.Join("\n", WindowsPhone.PhoneLog.Lines));
+            Until(() => all.Items != null && all.Items.Count > 0);
             all.SelectedItem = all.Items.Cast<BookViewModel>().Single(b => b.FileName == "Books/" + fileName);
             var title = Screen<BookTitleViewModel>();
             Until(() => title.CanRead);
@@ -330,11 +334,6 @@ namespace RaccoonReader.Tests
         {
             GestureService.GetGestureListener(Viewer).PerformTap(forward ? 400 : 80, 400);
             Settle();
-        }
-
-        public void Exit()
-        {
-            Application.Current.RaiseExit();
         }
     }
 }

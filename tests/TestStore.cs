@@ -16,6 +16,7 @@ namespace RaccoonReader.Tests
             var folder = Path.Combine(Path.GetTempPath(), "raccoon-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(folder, true);
         }
     }
 }
