@@ -25,12 +25,9 @@ namespace RaccoonReader.Tests
             using (var file = _store.CreateFile(_fileName))
             using (var zip = new ZipArchive(file, ZipArchiveMode.Create))
             {
-                Add(zip, "mimetype", "application/epub+zip");
-                Add(zip, "META-INF/container.xml",
-                    "<?xml version=\"1.0\"?><container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\">" +
-                    "<rootfiles><rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
+                TestBooks.AddEpubStart(zip);
                 // The manifest lists chapter two first: the spine gives the reading order.
-                Add(zip, "OEBPS/content.opf",
+                TestBooks.Add(zip, "OEBPS/content.opf",
                     "<?xml version=\"1.0\"?><package xmlns=\"http://www.idpf.org/2007/opf\" version=\"2.0\" unique-identifier=\"id\">" +
                     "<metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><dc:title>Test Book</dc:title>" +
                     "<dc:creator>Lev Tolstoy</dc:creator><dc:creator>Anton Chekhov</dc:creator>" +
@@ -40,13 +37,13 @@ namespace RaccoonReader.Tests
                     "<item id=\"ch1\" href=\"ch1.xhtml\" media-type=\"application/xhtml+xml\"/>" +
                     "<item id=\"cover-image\" href=\"cover.png\" media-type=\"image/png\"/></manifest>" +
                     "<spine toc=\"ncx\"><itemref idref=\"ch1\"/><itemref idref=\"ch2\"/></spine></package>");
-                Add(zip, "OEBPS/toc.ncx",
+                TestBooks.Add(zip, "OEBPS/toc.ncx",
                     "<?xml version=\"1.0\"?><ncx xmlns=\"http://www.daisy.org/z3986/2005/ncx/\" version=\"2005-1\"><navMap>" +
                     "<navPoint id=\"p1\" playOrder=\"1\"><navLabel><text>First Chapter</text></navLabel><content src=\"ch1.xhtml\"/></navPoint>" +
                     "<navPoint id=\"p2\" playOrder=\"2\"><navLabel><text>Second Chapter</text></navLabel><content src=\"ch2.xhtml\"/></navPoint>" +
                     "</navMap></ncx>");
-                Add(zip, "OEBPS/ch1.xhtml", Chapter("One", "First paragraph.", "<i>Said softly</i>"));
-                Add(zip, "OEBPS/ch2.xhtml", Chapter("Two", "Second chapter text.", "The end &amp; more."));
+                TestBooks.Add(zip, "OEBPS/ch1.xhtml", Chapter("One", "First paragraph.", "<i>Said softly</i>"));
+                TestBooks.Add(zip, "OEBPS/ch2.xhtml", Chapter("Two", "Second chapter text.", "The end &amp; more."));
                 var cover = zip.CreateEntry("OEBPS/cover.png");
                 using (var stream = cover.Open())
                 {
@@ -115,16 +112,6 @@ namespace RaccoonReader.Tests
         {
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?><html xmlns=\"http://www.w3.org/1999/xhtml\"><head><title>" + title +
                    "</title></head><body>\n  <h1>" + title + "</h1>\n  <p>" + first + "</p>\n  <p>" + second + "</p>\n</body></html>";
-        }
-
-        private static void Add(ZipArchive zip, string name, string text)
-        {
-            var entry = zip.CreateEntry(name);
-            using (var stream = entry.Open())
-            {
-                var bytes = Encoding.UTF8.GetBytes(text);
-                stream.Write(bytes, 0, bytes.Length);
-            }
         }
     }
 }

@@ -79,10 +79,7 @@ namespace RaccoonReader.Tests
             var stream = new MemoryStream();
             using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
             {
-                Add(zip, "mimetype", "application/epub+zip");
-                Add(zip, "META-INF/container.xml",
-                    "<?xml version=\"1.0\"?><container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\">" +
-                    "<rootfiles><rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
+                AddEpubStart(zip);
                 Add(zip, "OEBPS/content.opf",
                     "<?xml version=\"1.0\"?><package xmlns=\"http://www.idpf.org/2007/opf\" version=\"2.0\" unique-identifier=\"id\">" +
                     "<metadata xmlns:dc=\"http://purl.org/dc/elements/1.1/\"><dc:title>Sea</dc:title><dc:creator>Jules Verne</dc:creator>" +
@@ -107,7 +104,18 @@ namespace RaccoonReader.Tests
                 "</title></head><body><h1>" + title + "</h1>" + body + "</body></html>";
         }
 
-        private static void Add(ZipArchive zip, string name, string text)
+        /// <summary>
+        /// The entries every EPUB begins with: the mimetype and a container naming OEBPS/content.opf.
+        /// </summary>
+        public static void AddEpubStart(ZipArchive zip)
+        {
+            Add(zip, "mimetype", "application/epub+zip");
+            Add(zip, "META-INF/container.xml",
+                "<?xml version=\"1.0\"?><container version=\"1.0\" xmlns=\"urn:oasis:names:tc:opendocument:xmlns:container\">" +
+                "<rootfiles><rootfile full-path=\"OEBPS/content.opf\" media-type=\"application/oebps-package+xml\"/></rootfiles></container>");
+        }
+
+        public static void Add(ZipArchive zip, string name, string text)
         {
             using (var writer = new StreamWriter(zip.CreateEntry(name).Open(), new UTF8Encoding(false)))
             {

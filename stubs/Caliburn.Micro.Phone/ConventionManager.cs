@@ -86,22 +86,16 @@ namespace Caliburn.Micro
             Add(ui, "System.Windows.Controls.Primitives.ToggleButton", "IsChecked", "IsChecked", "Click");
             Add(ui, "Microsoft.Phone.Controls.ToggleSwitch", "IsChecked", "IsChecked", "Click");
             Add(ui, "System.Windows.Controls.ItemsControl", "ItemsSource", "DataContext", "Loaded").ApplyBinding = BindItems;
-            foreach (var selector in new[] { "System.Windows.Controls.Primitives.Selector", "Microsoft.Phone.Controls.ListPicker" })
-            {
-                var convention = Add(ui, selector, "ItemsSource", "SelectedItem", "SelectionChanged");
-                if (convention != null)
+            Add(ui, "System.Windows.Controls.Primitives.Selector", "ItemsSource", "SelectedItem", "SelectionChanged").ApplyBinding =
+                (viewModelType, path, property, element, c) =>
                 {
-                    convention.ApplyBinding = (viewModelType, path, property, element, c) =>
+                    if (!BindItems(viewModelType, path, property, element, c))
                     {
-                        if (!BindItems(viewModelType, path, property, element, c))
-                        {
-                            return false;
-                        }
-                        ConfigureSelectedItem(element, "SelectedItem", viewModelType, path);
-                        return true;
-                    };
-                }
-            }
+                        return false;
+                    }
+                    ConfigureSelectedItem(element, "SelectedItem", viewModelType, path);
+                    return true;
+                };
         }
 
         private static ElementConvention Add(Assembly assembly, string typeName, string property, string parameter, string eventName)

@@ -33,24 +33,15 @@ namespace FB2Library.Elements
         {
             var xName = xBody.Attribute("name");
             Name = xName == null ? null : xName.Value;
-            Title = null;
             _epigraphs.Clear();
             _sections.Clear();
-            foreach (var xItem in xBody.Elements())
+            Title = Fb2Content.ReadTitled(xBody, _epigraphs, xItem =>
             {
-                switch (xItem.Name.LocalName)
+                if (xItem.Name.LocalName == "section")
                 {
-                    case "title":
-                        Title = new TitleItem(xItem);
-                        break;
-                    case "epigraph":
-                        _epigraphs.Add(new EpigraphItem(xItem));
-                        break;
-                    case "section":
-                        _sections.Add(new SectionItem(xItem));
-                        break;
+                    _sections.Add(new SectionItem(xItem));
                 }
-            }
+            });
         }
     }
 }

@@ -16,17 +16,7 @@ namespace FB2Library.Elements
 
         internal CiteItem(XElement xCite)
         {
-            foreach (var xItem in xCite.Elements())
-            {
-                if (xItem.Name.LocalName == "text-author")
-                {
-                    _textAuthors.Add(new ParagraphItem(xItem));
-                }
-                else
-                {
-                    Fb2Content.Add(_citeData, xItem);
-                }
-            }
+            Fb2Content.ReadWithAuthors(xCite, _citeData, _textAuthors);
         }
 
         public List<IFb2TextItem> CiteData

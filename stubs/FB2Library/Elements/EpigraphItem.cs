@@ -14,17 +14,7 @@ namespace FB2Library.Elements
 
         internal EpigraphItem(XElement xEpigraph)
         {
-            foreach (var xItem in xEpigraph.Elements())
-            {
-                if (xItem.Name.LocalName == "text-author")
-                {
-                    _textAuthors.Add(new ParagraphItem(xItem));
-                }
-                else
-                {
-                    Fb2Content.Add(_epigraphData, xItem);
-                }
-            }
+            Fb2Content.ReadWithAuthors(xEpigraph, _epigraphData, _textAuthors);
         }
 
         public List<IFb2TextItem> EpigraphData

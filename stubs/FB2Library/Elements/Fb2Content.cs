@@ -1,4 +1,5 @@
 // Part of the FB2Library stand-in: reads the text items of an FB2 element by their local names.
+using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using FB2Library.Elements.Poem;
@@ -40,6 +41,50 @@ namespace FB2Library.Elements
             if (item != null)
             {
                 items.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Reads the children of a body, section or poem: gives its title (the last; null when it
+        /// has none), adds its epigraphs, and hands every other child to other.
+        /// </summary>
+        public static TitleItem ReadTitled(XElement xParent, List<EpigraphItem> epigraphs, Action<XElement> other)
+        {
+            TitleItem title = null;
+            foreach (var xItem in xParent.Elements())
+            {
+                switch (xItem.Name.LocalName)
+                {
+                    case "title":
+                        title = new TitleItem(xItem);
+                        break;
+                    case "epigraph":
+                        epigraphs.Add(new EpigraphItem(xItem));
+                        break;
+                    default:
+                        other(xItem);
+                        break;
+                }
+            }
+            return title;
+        }
+
+        /// <summary>
+        /// Reads the children of an epigraph or cite: text authors to authors, other text items to
+        /// items.
+        /// </summary>
+        public static void ReadWithAuthors(XElement xParent, List<IFb2TextItem> items, List<ParagraphItem> authors)
+        {
+            foreach (var xItem in xParent.Elements())
+            {
+                if (xItem.Name.LocalName == "text-author")
+                {
+                    authors.Add(new ParagraphItem(xItem));
+                }
+                else
+                {
+                    Add(items, xItem);
+                }
             }
         }
 

@@ -16,24 +16,17 @@ namespace FB2Library.Elements
 
         internal SectionItem(XElement xSection)
         {
-            foreach (var xItem in xSection.Elements())
+            Title = Fb2Content.ReadTitled(xSection, _epigraphs, xItem =>
             {
-                switch (xItem.Name.LocalName)
+                if (xItem.Name.LocalName == "section")
                 {
-                    case "title":
-                        Title = new TitleItem(xItem);
-                        break;
-                    case "epigraph":
-                        _epigraphs.Add(new EpigraphItem(xItem));
-                        break;
-                    case "section":
-                        _subSections.Add(new SectionItem(xItem));
-                        break;
-                    default:
-                        Fb2Content.Add(_content, xItem);
-                        break;
+                    _subSections.Add(new SectionItem(xItem));
                 }
-            }
+                else
+                {
+                    Fb2Content.Add(_content, xItem);
+                }
+            });
         }
 
         /// <summary>

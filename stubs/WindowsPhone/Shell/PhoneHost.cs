@@ -304,15 +304,7 @@ namespace WindowsPhone
                 {
                     return name + " is disabled.";
                 }
-                var iconButton = menuItem as ApplicationBarIconButton;
-                if (iconButton != null)
-                {
-                    iconButton.RaiseClick();
-                }
-                else
-                {
-                    ((ApplicationBarMenuItem)menuItem).RaiseClick();
-                }
+                ((ApplicationBarMenuItem)menuItem).RaiseClick();
                 return null;
             }
             var element = Find(name);

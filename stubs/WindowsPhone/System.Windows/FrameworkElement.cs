@@ -254,6 +254,19 @@ namespace System.Windows
             return new Size(width, height);
         }
 
+        /// <summary>
+        /// The children of an element that holds one (a border, a popup, a content control): the
+        /// content when it is an element, else none.
+        /// </summary>
+        internal static IEnumerable<UIElement> OneChild(object content)
+        {
+            var element = content as UIElement;
+            if (element != null)
+            {
+                yield return element;
+            }
+        }
+
         internal override Size MeasureCore(Size availableSize)
         {
             var content = MeasureContent();

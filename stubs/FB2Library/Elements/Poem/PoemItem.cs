@@ -15,21 +15,13 @@ namespace FB2Library.Elements.Poem
 
         internal PoemItem(XElement xPoem)
         {
-            foreach (var xItem in xPoem.Elements())
+            Title = Fb2Content.ReadTitled(xPoem, _epigraphs, xItem =>
             {
-                switch (xItem.Name.LocalName)
+                if (xItem.Name.LocalName == "stanza")
                 {
-                    case "title":
-                        Title = new TitleItem(xItem);
-                        break;
-                    case "epigraph":
-                        _epigraphs.Add(new EpigraphItem(xItem));
-                        break;
-                    case "stanza":
-                        _content.Add(new StanzaItem(xItem));
-                        break;
+                    _content.Add(new StanzaItem(xItem));
                 }
-            }
+            });
         }
 
         /// <summary>

@@ -10,37 +10,71 @@ using Microsoft.Phone.Controls.Primitives;
 namespace Microsoft.Phone.Controls.Primitives
 {
     /// <summary>
-    /// An item list with a selected item, its index kept in step.
+    /// An item list with a selected item, its index kept in step, a header template and a title
+    /// (the part Pivot and Panorama share).
     /// </summary>
     public abstract class TemplatedItemsControl<T> : ItemsControl where T : new()
     {
+        public static readonly DependencyProperty SelectedItemProperty =
+            DependencyProperty.Register("SelectedItem", typeof(object), typeof(TemplatedItemsControl<T>), new PropertyMetadata(null, (d, e) => ((TemplatedItemsControl<T>)d).OnSelectedItemChanged(e)));
+
+        public static readonly DependencyProperty SelectedIndexProperty =
+            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(TemplatedItemsControl<T>), new PropertyMetadata(-1, (d, e) => ((TemplatedItemsControl<T>)d).OnSelectedIndexChanged(e)));
+
+        public static readonly DependencyProperty HeaderTemplateProperty =
+            DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(TemplatedItemsControl<T>), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty TitleProperty =
+            DependencyProperty.Register("Title", typeof(object), typeof(TemplatedItemsControl<T>), new PropertyMetadata(null));
+
         private bool _syncing;
 
-        protected abstract DependencyProperty SelectedItemDependencyProperty { get; }
-        protected abstract DependencyProperty SelectedIndexDependencyProperty { get; }
+        public object SelectedItem
+        {
+            get { return GetValue(SelectedItemProperty); }
+            set { SetValue(SelectedItemProperty, value); }
+        }
+
+        public int SelectedIndex
+        {
+            get { return (int)GetValue(SelectedIndexProperty); }
+            set { SetValue(SelectedIndexProperty, value); }
+        }
+
+        public DataTemplate HeaderTemplate
+        {
+            get { return (DataTemplate)GetValue(HeaderTemplateProperty); }
+            set { SetValue(HeaderTemplateProperty, value); }
+        }
+
+        public object Title
+        {
+            get { return GetValue(TitleProperty); }
+            set { SetValue(TitleProperty, value); }
+        }
 
         public event SelectionChangedEventHandler SelectionChanged;
 
         internal override void OnItemsChanged()
         {
             base.OnItemsChanged();
-            var selected = GetValue(SelectedItemDependencyProperty);
+            var selected = SelectedItem;
             if (selected == null && Items.Count > 0)
             {
-                SetValue(SelectedItemDependencyProperty, Items[0]);
+                SelectedItem = Items[0];
             }
             else if (selected != null && Items.IndexOf(selected) < 0)
             {
-                SetValue(SelectedItemDependencyProperty, Items.Count > 0 ? Items[0] : null);
+                SelectedItem = Items.Count > 0 ? Items[0] : null;
             }
         }
 
-        internal void OnSelectedItemChanged(DependencyPropertyChangedEventArgs e)
+        private void OnSelectedItemChanged(DependencyPropertyChangedEventArgs e)
         {
             if (!_syncing)
             {
                 _syncing = true;
-                SetValue(SelectedIndexDependencyProperty, e.NewValue == null ? -1 : Items.IndexOf(e.NewValue));
+                SelectedIndex = e.NewValue == null ? -1 : Items.IndexOf(e.NewValue);
                 _syncing = false;
             }
             var handler = SelectionChanged;
@@ -52,7 +86,7 @@ namespace Microsoft.Phone.Controls.Primitives
             }
         }
 
-        internal void OnSelectedIndexChanged(DependencyPropertyChangedEventArgs e)
+        private void OnSelectedIndexChanged(DependencyPropertyChangedEventArgs e)
         {
             if (_syncing)
             {
@@ -60,7 +94,7 @@ namespace Microsoft.Phone.Controls.Primitives
             }
             var index = (int)e.NewValue;
             _syncing = true;
-            SetValue(SelectedItemDependencyProperty, index >= 0 && index < Items.Count ? Items[index] : null);
+            SelectedItem = index >= 0 && index < Items.Count ? Items[index] : null;
             _syncing = false;
         }
     }
@@ -80,99 +114,9 @@ namespace Microsoft.Phone.Controls
 
     public class Pivot : TemplatedItemsControl<PivotItem>
     {
-        public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register("SelectedItem", typeof(object), typeof(Pivot), new PropertyMetadata(null, (d, e) => ((Pivot)d).OnSelectedItemChanged(e)));
-
-        public static readonly DependencyProperty SelectedIndexProperty =
-            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Pivot), new PropertyMetadata(-1, (d, e) => ((Pivot)d).OnSelectedIndexChanged(e)));
-
-        public static readonly DependencyProperty HeaderTemplateProperty =
-            DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(Pivot), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("Title", typeof(object), typeof(Pivot), new PropertyMetadata(null));
-
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
-
-        public int SelectedIndex
-        {
-            get { return (int)GetValue(SelectedIndexProperty); }
-            set { SetValue(SelectedIndexProperty, value); }
-        }
-
-        public DataTemplate HeaderTemplate
-        {
-            get { return (DataTemplate)GetValue(HeaderTemplateProperty); }
-            set { SetValue(HeaderTemplateProperty, value); }
-        }
-
-        public object Title
-        {
-            get { return GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
-
-        protected override DependencyProperty SelectedItemDependencyProperty
-        {
-            get { return SelectedItemProperty; }
-        }
-
-        protected override DependencyProperty SelectedIndexDependencyProperty
-        {
-            get { return SelectedIndexProperty; }
-        }
     }
 
     public class Panorama : TemplatedItemsControl<PanoramaItem>
     {
-        public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register("SelectedItem", typeof(object), typeof(Panorama), new PropertyMetadata(null, (d, e) => ((Panorama)d).OnSelectedItemChanged(e)));
-
-        public static readonly DependencyProperty SelectedIndexProperty =
-            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(Panorama), new PropertyMetadata(-1, (d, e) => ((Panorama)d).OnSelectedIndexChanged(e)));
-
-        public static readonly DependencyProperty HeaderTemplateProperty =
-            DependencyProperty.Register("HeaderTemplate", typeof(DataTemplate), typeof(Panorama), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty TitleProperty =
-            DependencyProperty.Register("Title", typeof(object), typeof(Panorama), new PropertyMetadata(null));
-
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
-
-        public int SelectedIndex
-        {
-            get { return (int)GetValue(SelectedIndexProperty); }
-            set { SetValue(SelectedIndexProperty, value); }
-        }
-
-        public DataTemplate HeaderTemplate
-        {
-            get { return (DataTemplate)GetValue(HeaderTemplateProperty); }
-            set { SetValue(HeaderTemplateProperty, value); }
-        }
-
-        public object Title
-        {
-            get { return GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
-
-        protected override DependencyProperty SelectedItemDependencyProperty
-        {
-            get { return SelectedItemProperty; }
-        }
-
-        protected override DependencyProperty SelectedIndexDependencyProperty
-        {
-            get { return SelectedIndexProperty; }
-        }
     }
 }

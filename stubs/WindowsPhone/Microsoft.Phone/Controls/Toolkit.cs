@@ -5,6 +5,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace Microsoft.Phone.Controls
 {
@@ -33,6 +34,14 @@ namespace Microsoft.Phone.Controls
         {
             return System.Windows.Input.MouseEventArgs.Relative(_source, _position, relativeTo);
         }
+
+        /// <summary>
+        /// A move's direction: horizontal when it goes at least as far across as down.
+        /// </summary>
+        internal static Orientation DirectionOf(double horizontal, double vertical)
+        {
+            return Math.Abs(horizontal) >= Math.Abs(vertical) ? Orientation.Horizontal : Orientation.Vertical;
+        }
     }
 
     public class DragStartedGestureEventArgs : GestureEventArgs
@@ -53,7 +62,7 @@ namespace Microsoft.Phone.Controls
         {
             HorizontalChange = horizontalChange;
             VerticalChange = verticalChange;
-            Direction = Math.Abs(horizontalChange) >= Math.Abs(verticalChange) ? Orientation.Horizontal : Orientation.Vertical;
+            Direction = DirectionOf(horizontalChange, verticalChange);
         }
 
         public double HorizontalChange { get; private set; }
@@ -68,7 +77,7 @@ namespace Microsoft.Phone.Controls
         {
             HorizontalChange = horizontalChange;
             VerticalChange = verticalChange;
-            Direction = Math.Abs(horizontalChange) >= Math.Abs(verticalChange) ? Orientation.Horizontal : Orientation.Vertical;
+            Direction = DirectionOf(horizontalChange, verticalChange);
         }
 
         public double HorizontalChange { get; private set; }
@@ -104,7 +113,7 @@ namespace Microsoft.Phone.Controls
 
         public Orientation Direction
         {
-            get { return Math.Abs(HorizontalVelocity) >= Math.Abs(VerticalVelocity) ? Orientation.Horizontal : Orientation.Vertical; }
+            get { return DirectionOf(HorizontalVelocity, VerticalVelocity); }
         }
     }
 
@@ -177,7 +186,7 @@ namespace Microsoft.Phone.Controls
         /// </summary>
         public void PerformDrag(double x, double y, double dx, double dy)
         {
-            var direction = Math.Abs(dx) >= Math.Abs(dy) ? Orientation.Horizontal : Orientation.Vertical;
+            var direction = GestureEventArgs.DirectionOf(dx, dy);
             RaiseGestureBegin(x, y);
             RaiseDragStarted(x, y, direction);
             RaiseDragDelta(x + dx, y + dy, dx, dy);
@@ -226,33 +235,12 @@ namespace Microsoft.Phone.Controls
     /// <summary>
     /// A drop-down list: Items or ItemsSource with a selected item kept in step with its index.
     /// </summary>
-    public class ListPicker : ItemsControl
+    public class ListPicker : Selector
     {
-        public static readonly DependencyProperty SelectedItemProperty =
-            DependencyProperty.Register("SelectedItem", typeof(object), typeof(ListPicker), new PropertyMetadata(null, OnSelectedItemChanged));
-
-        public static readonly DependencyProperty SelectedIndexProperty =
-            DependencyProperty.Register("SelectedIndex", typeof(int), typeof(ListPicker), new PropertyMetadata(-1, OnSelectedIndexChanged));
-
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
-
-        public int SelectedIndex
-        {
-            get { return (int)GetValue(SelectedIndexProperty); }
-            set { SetValue(SelectedIndexProperty, value); }
-        }
-
         public object Header { get; set; }
 
-        public event SelectionChangedEventHandler SelectionChanged;
-
-        internal override void OnItemsChanged()
+        internal override void KeepSelection()
         {
-            base.OnItemsChanged();
             // A picker always shows a choice: an item that left the list is replaced by the one now
             // at its place (a relabelled list keeps its choice), else by the first.
             var selected = SelectedItem;
@@ -265,34 +253,6 @@ namespace Microsoft.Phone.Controls
                 SelectedItem = Items[SelectedIndex >= 0 && SelectedIndex < Items.Count ? SelectedIndex : 0];
             }
             SelectedIndex = Items.IndexOf(SelectedItem);
-        }
-
-        private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var picker = (ListPicker)d;
-            var index = e.NewValue == null ? -1 : picker.Items.IndexOf(e.NewValue);
-            if (picker.SelectedIndex != index)
-            {
-                picker.SelectedIndex = index;
-            }
-            var handler = picker.SelectionChanged;
-            if (handler != null)
-            {
-                handler(picker, new SelectionChangedEventArgs(
-                    e.OldValue == null ? new object[0] : new[] { e.OldValue },
-                    e.NewValue == null ? new object[0] : new[] { e.NewValue }));
-            }
-        }
-
-        private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var picker = (ListPicker)d;
-            var index = (int)e.NewValue;
-            var item = index >= 0 && index < picker.Items.Count ? picker.Items[index] : null;
-            if (!Equals(picker.SelectedItem, item))
-            {
-                picker.SelectedItem = item;
-            }
         }
     }
 

@@ -93,7 +93,7 @@ namespace Microsoft.Phone.Shell
         public event EventHandler Click;
 
         /// <summary>
-        /// Taps the item, if it is enabled.
+        /// Taps the item (or button), if it is enabled.
         /// </summary>
         public void RaiseClick()
         {
@@ -105,36 +105,21 @@ namespace Microsoft.Phone.Shell
         }
     }
 
-    public class ApplicationBarIconButton : IApplicationBarIconButton
+    /// <summary>
+    /// A menu item with an icon: it is enabled, clicked and raised as the menu item is.
+    /// </summary>
+    public class ApplicationBarIconButton : ApplicationBarMenuItem, IApplicationBarIconButton
     {
         public ApplicationBarIconButton()
         {
-            IsEnabled = true;
         }
 
         public ApplicationBarIconButton(Uri iconUri)
-            : this()
         {
             IconUri = iconUri;
         }
 
         public Uri IconUri { get; set; }
-        public bool IsEnabled { get; set; }
-        public string Text { get; set; }
-
-        public event EventHandler Click;
-
-        /// <summary>
-        /// Taps the button, if it is enabled.
-        /// </summary>
-        public void RaiseClick()
-        {
-            var handler = Click;
-            if (IsEnabled && handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
-        }
     }
 
     public abstract class ShellTileData

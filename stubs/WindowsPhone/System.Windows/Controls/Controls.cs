@@ -93,14 +93,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> ChildElements
         {
-            get
-            {
-                var element = Content as UIElement;
-                if (element != null)
-                {
-                    yield return element;
-                }
-            }
+            get { return OneChild(Content); }
         }
 
         protected virtual void OnContentChanged(object oldContent, object newContent)
@@ -111,6 +104,15 @@ namespace System.Windows.Controls
         {
             Reparent(d, e.OldValue, e.NewValue);
             ((ContentControl)d).OnContentChanged(e.OldValue, e.NewValue);
+        }
+
+        /// <summary>
+        /// The change callback of a property that holds one element (Border.Child, Popup.Child,
+        /// UserControl.Content).
+        /// </summary>
+        internal static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            Reparent(d, e.OldValue, e.NewValue);
         }
 
         /// <summary>
@@ -135,7 +137,7 @@ namespace System.Windows.Controls
     public class UserControl : Control
     {
         public static readonly DependencyProperty ContentProperty =
-            DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, OnContentChanged));
+            DependencyProperty.Register("Content", typeof(UIElement), typeof(UserControl), new PropertyMetadata(null, ContentControl.OnChildChanged));
 
         public UIElement Content
         {
@@ -150,18 +152,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> ChildElements
         {
-            get
-            {
-                if (Content != null)
-                {
-                    yield return Content;
-                }
-            }
-        }
-
-        private static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ContentControl.Reparent(d, e.OldValue, e.NewValue);
+            get { return OneChild(Content); }
         }
     }
 
@@ -199,14 +190,7 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> ChildElements
         {
-            get
-            {
-                var element = _templateRoot ?? Content as UIElement;
-                if (element != null)
-                {
-                    yield return element;
-                }
-            }
+            get { return OneChild((object)_templateRoot ?? Content); }
         }
 
         private void ApplyTemplate()

@@ -279,7 +279,7 @@ namespace System.Windows.Controls
     public class Border : FrameworkElement
     {
         public static readonly DependencyProperty ChildProperty =
-            DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null, OnChildChanged));
+            DependencyProperty.Register("Child", typeof(UIElement), typeof(Border), new PropertyMetadata(null, ContentControl.OnChildChanged));
 
         public UIElement Child
         {
@@ -291,23 +291,12 @@ namespace System.Windows.Controls
 
         internal override IEnumerable<UIElement> ChildElements
         {
-            get
-            {
-                if (Child != null)
-                {
-                    yield return Child;
-                }
-            }
+            get { return OneChild(Child); }
         }
 
         internal override Size MeasureContent()
         {
             return LargestChild();
-        }
-
-        private static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ContentControl.Reparent(d, e.OldValue, e.NewValue);
         }
     }
 }

@@ -127,6 +127,14 @@ namespace System.Windows.Controls.Primitives
         internal override void OnItemsChanged()
         {
             base.OnItemsChanged();
+            KeepSelection();
+        }
+
+        /// <summary>
+        /// Mends the selection after the items changed: an item that left the list is dropped.
+        /// </summary>
+        internal virtual void KeepSelection()
+        {
             var selected = SelectedItem;
             if (selected != null && Items.IndexOf(selected) < 0)
             {
@@ -174,7 +182,7 @@ namespace System.Windows.Controls.Primitives
             DependencyProperty.Register("IsOpen", typeof(bool), typeof(Popup), new PropertyMetadata(false, OnIsOpenChanged));
 
         public static readonly DependencyProperty ChildProperty =
-            DependencyProperty.Register("Child", typeof(UIElement), typeof(Popup), new PropertyMetadata(null, OnChildChanged));
+            DependencyProperty.Register("Child", typeof(UIElement), typeof(Popup), new PropertyMetadata(null, ContentControl.OnChildChanged));
 
         private static readonly List<Popup> Open = new List<Popup>();
 
@@ -209,23 +217,12 @@ namespace System.Windows.Controls.Primitives
 
         internal override IEnumerable<UIElement> ChildElements
         {
-            get
-            {
-                if (Child != null)
-                {
-                    yield return Child;
-                }
-            }
+            get { return OneChild(Child); }
         }
 
         internal override Size MeasureContent()
         {
             return LargestChild();
-        }
-
-        private static void OnChildChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ContentControl.Reparent(d, e.OldValue, e.NewValue);
         }
 
         private static void OnIsOpenChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
