@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using Microsoft.Devices.Sensors;
@@ -669,12 +670,26 @@ namespace WindowsPhone
             {
                 line += " " + items.Items.Count + " items";
             }
+            else if (element is Image)
+            {
+                line += " " + ImageText((Image)element);
+            }
             var control = element as Control;
             if (control != null && !control.IsEnabled)
             {
                 line += " disabled";
             }
             return line;
+        }
+
+        /// <summary>
+        /// An image shows where its picture comes from: "image ADDRESS", or "image" for a picture
+        /// made in memory, "no image" when it has none.
+        /// </summary>
+        private static string ImageText(Image image)
+        {
+            var bitmap = image.Source as BitmapImage;
+            return image.Source == null ? "no image" : bitmap != null && bitmap.UriSource != null ? "image " + bitmap.UriSource : "image";
         }
 
         private static int SelectedIndex(ItemsControl items)
@@ -722,6 +737,10 @@ namespace WindowsPhone
             if (textBlock != null && !string.IsNullOrWhiteSpace(textBlock.Text))
             {
                 texts.Add(textBlock.Text.Trim());
+            }
+            if (element is Image && ((Image)element).Source != null)
+            {
+                texts.Add(ImageText((Image)element));
             }
             var presenter = element as ContentPresenter;
             var content = element as ContentControl;
