@@ -83,8 +83,6 @@ namespace Caliburn.Micro
             Add(ui, "System.Windows.Controls.ContentControl", "Content", "DataContext", "Loaded").ApplyBinding = BindContent;
             Add(ui, "System.Windows.Controls.Image", "Source", "Source", "Loaded");
             Add(ui, "System.Windows.Controls.Primitives.RangeBase", "Value", "Value", "ValueChanged");
-            Add(ui, "System.Windows.Controls.Primitives.ToggleButton", "IsChecked", "IsChecked", "Click");
-            Add(ui, "Microsoft.Phone.Controls.ToggleSwitch", "IsChecked", "IsChecked", "Click");
             Add(ui, "System.Windows.Controls.ItemsControl", "ItemsSource", "DataContext", "Loaded").ApplyBinding = BindItems;
             Add(ui, "System.Windows.Controls.Primitives.Selector", "ItemsSource", "SelectedItem", "SelectionChanged").ApplyBinding =
                 (viewModelType, path, property, element, c) =>

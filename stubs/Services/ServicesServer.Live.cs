@@ -46,8 +46,6 @@ namespace RaccoonServices
                 var name = Path.GetFileName(Folder);
                 return Json(200, new Dictionary<string, object>
                 {
-                    { "id", PathId(name) },
-                    { "name", name },
                     { "first_name", name },
                     { "last_name", string.Empty },
                     { "link", baseUrl + "/" },
@@ -102,7 +100,6 @@ namespace RaccoonServices
                         { "name", entry.Name },
                         { "type", isFolder ? "folder" : "file" },
                         { "link", baseUrl + (isFolder ? LiveApiPrefix + id + "/files" : DownloadPrefix + EscapePath(relativePath)) },
-                        { "size", isFolder ? 0 : ((FileInfo)entry).Length },
                     };
                 })
                 .ToList();

@@ -10,20 +10,14 @@ namespace FB2Library.Elements
     {
         public TextFieldType FirstName { get; private set; }
 
-        public TextFieldType MiddleName { get; private set; }
-
         public TextFieldType LastName { get; private set; }
-
-        public TextFieldType NickName { get; private set; }
 
         internal static AuthorType Load(XElement xAuthor, XNamespace ns)
         {
             return new AuthorType
             {
                 FirstName = TextFieldType.Load(xAuthor.Element(ns + "first-name")),
-                MiddleName = TextFieldType.Load(xAuthor.Element(ns + "middle-name")),
-                LastName = TextFieldType.Load(xAuthor.Element(ns + "last-name")),
-                NickName = TextFieldType.Load(xAuthor.Element(ns + "nickname"))
+                LastName = TextFieldType.Load(xAuthor.Element(ns + "last-name"))
             };
         }
     }

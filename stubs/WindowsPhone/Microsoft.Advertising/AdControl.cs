@@ -1,6 +1,6 @@
 // Stand-in for the Microsoft Advertising SDK's AdControl (Microsoft.Advertising.Mobile.UI) and
-// AdErrorEventArgs (Microsoft.Advertising): a control that shows no ad and raises ErrorOccurred only
-// when the shell or a test calls RaiseError.
+// AdErrorEventArgs (Microsoft.Advertising): a control that shows no ad and never raises
+// ErrorOccurred.
 using System;
 using System.Windows.Controls;
 
@@ -8,12 +8,6 @@ namespace Microsoft.Advertising
 {
     public class AdErrorEventArgs : EventArgs
     {
-        public AdErrorEventArgs(Exception error)
-        {
-            Error = error;
-        }
-
-        public Exception Error { get; private set; }
     }
 }
 
@@ -21,30 +15,14 @@ namespace Microsoft.Advertising.Mobile.UI
 {
     public sealed class AdControl : Control
     {
-        public AdControl()
-        {
-        }
-
         public AdControl(string applicationId, string adUnitId, bool isAutoRefreshEnabled)
         {
-            ApplicationId = applicationId;
-            AdUnitId = adUnitId;
-            IsAutoRefreshEnabled = isAutoRefreshEnabled;
         }
 
-        public string ApplicationId { get; set; }
-        public string AdUnitId { get; set; }
-        public bool IsAutoRefreshEnabled { get; set; }
-
-        public event EventHandler<Microsoft.Advertising.AdErrorEventArgs> ErrorOccurred;
-
-        public void RaiseError(Exception error)
+        public event EventHandler<Microsoft.Advertising.AdErrorEventArgs> ErrorOccurred
         {
-            var handler = ErrorOccurred;
-            if (handler != null)
-            {
-                handler(this, new Microsoft.Advertising.AdErrorEventArgs(error));
-            }
+            add { }
+            remove { }
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Windows Phone 8 SDK's Microsoft.Devices.Sensors accelerometer: Accelerometer,
-// SensorBase, AccelerometerReading, ISensorReading, SensorReadingEventArgs and SensorState. Readings
+// SensorBase, AccelerometerReading, ISensorReading and SensorReadingEventArgs. Readings
 // come from the shell or a test through Accelerometer.PublishReading, and reach every started
 // accelerometer on a worker thread, as the phone's sensor did.
 using System;
@@ -12,18 +12,8 @@ namespace Microsoft.Devices.Sensors
 {
     public interface ISensorReading
     {
-        DateTimeOffset Timestamp { get; }
     }
 
-    public enum SensorState
-    {
-        NotSupported,
-        Ready,
-        Initializing,
-        NoData,
-        NoPermissions,
-        Disabled
-    }
 
     public class SensorReadingEventArgs<T> : EventArgs where T : ISensorReading
     {
@@ -33,8 +23,6 @@ namespace Microsoft.Devices.Sensors
     public abstract class SensorBase<TSensorReading> : IDisposable where TSensorReading : ISensorReading
     {
         public TimeSpan TimeBetweenUpdates { get; set; } = TimeSpan.FromMilliseconds(20);
-        public bool IsDataValid { get; private set; }
-        public TSensorReading CurrentValue { get; private set; }
 
         public event EventHandler<SensorReadingEventArgs<TSensorReading>> CurrentValueChanged;
 
@@ -53,8 +41,6 @@ namespace Microsoft.Devices.Sensors
 
         internal void OnReading(TSensorReading reading)
         {
-            CurrentValue = reading;
-            IsDataValid = true;
             var handler = CurrentValueChanged;
             if (handler != null)
             {
@@ -65,27 +51,18 @@ namespace Microsoft.Devices.Sensors
 
     public struct AccelerometerReading : ISensorReading
     {
-        public AccelerometerReading(Vector3 acceleration, DateTimeOffset timestamp)
+        public AccelerometerReading(Vector3 acceleration)
             : this()
         {
             Acceleration = acceleration;
-            Timestamp = timestamp;
         }
 
         public Vector3 Acceleration { get; private set; }
-        public DateTimeOffset Timestamp { get; private set; }
     }
 
     public sealed class Accelerometer : SensorBase<AccelerometerReading>
     {
         private static readonly List<Accelerometer> Started = new List<Accelerometer>();
-
-        public static bool IsSupported
-        {
-            get { return true; }
-        }
-
-        public SensorState State { get; private set; } = SensorState.Ready;
 
         public override void Start()
         {
@@ -117,7 +94,7 @@ namespace Microsoft.Devices.Sensors
             {
                 started = Started.ToList();
             }
-            var reading = new AccelerometerReading(new Vector3(x, y, z), DateTimeOffset.Now);
+            var reading = new AccelerometerReading(new Vector3(x, y, z));
             return Task.Run(() =>
             {
                 foreach (var accelerometer in started)

@@ -11,7 +11,6 @@ namespace Microsoft.Phone.Tasks
     public sealed class EmailComposeTask
     {
         public string To { get; set; }
-        public string Cc { get; set; }
         public string Subject { get; set; }
         public string Body { get; set; }
 
@@ -24,28 +23,18 @@ namespace Microsoft.Phone.Tasks
     public sealed class WebBrowserTask
     {
         public string URL { get; set; }
-        public Uri Uri { get; set; }
 
         public void Show()
         {
-            PhoneLog.Write("WebBrowserTask", "url=" + (Uri != null ? Uri.OriginalString : URL));
+            PhoneLog.Write("WebBrowserTask", "url=" + URL);
         }
-    }
-
-    public enum MarketplaceContentType
-    {
-        Applications = 1,
-        Music = 2
     }
 
     public sealed class MarketplaceDetailTask
     {
-        public string ContentIdentifier { get; set; }
-        public MarketplaceContentType ContentType { get; set; } = MarketplaceContentType.Applications;
-
         public void Show()
         {
-            PhoneLog.Write("MarketplaceDetailTask", "app=" + (ContentIdentifier ?? "this app"));
+            PhoneLog.Write("MarketplaceDetailTask", "app=this app");
         }
     }
 

@@ -536,8 +536,7 @@ namespace WindowsPhone
 
         private static IEnumerable<IApplicationBarMenuItem> AppBarItems(PhoneApplicationPage page)
         {
-            return page.ApplicationBar.Buttons.OfType<IApplicationBarMenuItem>()
-                .Concat(page.ApplicationBar.MenuItems.OfType<IApplicationBarMenuItem>());
+            return page.ApplicationBar.Buttons.OfType<IApplicationBarMenuItem>();
         }
 
         /// <summary>

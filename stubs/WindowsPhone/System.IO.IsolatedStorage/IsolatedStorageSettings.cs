@@ -4,7 +4,6 @@
 // DataContractSerializer form, so strings, numbers and the app's own plain classes come back as they
 // were stored.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -14,7 +13,7 @@ using System.Xml.Linq;
 
 namespace System.IO.IsolatedStorage
 {
-    public sealed class IsolatedStorageSettings : IDictionary<string, object>, IDictionary
+    public sealed class IsolatedStorageSettings
     {
         private const string FileName = "__ApplicationSettings";
         private static readonly object SyncRoot = new object();
@@ -79,39 +78,6 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        public int Count
-        {
-            get
-            {
-                lock (_values)
-                {
-                    return _values.Count;
-                }
-            }
-        }
-
-        public ICollection<string> Keys
-        {
-            get
-            {
-                lock (_values)
-                {
-                    return _values.Keys.ToList();
-                }
-            }
-        }
-
-        public ICollection<object> Values
-        {
-            get
-            {
-                lock (_values)
-                {
-                    return _values.Values.ToList();
-                }
-            }
-        }
-
         public bool Contains(string key)
         {
             lock (_values)
@@ -128,35 +94,12 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        public bool Remove(string key)
-        {
-            lock (_values)
-            {
-                return _values.Remove(key);
-            }
-        }
-
         public void Clear()
         {
             lock (_values)
             {
                 _values.Clear();
             }
-        }
-
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            lock (_values)
-            {
-                object stored;
-                if (_values.TryGetValue(key, out stored) && stored is T)
-                {
-                    value = (T)stored;
-                    return true;
-                }
-            }
-            value = default(T);
-            return false;
         }
 
         /// <summary>
@@ -234,130 +177,5 @@ namespace System.IO.IsolatedStorage
                 }
             }
         }
-
-        #region IDictionary
-
-        bool IDictionary<string, object>.ContainsKey(string key)
-        {
-            return Contains(key);
-        }
-
-        bool IDictionary<string, object>.TryGetValue(string key, out object value)
-        {
-            return TryGetValue(key, out value);
-        }
-
-        void ICollection<KeyValuePair<string, object>>.Add(KeyValuePair<string, object> item)
-        {
-            Add(item.Key, item.Value);
-        }
-
-        bool ICollection<KeyValuePair<string, object>>.Contains(KeyValuePair<string, object> item)
-        {
-            lock (_values)
-            {
-                return ((ICollection<KeyValuePair<string, object>>)_values).Contains(item);
-            }
-        }
-
-        void ICollection<KeyValuePair<string, object>>.CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
-        {
-            lock (_values)
-            {
-                ((ICollection<KeyValuePair<string, object>>)_values).CopyTo(array, arrayIndex);
-            }
-        }
-
-        bool ICollection<KeyValuePair<string, object>>.Remove(KeyValuePair<string, object> item)
-        {
-            return Remove(item.Key);
-        }
-
-        bool ICollection<KeyValuePair<string, object>>.IsReadOnly
-        {
-            get { return false; }
-        }
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
-        {
-            lock (_values)
-            {
-                return _values.ToList().GetEnumerator();
-            }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
-
-        object IDictionary.this[object key]
-        {
-            get { return this[(string)key]; }
-            set { this[(string)key] = value; }
-        }
-
-        ICollection IDictionary.Keys
-        {
-            get { return (ICollection)Keys; }
-        }
-
-        ICollection IDictionary.Values
-        {
-            get { return (ICollection)Values; }
-        }
-
-        bool IDictionary.IsReadOnly
-        {
-            get { return false; }
-        }
-
-        bool IDictionary.IsFixedSize
-        {
-            get { return false; }
-        }
-
-        void IDictionary.Add(object key, object value)
-        {
-            Add((string)key, value);
-        }
-
-        bool IDictionary.Contains(object key)
-        {
-            return Contains((string)key);
-        }
-
-        IDictionaryEnumerator IDictionary.GetEnumerator()
-        {
-            lock (_values)
-            {
-                return new Dictionary<string, object>(_values).GetEnumerator();
-            }
-        }
-
-        void IDictionary.Remove(object key)
-        {
-            Remove((string)key);
-        }
-
-        void ICollection.CopyTo(Array array, int index)
-        {
-            lock (_values)
-            {
-                ((ICollection)_values).CopyTo(array, index);
-            }
-        }
-
-        bool ICollection.IsSynchronized
-        {
-            get { return true; }
-        }
-
-        object ICollection.SyncRoot
-        {
-            get { return _values; }
-        }
-
-        #endregion
     }
 }

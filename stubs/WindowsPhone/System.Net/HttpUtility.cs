@@ -1,4 +1,4 @@
-// Stand-in for the Windows Phone 8 SDK's System.Net.HttpUtility: URL and HTML encoding, handed on to
+// Stand-in for the Windows Phone 8 SDK's System.Net.HttpUtility: URL encoding, handed on to
 // System.Net.WebUtility.
 using System;
 
@@ -14,16 +14,6 @@ namespace System.Net
         public static string UrlDecode(string url)
         {
             return WebUtility.UrlDecode(url);
-        }
-
-        public static string HtmlEncode(string html)
-        {
-            return WebUtility.HtmlEncode(html);
-        }
-
-        public static string HtmlDecode(string html)
-        {
-            return WebUtility.HtmlDecode(html);
         }
     }
 }

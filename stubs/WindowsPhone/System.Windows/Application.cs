@@ -1,5 +1,5 @@
-// Stand-in for the Windows Phone 8 SDK's System.Windows.Application, Deployment,
-// ApplicationUnhandledExceptionEventArgs and StartupEventArgs: the running app (Current), its
+// Stand-in for the Windows Phone 8 SDK's System.Windows.Application, Deployment and
+// ApplicationUnhandledExceptionEventArgs: the running app (Current), its
 // resources (with the phone's theme resources underneath), RootVisual, the Startup, Exit and
 // UnhandledException events (raised by the host through RaiseStartup/RaiseExit), resources embedded
 // in the app's assembly (GetResourceStream) and LoadComponent, which hands on to the XAML loader.
@@ -16,13 +16,6 @@ using System.Windows.Resources;
 
 namespace System.Windows
 {
-    public delegate void StartupEventHandler(object sender, StartupEventArgs e);
-
-    public sealed class StartupEventArgs : EventArgs
-    {
-        public IDictionary<string, string> InitParams { get; } = new Dictionary<string, string>();
-    }
-
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
         public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled)
@@ -106,7 +99,7 @@ namespace System.Windows
             }
         }
 
-        public event StartupEventHandler Startup;
+        public event EventHandler Startup;
         public event EventHandler Exit;
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
@@ -118,7 +111,7 @@ namespace System.Windows
             var handler = Startup;
             if (handler != null)
             {
-                handler(this, new StartupEventArgs());
+                handler(this, EventArgs.Empty);
             }
         }
 
@@ -202,7 +195,7 @@ namespace System.Windows
             {
                 return null;
             }
-            return new StreamResourceInfo(assembly.GetManifestResourceStream(name), ContentTypeOf(path));
+            return new StreamResourceInfo(assembly.GetManifestResourceStream(name));
         }
 
         /// <summary>
@@ -269,25 +262,6 @@ namespace System.Windows
             }
         }
 
-        private static string ContentTypeOf(string path)
-        {
-            switch (Path.GetExtension(path).ToLowerInvariant())
-            {
-                case ".png":
-                    return "image/png";
-                case ".jpg":
-                case ".jpeg":
-                    return "image/jpeg";
-                case ".gif":
-                    return "image/gif";
-                case ".xaml":
-                case ".xml":
-                    return "application/xaml+xml";
-                default:
-                    return "application/octet-stream";
-            }
-        }
-
         /// <summary>
         /// The phone's theme resources the app names (dark theme).
         /// </summary>
@@ -295,17 +269,14 @@ namespace System.Windows
         {
             var theme = new ResourceDictionary();
             theme["PhoneFontFamilyNormal"] = new FontFamily("Segoe WP");
-            theme["PhoneFontFamilySemiLight"] = new FontFamily("Segoe WP SemiLight");
             theme["PhoneFontSizeNormal"] = 20.0;
-            theme["PhoneFontSizeExtraExtraLarge"] = 72.0;
             theme["PhoneForegroundBrush"] = new SolidColorBrush(Colors.White);
-            theme["PhoneBackgroundBrush"] = new SolidColorBrush(Colors.Black);
             theme["PhoneHorizontalMargin"] = new Thickness(12, 0, 12, 0);
-            var normal = new Style(typeof(TextBlock));
+            var normal = new Style();
             normal.Setters.Add(new Setter(TextBlock.FontSizeProperty, 20.0));
             normal.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(12, 0, 12, 0)));
             theme["PhoneTextNormalStyle"] = normal;
-            var title = new Style(typeof(TextBlock));
+            var title = new Style();
             title.Setters.Add(new Setter(TextBlock.FontSizeProperty, 72.0));
             title.Setters.Add(new Setter(FrameworkElement.MarginProperty, new Thickness(9, 0, 12, 0)));
             theme["PhoneTextTitle1Style"] = title;
@@ -317,17 +288,15 @@ namespace System.Windows
 namespace System.Windows.Resources
 {
     /// <summary>
-    /// A resource stream and its content type.
+    /// A resource stream.
     /// </summary>
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType)
+        public StreamResourceInfo(Stream stream)
         {
             Stream = stream;
-            ContentType = contentType;
         }
 
         public Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
     }
 }

@@ -66,13 +66,12 @@ namespace System.Windows
         /// </summary>
         public static readonly object UnsetValue = new object();
 
-        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata, bool attached)
+        private DependencyProperty(string name, Type propertyType, Type ownerType, PropertyMetadata metadata)
         {
             Name = name;
             PropertyType = propertyType;
             OwnerType = ownerType;
             Metadata = metadata ?? new PropertyMetadata(null);
-            IsAttached = attached;
             if (Metadata.DefaultValue == null && propertyType != null && propertyType.IsValueType)
             {
                 Metadata = new PropertyMetadata(Activator.CreateInstance(propertyType), Metadata.PropertyChangedCallback);
@@ -82,7 +81,6 @@ namespace System.Windows
         public string Name { get; private set; }
         public Type PropertyType { get; private set; }
         public Type OwnerType { get; private set; }
-        public bool IsAttached { get; private set; }
         internal PropertyMetadata Metadata { get; private set; }
 
         public PropertyMetadata GetMetadata(Type forType)
@@ -92,12 +90,12 @@ namespace System.Windows
 
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            return new DependencyProperty(name, propertyType, ownerType, typeMetadata, false);
+            return new DependencyProperty(name, propertyType, ownerType, typeMetadata);
         }
 
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         {
-            return new DependencyProperty(name, propertyType, ownerType, defaultMetadata, true);
+            return new DependencyProperty(name, propertyType, ownerType, defaultMetadata);
         }
 
         public override string ToString()

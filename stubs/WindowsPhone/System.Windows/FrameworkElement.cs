@@ -1,7 +1,7 @@
 // Stand-in for the Windows Phone 8 SDK's System.Windows.FrameworkElement and its helpers
 // (RoutedEventArgs, RoutedEventHandler, SizeChangedEventArgs/Handler): size, margin, alignment, name,
 // tag, DataContext (inherited from the Parent when unset), Parent, Resources, Style, name scopes
-// (RegisterName/FindName), Loaded/Unloaded, SizeChanged and data bindings (SetBinding,
+// (RegisterName/FindName), Loaded, SizeChanged and data bindings (SetBinding,
 // GetBindingExpression), which follow the DataContext. A size not set is taken from the
 // content (TextBlock, Image) or stretched from the parent; no real layout runs.
 using System;
@@ -23,13 +23,11 @@ namespace System.Windows
 
     public class SizeChangedEventArgs : RoutedEventArgs
     {
-        public SizeChangedEventArgs(Size previousSize, Size newSize)
+        public SizeChangedEventArgs(Size newSize)
         {
-            PreviousSize = previousSize;
             NewSize = newSize;
         }
 
-        public Size PreviousSize { get; private set; }
         public Size NewSize { get; private set; }
     }
 
@@ -153,7 +151,7 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// True once Loaded was raised and until Unloaded.
+        /// True once Loaded was raised and until RaiseUnloaded.
         /// </summary>
         public bool IsLoaded { get; private set; }
 
@@ -168,7 +166,6 @@ namespace System.Windows
         }
 
         public event RoutedEventHandler Loaded;
-        public event RoutedEventHandler Unloaded;
         public event SizeChangedEventHandler SizeChanged;
 
         #region Size
@@ -308,7 +305,7 @@ namespace System.Windows
             var handler = SizeChanged;
             if (handler != null)
             {
-                handler(this, new SizeChangedEventArgs(previousSize, newSize));
+                handler(this, new SizeChangedEventArgs(newSize));
             }
         }
 
@@ -381,7 +378,8 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Raises Unloaded on this element and every element placed in it.
+        /// Marks this element and every element placed in it as unloaded (Loaded comes again when
+        /// it is shown again).
         /// </summary>
         public void RaiseUnloaded()
         {
@@ -392,11 +390,6 @@ namespace System.Windows
                 {
                     child.RaiseUnloaded();
                 }
-            }
-            var handler = Unloaded;
-            if (handler != null)
-            {
-                handler(this, new RoutedEventArgs { OriginalSource = this });
             }
         }
 
@@ -414,11 +407,6 @@ namespace System.Windows
         internal IEnumerable<KeyValuePair<string, object>> ScopedNames
         {
             get { return _names; }
-        }
-
-        public void UnregisterName(string name)
-        {
-            _names.Remove(name);
         }
 
         /// <summary>

@@ -24,11 +24,6 @@ namespace System.Windows
         public double Width { get; set; }
         public double Height { get; set; }
 
-        public bool IsEmpty
-        {
-            get { return Width < 0; }
-        }
-
         public static bool operator ==(Size a, Size b)
         {
             return a.Width == b.Width && a.Height == b.Height;
@@ -102,11 +97,6 @@ namespace System.Windows
             Y = y;
             Width = width;
             Height = height;
-        }
-
-        public Rect(Point location, Size size)
-            : this(location.X, location.Y, size.Width, size.Height)
-        {
         }
 
         public double X { get; set; }
@@ -213,7 +203,6 @@ namespace System.Windows
             : this()
         {
             TimeSpan = timeSpan;
-            HasTimeSpan = true;
         }
 
         public static Duration Automatic
@@ -222,7 +211,6 @@ namespace System.Windows
         }
 
         public TimeSpan TimeSpan { get; private set; }
-        public bool HasTimeSpan { get; private set; }
 
         public static implicit operator Duration(TimeSpan timeSpan)
         {

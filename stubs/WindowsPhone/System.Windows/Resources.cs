@@ -198,15 +198,10 @@ namespace System.Windows
 
     public abstract class SetterBase : DependencyObject
     {
-        public bool IsSealed { get; internal set; }
     }
 
     public class Setter : SetterBase
     {
-        public Setter()
-        {
-        }
-
         public Setter(DependencyProperty property, object value)
         {
             Property = property;
@@ -221,18 +216,6 @@ namespace System.Windows
     public class Style : DependencyObject
     {
         private readonly List<SetterBase> _setters = new List<SetterBase>();
-
-        public Style()
-        {
-        }
-
-        public Style(Type targetType)
-        {
-            TargetType = targetType;
-        }
-
-        public Type TargetType { get; set; }
-        public Style BasedOn { get; set; }
 
         public IList<SetterBase> Setters
         {
@@ -253,8 +236,6 @@ namespace System.Windows
         /// Builds the template's content; the XAML loader sets it when it reads a template.
         /// </summary>
         public Func<DependencyObject> ContentFactory { get; set; }
-
-        public Type DataType { get; set; }
 
         public DependencyObject LoadContent()
         {

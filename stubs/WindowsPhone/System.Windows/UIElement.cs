@@ -55,8 +55,6 @@ namespace System.Windows
             set { SetValue(ClipProperty, value); }
         }
 
-        public Size DesiredSize { get; private set; }
-
         public Size RenderSize { get; internal set; }
 
         internal bool IsArranged { get; private set; }
@@ -79,7 +77,7 @@ namespace System.Windows
 
         public void Measure(Size availableSize)
         {
-            DesiredSize = MeasureCore(availableSize);
+            MeasureCore(availableSize);
         }
 
         internal virtual Size MeasureCore(Size availableSize)
@@ -131,41 +129,6 @@ namespace System.Windows
         {
             var args = new MouseEventArgs(this, new Point(x, y));
             BubbleMouse(e => e.MouseMove, args);
-        }
-
-        public void RaiseMouseLeave(double x, double y)
-        {
-            var handler = MouseLeave;
-            if (handler != null)
-            {
-                handler(this, new MouseEventArgs(this, new Point(x, y)));
-            }
-        }
-
-        public void RaiseManipulationStarted(double x, double y)
-        {
-            var args = new ManipulationStartedEventArgs(this, new Point(x, y));
-            for (var e = this; e != null && !args.Handled; e = e.ParentElement)
-            {
-                var handler = e.ManipulationStarted;
-                if (handler != null)
-                {
-                    handler(e, args);
-                }
-            }
-        }
-
-        public void RaiseManipulationCompleted(double dx, double dy)
-        {
-            var args = new ManipulationCompletedEventArgs(this, new Point(dx, dy));
-            for (var e = this; e != null && !args.Handled; e = e.ParentElement)
-            {
-                var handler = e.ManipulationCompleted;
-                if (handler != null)
-                {
-                    handler(e, args);
-                }
-            }
         }
 
         private void Bubble(Func<UIElement, MouseButtonEventHandler> select, MouseButtonEventArgs args)

@@ -4,7 +4,7 @@
 // with their parameterless constructor, attributes converted to the property type, property
 // elements, attached properties (the owner's static SetX), content properties, resources with
 // x:Key, {StaticResource} (the elements' resources, then the application's with the theme), x:Name
-// registered in the root's name scope, event handlers of the root, {Binding Path, Mode} on
+// registered in the root's name scope, {Binding Path, Mode} on
 // dependency properties (FrameworkElement.SetBinding), and data templates kept as markup to build
 // on LoadContent.
 using System;
@@ -37,9 +37,7 @@ namespace WindowsPhone.Xaml
         /// </summary>
         private static readonly string[] DefaultNamespaces =
         {
-            "System.Windows.Controls", "System.Windows", "System.Windows.Media",
-            "System.Windows.Media.Animation", "System.Windows.Media.Imaging", "System.Windows.Shapes",
-            "System.Windows.Controls.Primitives", "Microsoft.Phone.Controls", "Microsoft.Phone.Shell"
+            "System.Windows.Controls", "System.Windows", "System.Windows.Media", "System.Windows.Media.Animation"
         };
 
         private static readonly Dictionary<XName, Type> TypeCache = new Dictionary<XName, Type>();
@@ -66,7 +64,7 @@ namespace WindowsPhone.Xaml
             var marker = location.IndexOf(ComponentMarker, StringComparison.OrdinalIgnoreCase);
             var path = (marker >= 0 ? location.Substring(marker + ComponentMarker.Length) : location).TrimStart('/');
             var assembly = component.GetType().Assembly;
-            using (var stream = OpenResource(assembly, path))
+            using (var stream = assembly.GetManifestResourceStream(path))
             {
                 if (stream == null)
                 {
@@ -90,26 +88,6 @@ namespace WindowsPhone.Xaml
         #endregion
 
         #region Resources and types
-
-        private static Stream OpenResource(Assembly assembly, string path)
-        {
-            var stream = assembly.GetManifestResourceStream(path);
-            if (stream != null)
-            {
-                return stream;
-            }
-            // Also accept the compiler's default naming (Assembly.Folder.File.xaml) and any case.
-            var dotted = path.Replace('/', '.').Replace('\\', '.');
-            foreach (var name in assembly.GetManifestResourceNames())
-            {
-                if (string.Equals(name, path, StringComparison.OrdinalIgnoreCase)
-                    || name.EndsWith("." + dotted, StringComparison.OrdinalIgnoreCase))
-                {
-                    return assembly.GetManifestResourceStream(name);
-                }
-            }
-            return null;
-        }
 
         /// <summary>
         /// The CLR type an element name stands for.
@@ -299,31 +277,15 @@ namespace WindowsPhone.Xaml
                     }
 
                     var content = new List<object>();
-                    foreach (var node in element.Nodes())
+                    foreach (var childElement in children)
                     {
-                        var childElement = node as XElement;
-                        if (childElement != null)
+                        if (childElement.Name.LocalName.Contains('.'))
                         {
-                            if (!children.Contains(childElement))
-                            {
-                                continue;
-                            }
-                            if (childElement.Name.LocalName.Contains('.'))
-                            {
-                                SetPropertyElement(target, childElement);
-                            }
-                            else
-                            {
-                                content.Add(childElement);
-                            }
+                            SetPropertyElement(target, childElement);
                         }
                         else
                         {
-                            var text = node as XText;
-                            if (text != null && !string.IsNullOrWhiteSpace(text.Value))
-                            {
-                                content.Add(text.Value.Trim());
-                            }
+                            content.Add(childElement);
                         }
                     }
                     if (content.Count > 0)
@@ -376,12 +338,6 @@ namespace WindowsPhone.Xaml
                 {
                     var ownerName = XName.Get(localName.Substring(0, dot), ns.Length > 0 ? ns : element.GetDefaultNamespace().NamespaceName);
                     SetQualifiedProperty(target, element, ownerName, localName.Substring(dot + 1), attribute.Value, null);
-                    return;
-                }
-                var eventInfo = target.GetType().GetEvent(localName);
-                if (eventInfo != null)
-                {
-                    HookEvent(target, element, eventInfo, attribute.Value);
                     return;
                 }
                 var property = FindProperty(target.GetType(), localName);
@@ -457,18 +413,6 @@ namespace WindowsPhone.Xaml
                 setter.Invoke(null, new[] { target, attachedValue });
             }
 
-            private void HookEvent(object target, XElement element, EventInfo eventInfo, string handlerName)
-            {
-                var component = _root;
-                var method = component == null ? null : component.GetType().GetMethod(handlerName,
-                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
-                if (method == null)
-                {
-                    throw Error(element, "No handler method '" + handlerName + "' for the event " + eventInfo.Name + ".");
-                }
-                eventInfo.AddEventHandler(target, Delegate.CreateDelegate(eventInfo.EventHandlerType, component, method));
-            }
-
             private void SetProperty(object target, PropertyInfo property, object value, XElement element)
             {
                 try
@@ -538,18 +482,13 @@ namespace WindowsPhone.Xaml
 
             /// <summary>
             /// The value of an attribute for a property of the given type: markup extensions
-            /// ({StaticResource K}, {x:Null}) or the text converted. False for extensions the
+            /// ({StaticResource K}) or the text converted. False for extensions the
             /// stand-in leaves out.
             /// </summary>
             private bool TryEvaluate(XElement element, string text, Type type, out object value)
             {
                 value = null;
                 var trimmed = text.Trim();
-                if (trimmed.StartsWith("{}", StringComparison.Ordinal))
-                {
-                    value = Convert(element, trimmed.Substring(2), type);
-                    return true;
-                }
                 if (!trimmed.StartsWith("{", StringComparison.Ordinal) || !trimmed.EndsWith("}", StringComparison.Ordinal))
                 {
                     value = Convert(element, text, type);
@@ -561,19 +500,7 @@ namespace WindowsPhone.Xaml
                 var argument = space < 0 ? string.Empty : body.Substring(space + 1).Trim();
                 if (extension == "StaticResource")
                 {
-                    if (argument.StartsWith("ResourceKey=", StringComparison.Ordinal))
-                    {
-                        argument = argument.Substring("ResourceKey=".Length).Trim();
-                    }
                     value = FindResource(element, argument);
-                    if (value is string && type != typeof(string) && type != typeof(object))
-                    {
-                        value = Convert(element, (string)value, type);
-                    }
-                    return true;
-                }
-                if (extension == "x:Null")
-                {
                     return true;
                 }
                 return false;
@@ -683,14 +610,9 @@ namespace WindowsPhone.Xaml
                     throw Error(element, target.GetType().Name + " has no content property " + attribute.Name + ".");
                 }
                 var current = property.CanRead ? property.GetValue(target, null) : null;
-                var text = content[0] as string;
-                var itemType = text != null ? typeof(string) : ResolveType(((XElement)content[0]).Name) ?? typeof(object);
+                var itemType = ResolveType(((XElement)content[0]).Name) ?? typeof(object);
                 // One item that fits the property is its value; else the items go into the collection it holds.
                 var single = content.Count == 1 && property.CanWrite && property.PropertyType.IsAssignableFrom(itemType);
-                if (text != null && !single && !(current is IList))
-                {
-                    single = content.Count == 1 && property.CanWrite;
-                }
                 if (!single && current != null && (current is IDictionary || IsCollection(current)))
                 {
                     AddItems(current, element, content);
@@ -700,8 +622,7 @@ namespace WindowsPhone.Xaml
                 {
                     throw Error(element, target.GetType().Name + "." + property.Name + " takes one element.");
                 }
-                var value = text != null ? Convert(element, text, property.PropertyType) : Create((XElement)content[0]);
-                SetProperty(target, property, value, element);
+                SetProperty(target, property, Create((XElement)content[0]), element);
             }
 
             private void AddItems(object collection, XElement element, List<object> content)
@@ -721,26 +642,13 @@ namespace WindowsPhone.Xaml
                         dictionary[key] = value;
                         continue;
                     }
-                    var list = collection as IList;
-                    if (list != null)
-                    {
-                        list.Add(value);
-                        continue;
-                    }
-                    var add = collection.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                        .FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(value));
-                    if (add == null)
-                    {
-                        throw Error(childElement ?? element, collection.GetType().Name + " cannot take a " + value.GetType().Name + ".");
-                    }
-                    add.Invoke(collection, new[] { value });
+                    ((IList)collection).Add(value);
                 }
             }
 
             private static bool IsCollection(object value)
             {
-                return !(value is string) && (value is IList || value.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
-                    .Any(m => m.Name == "Add" && m.GetParameters().Length == 1) && value is IEnumerable);
+                return value is IList;
             }
 
             /// <summary>
@@ -797,24 +705,19 @@ namespace WindowsPhone.Xaml
                 }
                 if (type.IsEnum)
                 {
-                    return Enum.Parse(type, trimmed.Replace("|", ","), true);
+                    return Enum.Parse(type, trimmed, true);
                 }
-                if (type == typeof(double) || type == typeof(float))
+                if (type == typeof(double))
                 {
-                    var number = trimmed == "Auto" ? double.NaN : double.Parse(trimmed, NumberStyles.Float, culture);
-                    return type == typeof(float) ? (object)(float)number : number;
+                    return double.Parse(trimmed, NumberStyles.Float, culture);
                 }
                 if (type == typeof(bool))
                 {
                     return bool.Parse(trimmed);
                 }
-                if (type.IsPrimitive || type == typeof(decimal))
+                if (type.IsPrimitive)
                 {
                     return System.Convert.ChangeType(trimmed, type, culture);
-                }
-                if (type == typeof(TimeSpan))
-                {
-                    return TimeSpan.Parse(trimmed, culture);
                 }
                 if (type == typeof(Uri))
                 {
@@ -823,94 +726,38 @@ namespace WindowsPhone.Xaml
                 switch (type.FullName)
                 {
                     case "System.Windows.Thickness":
-                    case "System.Windows.CornerRadius":
                         {
                             var numbers = Numbers(trimmed);
-                            if (numbers.Length == 2)
-                            {
-                                numbers = new[] { numbers[0], numbers[1], numbers[0], numbers[1] };
-                            }
-                            return numbers.Length == 1
-                                ? Activator.CreateInstance(type, numbers[0])
-                                : Activator.CreateInstance(type, numbers[0], numbers[1], numbers[2], numbers[3]);
+                            return Activator.CreateInstance(type, numbers[0], numbers[1], numbers[2], numbers[3]);
                         }
-                    case "System.Windows.Point":
-                    case "System.Windows.Size":
-                    case "System.Windows.Rect":
-                        return Activator.CreateInstance(type, Numbers(trimmed).Cast<object>().ToArray());
                     case "System.Windows.GridLength":
                         {
+                            // "Auto" or "*".
                             var unitType = type.Assembly.GetType("System.Windows.GridUnitType");
-                            if (string.Equals(trimmed, "Auto", StringComparison.OrdinalIgnoreCase))
-                            {
-                                return Activator.CreateInstance(type, 1.0, Enum.Parse(unitType, "Auto"));
-                            }
-                            if (trimmed.EndsWith("*", StringComparison.Ordinal))
-                            {
-                                var factor = trimmed.Length == 1 ? 1.0 : double.Parse(trimmed.Substring(0, trimmed.Length - 1), NumberStyles.Float, culture);
-                                return Activator.CreateInstance(type, factor, Enum.Parse(unitType, "Star"));
-                            }
-                            return Activator.CreateInstance(type, double.Parse(trimmed, NumberStyles.Float, culture));
+                            var unit = string.Equals(trimmed, "Auto", StringComparison.OrdinalIgnoreCase) ? "Auto" : "Star";
+                            return Activator.CreateInstance(type, 1.0, Enum.Parse(unitType, unit));
                         }
                     case "System.Windows.Duration":
-                        if (trimmed == "Automatic" || trimmed == "Forever")
-                        {
-                            break;
-                        }
                         return Activator.CreateInstance(type, TimeSpan.Parse(trimmed, culture));
-                    case "System.Windows.Media.Animation.RepeatBehavior":
-                        if (trimmed == "Forever")
-                        {
-                            break;
-                        }
-                        if (trimmed.EndsWith("x", StringComparison.Ordinal))
-                        {
-                            return Activator.CreateInstance(type, double.Parse(trimmed.Substring(0, trimmed.Length - 1), NumberStyles.Float, culture));
-                        }
-                        return Activator.CreateInstance(type, TimeSpan.Parse(trimmed, culture));
-                    case "System.Windows.Media.Color":
-                        return ParseColor(type, trimmed);
                     case "System.Windows.Media.Brush":
-                    case "System.Windows.Media.SolidColorBrush":
                         {
                             var brushType = type.Assembly.GetType("System.Windows.Media.SolidColorBrush");
                             var colorType = type.Assembly.GetType("System.Windows.Media.Color");
                             return Activator.CreateInstance(brushType, ParseColor(colorType, trimmed));
                         }
-                    case "System.Windows.Media.ImageSource":
-                    case "System.Windows.Media.Imaging.BitmapSource":
-                    case "System.Windows.Media.Imaging.BitmapImage":
-                        {
-                            var bitmapType = type.Assembly.GetType("System.Windows.Media.Imaging.BitmapImage");
-                            return Activator.CreateInstance(bitmapType, new Uri(trimmed, UriKind.RelativeOrAbsolute));
-                        }
                 }
 
-                // A named value: a static property of the type itself (RepeatBehavior.Forever,
-                // Duration.Automatic) or of its plural helper (FontWeights.Bold, Colors.Red).
+                // A named value: a static property of the type itself (RepeatBehavior.Forever).
                 var named = type.GetProperty(trimmed, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-                if (named == null || named.PropertyType != type)
-                {
-                    var helper = type.Assembly.GetType(type.FullName + "s");
-                    named = helper == null ? null : helper.GetProperty(trimmed, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-                }
-                if (named != null && type.IsAssignableFrom(named.PropertyType))
+                if (named != null && named.PropertyType == type)
                 {
                     return named.GetValue(null, null);
                 }
-                var parse = type.GetMethod("Parse", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(string) }, null);
-                if (parse != null)
+                // A type built from its text (PropertyPath).
+                var constructor = type.GetConstructor(new[] { typeof(object) });
+                if (constructor != null)
                 {
-                    return parse.Invoke(null, new object[] { trimmed });
-                }
-                // A type built from its text (FontFamily, PropertyPath) or from a URI.
-                foreach (var argumentType in new[] { typeof(string), typeof(object), typeof(Uri) })
-                {
-                    var constructor = type.GetConstructor(new[] { argumentType });
-                    if (constructor != null)
-                    {
-                        return constructor.Invoke(new object[] { argumentType == typeof(Uri) ? (object)new Uri(trimmed, UriKind.RelativeOrAbsolute) : text });
-                    }
+                    return constructor.Invoke(new object[] { text });
                 }
                 throw Error(element, "Cannot convert '" + text + "' to " + type.FullName + ".");
             }
@@ -952,48 +799,17 @@ namespace WindowsPhone.Xaml
         }
 
         /// <summary>
-        /// A color from "#AARRGGBB", "#RRGGBB", "#ARGB", "#RGB" or a known color name.
+        /// A color by its name in Colors.
         /// </summary>
         private static object ParseColor(Type colorType, string text)
         {
-            byte a, r, g, b;
-            if (text.StartsWith("#", StringComparison.Ordinal))
+            var named = colorType.Assembly.GetType("System.Windows.Media.Colors");
+            var property = named.GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
+            if (property == null)
             {
-                var hex = text.Substring(1);
-                if (hex.Length == 3 || hex.Length == 4)
-                {
-                    hex = string.Concat(hex.Select(c => new string(c, 2)));
-                }
-                if (hex.Length == 6)
-                {
-                    hex = "FF" + hex;
-                }
-                var value = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-                a = (byte)(value >> 24);
-                r = (byte)(value >> 16);
-                g = (byte)(value >> 8);
-                b = (byte)value;
+                throw new FormatException("Unknown color " + text + ".");
             }
-            else
-            {
-                var named = colorType.Assembly.GetType("System.Windows.Media.Colors");
-                var property = named == null ? null : named.GetProperty(text, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-                if (property != null)
-                {
-                    return property.GetValue(null, null);
-                }
-                var known = System.Drawing.Color.FromName(text);
-                if (!known.IsKnownColor)
-                {
-                    throw new FormatException("Unknown color " + text + ".");
-                }
-                a = known.A;
-                r = known.R;
-                g = known.G;
-                b = known.B;
-            }
-            return colorType.GetMethod("FromArgb", new[] { typeof(byte), typeof(byte), typeof(byte), typeof(byte) })
-                .Invoke(null, new object[] { a, r, g, b });
+            return property.GetValue(null, null);
         }
 
         #endregion

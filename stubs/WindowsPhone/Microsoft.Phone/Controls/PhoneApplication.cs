@@ -1,7 +1,7 @@
 // Stand-in for the Windows Phone 8 SDK's Microsoft.Phone.Controls pages and frame:
-// PhoneApplicationPage (ApplicationBar, orientation, OnBackKeyPress), PhoneApplicationFrame (a Frame of
+// PhoneApplicationPage (ApplicationBar, orientation), PhoneApplicationFrame (a Frame of
 // the phone's 480x800 screen with the hardware back key, raised by the host through PressBackKey),
-// PageOrientation, SupportedPageOrientation and OrientationChangedEventArgs. The namespace
+// PageOrientation and SupportedPageOrientation. The namespace
 // Microsoft.Phone itself holds no type the app uses.
 using System;
 using System.Collections.Generic;
@@ -35,19 +35,7 @@ namespace Microsoft.Phone.Controls
 
     public enum SupportedPageOrientation
     {
-        Portrait = 1,
-        Landscape = 2,
-        PortraitOrLandscape = 3
-    }
-
-    public class OrientationChangedEventArgs : EventArgs
-    {
-        public OrientationChangedEventArgs(PageOrientation orientation)
-        {
-            Orientation = orientation;
-        }
-
-        public PageOrientation Orientation { get; private set; }
+        Portrait = 1
     }
 
     public class PhoneApplicationPage : Page
@@ -60,8 +48,6 @@ namespace Microsoft.Phone.Controls
 
         public static readonly DependencyProperty SupportedOrientationsProperty =
             DependencyProperty.Register("SupportedOrientations", typeof(SupportedPageOrientation), typeof(PhoneApplicationPage), new PropertyMetadata(SupportedPageOrientation.Portrait));
-
-        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
 
         public IApplicationBar ApplicationBar
         {
@@ -79,54 +65,6 @@ namespace Microsoft.Phone.Controls
         {
             get { return (SupportedPageOrientation)GetValue(SupportedOrientationsProperty); }
             set { SetValue(SupportedOrientationsProperty, value); }
-        }
-
-        public IDictionary<string, object> State
-        {
-            get { return _state; }
-        }
-
-        public event EventHandler<CancelEventArgs> BackKeyPress;
-        public event EventHandler<OrientationChangedEventArgs> OrientationChanged;
-
-        /// <summary>
-        /// Turns the page to the orientation (if it supports it) and raises OrientationChanged.
-        /// </summary>
-        public void ChangeOrientation(PageOrientation orientation)
-        {
-            var landscape = (orientation & PageOrientation.Landscape) != 0;
-            var supported = landscape
-                ? (SupportedOrientations & SupportedPageOrientation.Landscape) != 0
-                : (SupportedOrientations & SupportedPageOrientation.Portrait) != 0;
-            if (!supported || Orientation == orientation)
-            {
-                return;
-            }
-            Orientation = orientation;
-            OnOrientationChanged(new OrientationChangedEventArgs(orientation));
-        }
-
-        protected virtual void OnOrientationChanged(OrientationChangedEventArgs e)
-        {
-            var handler = OrientationChanged;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
-        }
-
-        protected virtual void OnBackKeyPress(CancelEventArgs e)
-        {
-            var handler = BackKeyPress;
-            if (handler != null)
-            {
-                handler(this, e);
-            }
-        }
-
-        internal void CallBackKeyPress(CancelEventArgs e)
-        {
-            OnBackKeyPress(e);
         }
     }
 
@@ -147,29 +85,12 @@ namespace Microsoft.Phone.Controls
             }
         }
 
-        public event EventHandler<CancelEventArgs> BackKeyPress;
-
         /// <summary>
-        /// The hardware back key: the page and the frame may cancel it, otherwise the frame goes
-        /// back; false when there was nothing to go back to (the app ends).
+        /// The hardware back key: the frame goes back; false when there was nothing to go back to
+        /// (the app ends).
         /// </summary>
         public bool PressBackKey()
         {
-            var args = new CancelEventArgs();
-            var page = Content as PhoneApplicationPage;
-            if (page != null)
-            {
-                page.CallBackKeyPress(args);
-            }
-            var handler = BackKeyPress;
-            if (!args.Cancel && handler != null)
-            {
-                handler(this, args);
-            }
-            if (args.Cancel)
-            {
-                return true;
-            }
             if (!CanGoBack)
             {
                 return false;

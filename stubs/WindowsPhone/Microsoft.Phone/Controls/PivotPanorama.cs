@@ -41,12 +41,6 @@ namespace Microsoft.Phone.Controls.Primitives
             set { SetValue(SelectedIndexProperty, value); }
         }
 
-        public DataTemplate HeaderTemplate
-        {
-            get { return (DataTemplate)GetValue(HeaderTemplateProperty); }
-            set { SetValue(HeaderTemplateProperty, value); }
-        }
-
         public object Title
         {
             get { return GetValue(TitleProperty); }
@@ -80,9 +74,7 @@ namespace Microsoft.Phone.Controls.Primitives
             var handler = SelectionChanged;
             if (handler != null)
             {
-                handler(this, new SelectionChangedEventArgs(
-                    e.OldValue == null ? new object[0] : new[] { e.OldValue },
-                    e.NewValue == null ? new object[0] : new[] { e.NewValue }));
+                handler(this, new SelectionChangedEventArgs());
             }
         }
 

@@ -35,56 +35,33 @@ namespace Microsoft.Phone.Controls
             return System.Windows.Input.MouseEventArgs.Relative(_source, _position, relativeTo);
         }
 
-        /// <summary>
-        /// A move's direction: horizontal when it goes at least as far across as down.
-        /// </summary>
-        internal static Orientation DirectionOf(double horizontal, double vertical)
-        {
-            return Math.Abs(horizontal) >= Math.Abs(vertical) ? Orientation.Horizontal : Orientation.Vertical;
-        }
     }
 
     public class DragStartedGestureEventArgs : GestureEventArgs
     {
-        public DragStartedGestureEventArgs(UIElement source, Point position, Orientation direction)
+        public DragStartedGestureEventArgs(UIElement source, Point position)
             : base(source, position)
         {
-            Direction = direction;
         }
-
-        public Orientation Direction { get; private set; }
     }
 
     public class DragDeltaGestureEventArgs : GestureEventArgs
     {
-        public DragDeltaGestureEventArgs(UIElement source, Point position, double horizontalChange, double verticalChange)
+        public DragDeltaGestureEventArgs(UIElement source, Point position, double horizontalChange)
             : base(source, position)
         {
             HorizontalChange = horizontalChange;
-            VerticalChange = verticalChange;
-            Direction = DirectionOf(horizontalChange, verticalChange);
         }
 
         public double HorizontalChange { get; private set; }
-        public double VerticalChange { get; private set; }
-        public Orientation Direction { get; private set; }
     }
 
     public class DragCompletedGestureEventArgs : GestureEventArgs
     {
-        public DragCompletedGestureEventArgs(UIElement source, Point position, double horizontalChange, double verticalChange)
+        public DragCompletedGestureEventArgs(UIElement source, Point position)
             : base(source, position)
         {
-            HorizontalChange = horizontalChange;
-            VerticalChange = verticalChange;
-            Direction = DirectionOf(horizontalChange, verticalChange);
         }
-
-        public double HorizontalChange { get; private set; }
-        public double VerticalChange { get; private set; }
-        public double HorizontalVelocity { get; set; }
-        public double VerticalVelocity { get; set; }
-        public Orientation Direction { get; private set; }
     }
 
     public class FlickGestureEventArgs : GestureEventArgs
@@ -110,11 +87,6 @@ namespace Microsoft.Phone.Controls
                 return angle < 0 ? angle + 360 : angle;
             }
         }
-
-        public Orientation Direction
-        {
-            get { return DirectionOf(HorizontalVelocity, VerticalVelocity); }
-        }
     }
 
     /// <summary>
@@ -133,7 +105,6 @@ namespace Microsoft.Phone.Controls
         public event EventHandler<DragStartedGestureEventArgs> DragStarted;
         public event EventHandler<DragDeltaGestureEventArgs> DragDelta;
         public event EventHandler<DragCompletedGestureEventArgs> DragCompleted;
-        public event EventHandler<FlickGestureEventArgs> Flick;
 
         public void RaiseGestureBegin(double x, double y)
         {
@@ -150,24 +121,19 @@ namespace Microsoft.Phone.Controls
             Raise(Tap, new GestureEventArgs(Element, new Point(x, y)));
         }
 
-        public void RaiseDragStarted(double x, double y, Orientation direction)
+        public void RaiseDragStarted(double x, double y)
         {
-            Raise(DragStarted, new DragStartedGestureEventArgs(Element, new Point(x, y), direction));
+            Raise(DragStarted, new DragStartedGestureEventArgs(Element, new Point(x, y)));
         }
 
-        public void RaiseDragDelta(double x, double y, double horizontalChange, double verticalChange)
+        public void RaiseDragDelta(double x, double y, double horizontalChange)
         {
-            Raise(DragDelta, new DragDeltaGestureEventArgs(Element, new Point(x, y), horizontalChange, verticalChange));
+            Raise(DragDelta, new DragDeltaGestureEventArgs(Element, new Point(x, y), horizontalChange));
         }
 
-        public void RaiseDragCompleted(double x, double y, double horizontalChange, double verticalChange)
+        public void RaiseDragCompleted(double x, double y)
         {
-            Raise(DragCompleted, new DragCompletedGestureEventArgs(Element, new Point(x, y), horizontalChange, verticalChange));
-        }
-
-        public void RaiseFlick(double x, double y, double horizontalVelocity, double verticalVelocity)
-        {
-            Raise(Flick, new FlickGestureEventArgs(Element, new Point(x, y), horizontalVelocity, verticalVelocity));
+            Raise(DragCompleted, new DragCompletedGestureEventArgs(Element, new Point(x, y)));
         }
 
         /// <summary>
@@ -186,11 +152,10 @@ namespace Microsoft.Phone.Controls
         /// </summary>
         public void PerformDrag(double x, double y, double dx, double dy)
         {
-            var direction = GestureEventArgs.DirectionOf(dx, dy);
             RaiseGestureBegin(x, y);
-            RaiseDragStarted(x, y, direction);
-            RaiseDragDelta(x + dx, y + dy, dx, dy);
-            RaiseDragCompleted(x + dx, y + dy, dx, dy);
+            RaiseDragStarted(x, y);
+            RaiseDragDelta(x + dx, y + dy, dx);
+            RaiseDragCompleted(x + dx, y + dy);
             RaiseGestureCompleted(x + dx, y + dy);
         }
 

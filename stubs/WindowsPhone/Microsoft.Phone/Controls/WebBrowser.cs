@@ -2,7 +2,7 @@
 // Navigate raises Navigating (a handler may cancel), fetches the address without following redirects
 // and reports each redirect's Location through Navigating again, then raises Navigated and
 // LoadCompleted; all events come on the UI thread. Nothing is rendered. A page that cannot be
-// fetched raises NavigationFailed before Navigated and LoadCompleted (the browser shows its error page).
+// fetched still raises Navigated and LoadCompleted (the browser shows its error page).
 using System;
 using System.Net;
 using System.Net.Http;
@@ -32,15 +32,9 @@ namespace Microsoft.Phone.Controls
 
         public Uri Source { get; set; }
 
-        /// <summary>
-        /// The markup handed to NavigateToString last.
-        /// </summary>
-        public string SourceString { get; private set; }
-
         public event EventHandler<NavigatingEventArgs> Navigating;
         public event EventHandler<NavigationEventArgs> Navigated;
         public event LoadCompletedEventHandler LoadCompleted;
-        public event NavigationFailedEventHandler NavigationFailed;
 
         public void Navigate(Uri uri)
         {
@@ -50,7 +44,6 @@ namespace Microsoft.Phone.Controls
 
         public void NavigateToString(string html)
         {
-            SourceString = html;
         }
 
         private void Browse(Uri uri)
@@ -75,19 +68,8 @@ namespace Microsoft.Phone.Controls
                         location = code >= 300 && code < 400 ? response.Headers.Location : null;
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var failed = uri;
-                    var error = e is AggregateException && e.InnerException != null ? e.InnerException : e;
-                    OnUi(() =>
-                    {
-                        var handler = NavigationFailed;
-                        if (handler != null)
-                        {
-                            handler(this, new NavigationFailedEventArgs(failed, error));
-                        }
-                        return false;
-                    });
                     break;
                 }
                 if (location == null)

@@ -1,24 +1,16 @@
 // Stand-in for the Windows Phone 8 SDK's Microsoft.Phone.Shell: the application bar (ApplicationBar,
-// its icon buttons and menu items, clicked by the shell or a test through RaiseClick), ShellTile as a
-// registry of pinned tiles with the tile data, SystemTray, ProgressIndicator and
-// PhoneApplicationService.
+// its icon buttons, clicked by the shell or a test through RaiseClick), ShellTile as a
+// registry of pinned tiles with the tile data, and SystemTray.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Markup;
-using System.Windows.Media;
 using WindowsPhone;
 
 namespace Microsoft.Phone.Shell
 {
-    public enum ApplicationBarMode
-    {
-        Default,
-        Minimized
-    }
-
     public interface IApplicationBarMenuItem
     {
         bool IsEnabled { get; set; }
@@ -34,43 +26,24 @@ namespace Microsoft.Phone.Shell
     public interface IApplicationBar
     {
         bool IsVisible { get; set; }
-        double Opacity { get; set; }
-        bool IsMenuEnabled { get; set; }
-        Color BackgroundColor { get; set; }
-        Color ForegroundColor { get; set; }
-        ApplicationBarMode Mode { get; set; }
         IList Buttons { get; }
-        IList MenuItems { get; }
     }
 
     [ContentProperty("Buttons")]
     public sealed class ApplicationBar : IApplicationBar
     {
         private readonly ArrayList _buttons = new ArrayList();
-        private readonly ArrayList _menuItems = new ArrayList();
 
         public ApplicationBar()
         {
             IsVisible = true;
-            IsMenuEnabled = true;
-            Opacity = 1.0;
         }
 
         public bool IsVisible { get; set; }
-        public double Opacity { get; set; }
-        public bool IsMenuEnabled { get; set; }
-        public Color BackgroundColor { get; set; }
-        public Color ForegroundColor { get; set; }
-        public ApplicationBarMode Mode { get; set; }
 
         public IList Buttons
         {
             get { return _buttons; }
-        }
-
-        public IList MenuItems
-        {
-            get { return _menuItems; }
         }
     }
 
@@ -79,12 +52,6 @@ namespace Microsoft.Phone.Shell
         public ApplicationBarMenuItem()
         {
             IsEnabled = true;
-        }
-
-        public ApplicationBarMenuItem(string text)
-            : this()
-        {
-            Text = text;
         }
 
         public bool IsEnabled { get; set; }
@@ -110,15 +77,6 @@ namespace Microsoft.Phone.Shell
     /// </summary>
     public class ApplicationBarIconButton : ApplicationBarMenuItem, IApplicationBarIconButton
     {
-        public ApplicationBarIconButton()
-        {
-        }
-
-        public ApplicationBarIconButton(Uri iconUri)
-        {
-            IconUri = iconUri;
-        }
-
         public Uri IconUri { get; set; }
     }
 
@@ -130,7 +88,6 @@ namespace Microsoft.Phone.Shell
 
     public class StandardTileData : ShellTileData
     {
-        public int? Count { get; set; }
         public string BackTitle { get; set; }
         public Uri BackBackgroundImage { get; set; }
         public string BackContent { get; set; }
@@ -183,11 +140,6 @@ namespace Microsoft.Phone.Shell
             PhoneLog.Write("ShellTile", "created " + navigationUri.OriginalString + (initialData == null ? string.Empty : " \"" + initialData.Title + "\""));
         }
 
-        public void Update(ShellTileData data)
-        {
-            Data = data;
-        }
-
         public void Delete()
         {
             lock (Tiles)
@@ -202,20 +154,10 @@ namespace Microsoft.Phone.Shell
         }
     }
 
-    public class ProgressIndicator : DependencyObject
-    {
-        public bool IsVisible { get; set; }
-        public bool IsIndeterminate { get; set; }
-        public string Text { get; set; }
-    }
-
     public static class SystemTray
     {
         public static readonly DependencyProperty IsVisibleProperty =
             DependencyProperty.RegisterAttached("IsVisible", typeof(bool), typeof(SystemTray), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty ProgressIndicatorProperty =
-            DependencyProperty.RegisterAttached("ProgressIndicator", typeof(ProgressIndicator), typeof(SystemTray), new PropertyMetadata(null));
 
         private static volatile bool _isVisible = true;
 
@@ -228,47 +170,10 @@ namespace Microsoft.Phone.Shell
             set { _isVisible = value; }
         }
 
-        public static ProgressIndicator ProgressIndicator { get; set; }
-
-        public static bool GetIsVisible(DependencyObject element)
-        {
-            return (bool)element.GetValue(IsVisibleProperty);
-        }
-
         public static void SetIsVisible(DependencyObject element, bool isVisible)
         {
             element.SetValue(IsVisibleProperty, isVisible);
             IsVisible = isVisible;
-        }
-
-        public static ProgressIndicator GetProgressIndicator(DependencyObject element)
-        {
-            return (ProgressIndicator)element.GetValue(ProgressIndicatorProperty);
-        }
-
-        public static void SetProgressIndicator(DependencyObject element, ProgressIndicator progressIndicator)
-        {
-            element.SetValue(ProgressIndicatorProperty, progressIndicator);
-        }
-    }
-
-    /// <summary>
-    /// The app's lifetime service: the state kept while the app runs.
-    /// </summary>
-    public class PhoneApplicationService
-    {
-        private readonly Dictionary<string, object> _state = new Dictionary<string, object>();
-
-        public PhoneApplicationService()
-        {
-            Current = this;
-        }
-
-        public static PhoneApplicationService Current { get; private set; }
-
-        public IDictionary<string, object> State
-        {
-            get { return _state; }
         }
     }
 }

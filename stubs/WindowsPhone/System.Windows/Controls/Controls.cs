@@ -14,7 +14,7 @@ namespace System.Windows.Controls
     public class Control : FrameworkElement
     {
         public static readonly DependencyProperty IsEnabledProperty =
-            DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true, OnIsEnabledChanged));
+            DependencyProperty.Register("IsEnabled", typeof(bool), typeof(Control), new PropertyMetadata(true));
 
         public static readonly DependencyProperty ForegroundProperty =
             DependencyProperty.Register("Foreground", typeof(Brush), typeof(Control), new PropertyMetadata(null));
@@ -52,17 +52,6 @@ namespace System.Windows.Controls
         public FontFamily FontFamily { get; set; }
         public FontStyle FontStyle { get; set; }
         public FontWeight FontWeight { get; set; }
-
-        public event DependencyPropertyChangedEventHandler IsEnabledChanged;
-
-        private static void OnIsEnabledChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            var handler = ((Control)d).IsEnabledChanged;
-            if (handler != null)
-            {
-                handler(d, e);
-            }
-        }
     }
 
     [ContentProperty("Content")]
@@ -254,8 +243,6 @@ namespace System.Windows.Controls
 
 namespace System.Windows
 {
-    public delegate void DependencyPropertyChangedEventHandler(object sender, DependencyPropertyChangedEventArgs e);
-
     public delegate void RoutedPropertyChangedEventHandler<T>(object sender, RoutedPropertyChangedEventArgs<T> e);
 
     public class RoutedPropertyChangedEventArgs<T> : RoutedEventArgs

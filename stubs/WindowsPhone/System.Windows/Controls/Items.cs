@@ -1,6 +1,6 @@
 // Stand-in for the Windows Phone 8 SDK's System.Windows.Controls item controls: ItemsControl (Items,
 // ItemsSource followed through INotifyCollectionChanged, ItemTemplate), ItemCollection, ListBox,
-// ItemContainerGenerator, ProgressBar, Slider and the selection event types. Each item gets a
+// ItemContainerGenerator, ProgressBar and the selection event types. Each item gets a
 // container: an item that is an element is its own, any other item a ContentPresenter showing it
 // with the ItemTemplate (its DataContext is the item), kept in step with the items.
 using System;
@@ -18,14 +18,6 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList AddedItems { get; private set; }
-        public IList RemovedItems { get; private set; }
     }
 
     /// <summary>
@@ -274,15 +266,5 @@ namespace System.Windows.Controls
             get { return (bool)GetValue(IsIndeterminateProperty); }
             set { SetValue(IsIndeterminateProperty, value); }
         }
-    }
-
-    public class Slider : RangeBase
-    {
-        public Slider()
-        {
-            Maximum = 10.0;
-        }
-
-        public Orientation Orientation { get; set; } = Orientation.Horizontal;
     }
 }

@@ -16,8 +16,6 @@ namespace System.Windows.Controls
     {
         public NavigationService NavigationService { get; internal set; }
 
-        public NavigationContext NavigationContext { get; internal set; }
-
         public string Title { get; set; }
 
         internal void CallNavigatedTo(NavigationEventArgs e)
@@ -66,14 +64,6 @@ namespace System.Windows.Controls
         public bool CanGoBack
         {
             get { return _backStack.Count > 0; }
-        }
-
-        /// <summary>
-        /// The pages left behind, the newest first.
-        /// </summary>
-        public IEnumerable<JournalEntry> BackStack
-        {
-            get { return Enumerable.Reverse(_backStack).ToList(); }
         }
 
         public event NavigatingCancelEventHandler Navigating;
@@ -148,7 +138,6 @@ namespace System.Windows.Controls
             if (newPage != null)
             {
                 newPage.NavigationService = _navigationService;
-                newPage.NavigationContext = NavigationContext.FromUri(source);
             }
             _navigating = true;
             try

@@ -130,29 +130,14 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ZIndexProperty =
             DependencyProperty.RegisterAttached("ZIndex", typeof(int), typeof(Canvas), new PropertyMetadata(0));
 
-        public static double GetLeft(UIElement element)
-        {
-            return (double)element.GetValue(LeftProperty);
-        }
-
         public static void SetLeft(UIElement element, double length)
         {
             element.SetValue(LeftProperty, length);
         }
 
-        public static double GetTop(UIElement element)
-        {
-            return (double)element.GetValue(TopProperty);
-        }
-
         public static void SetTop(UIElement element, double length)
         {
             element.SetValue(TopProperty, length);
-        }
-
-        public static int GetZIndex(UIElement element)
-        {
-            return (int)element.GetValue(ZIndexProperty);
         }
 
         public static void SetZIndex(UIElement element, int value)
@@ -215,9 +200,6 @@ namespace System.Windows.Controls
         public static readonly DependencyProperty ColumnProperty =
             DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), new PropertyMetadata(0));
 
-        public static readonly DependencyProperty RowSpanProperty =
-            DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
-
         public static readonly DependencyProperty ColumnSpanProperty =
             DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), new PropertyMetadata(1));
 
@@ -234,39 +216,14 @@ namespace System.Windows.Controls
             get { return _columns; }
         }
 
-        public static int GetRow(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowProperty);
-        }
-
         public static void SetRow(FrameworkElement element, int value)
         {
             element.SetValue(RowProperty, value);
         }
 
-        public static int GetColumn(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnProperty);
-        }
-
         public static void SetColumn(FrameworkElement element, int value)
         {
             element.SetValue(ColumnProperty, value);
-        }
-
-        public static int GetRowSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(RowSpanProperty);
-        }
-
-        public static void SetRowSpan(FrameworkElement element, int value)
-        {
-            element.SetValue(RowSpanProperty, value);
-        }
-
-        public static int GetColumnSpan(FrameworkElement element)
-        {
-            return (int)element.GetValue(ColumnSpanProperty);
         }
 
         public static void SetColumnSpan(FrameworkElement element, int value)

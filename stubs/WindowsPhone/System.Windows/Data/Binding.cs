@@ -24,14 +24,9 @@ namespace System.Windows.Data
     /// </summary>
     public class Binding
     {
-        public Binding()
+        public Binding(string path)
         {
             Mode = BindingMode.OneWay;
-        }
-
-        public Binding(string path)
-            : this()
-        {
             Path = new PropertyPath(path);
         }
 

@@ -60,29 +60,11 @@ namespace System.Windows.Input
 
     public sealed class ManipulationStartedEventArgs : RoutedEventArgs
     {
-        public ManipulationStartedEventArgs(UIElement container, Point origin)
-        {
-            ManipulationContainer = container;
-            ManipulationOrigin = origin;
-            OriginalSource = container;
-        }
-
-        public UIElement ManipulationContainer { get; private set; }
         public Point ManipulationOrigin { get; private set; }
         public bool Handled { get; set; }
     }
 
     public sealed class ManipulationCompletedEventArgs : RoutedEventArgs
     {
-        public ManipulationCompletedEventArgs(UIElement container, Point totalTranslation)
-        {
-            ManipulationContainer = container;
-            TotalTranslation = totalTranslation;
-            OriginalSource = container;
-        }
-
-        public UIElement ManipulationContainer { get; private set; }
-        public Point TotalTranslation { get; private set; }
-        public bool Handled { get; set; }
     }
 }

@@ -115,10 +115,6 @@ namespace System.Windows.Media
 
     public sealed class SolidColorBrush : Brush
     {
-        public SolidColorBrush()
-        {
-        }
-
         public SolidColorBrush(Color color)
         {
             Color = color;
@@ -139,11 +135,7 @@ namespace System.Windows.Media
 
     #region Transforms
 
-    public abstract class GeneralTransform : DependencyObject
-    {
-    }
-
-    public abstract class Transform : GeneralTransform
+    public abstract class Transform : DependencyObject
     {
     }
 
@@ -173,8 +165,6 @@ namespace System.Windows.Media
         public double CenterX { get; set; }
         public double CenterY { get; set; }
         public double Rotation { get; set; }
-        public double ScaleX { get; set; } = 1.0;
-        public double ScaleY { get; set; } = 1.0;
         public double TranslateX { get; set; }
         public double TranslateY { get; set; }
     }
@@ -189,31 +179,13 @@ namespace System.Windows.Media
 
     public sealed class PlaneProjection : Projection
     {
-        public static readonly DependencyProperty RotationXProperty =
-            DependencyProperty.Register("RotationX", typeof(double), typeof(PlaneProjection), new PropertyMetadata(0.0));
-
         public static readonly DependencyProperty RotationYProperty =
             DependencyProperty.Register("RotationY", typeof(double), typeof(PlaneProjection), new PropertyMetadata(0.0));
-
-        public static readonly DependencyProperty RotationZProperty =
-            DependencyProperty.Register("RotationZ", typeof(double), typeof(PlaneProjection), new PropertyMetadata(0.0));
-
-        public double RotationX
-        {
-            get { return (double)GetValue(RotationXProperty); }
-            set { SetValue(RotationXProperty, value); }
-        }
 
         public double RotationY
         {
             get { return (double)GetValue(RotationYProperty); }
             set { SetValue(RotationYProperty, value); }
-        }
-
-        public double RotationZ
-        {
-            get { return (double)GetValue(RotationZProperty); }
-            set { SetValue(RotationZProperty, value); }
         }
     }
 
@@ -288,21 +260,9 @@ namespace System.Windows.Media
     /// </summary>
     public static class VisualTreeHelper
     {
-        public static int GetChildrenCount(DependencyObject reference)
-        {
-            var element = reference as UIElement;
-            return element == null ? 0 : element.ChildElements.Count();
-        }
-
         public static DependencyObject GetChild(DependencyObject reference, int childIndex)
         {
             return ((UIElement)reference).ChildElements.ElementAt(childIndex);
-        }
-
-        public static DependencyObject GetParent(DependencyObject reference)
-        {
-            var element = reference as UIElement;
-            return element == null ? null : element.ParentElement;
         }
     }
 }

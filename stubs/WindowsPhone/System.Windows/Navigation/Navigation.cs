@@ -1,5 +1,5 @@
 // Stand-in for the Windows Phone 8 SDK's System.Windows.Navigation: NavigationService (the page's
-// view of its frame), NavigationContext (the query string), JournalEntry, NavigationMode and the
+// view of its frame), JournalEntry, NavigationMode and the
 // navigation event arguments and handlers.
 using System;
 using System.Collections.Generic;
@@ -11,10 +11,7 @@ namespace System.Windows.Navigation
     public enum NavigationMode
     {
         New,
-        Back,
-        Forward,
-        Refresh,
-        Reset
+        Back
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
@@ -22,8 +19,6 @@ namespace System.Windows.Navigation
     public delegate void NavigatingCancelEventHandler(object sender, NavigatingCancelEventArgs e);
 
     public delegate void LoadCompletedEventHandler(object sender, NavigationEventArgs e);
-
-    public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
 
     public class NavigationEventArgs : EventArgs
     {
@@ -37,13 +32,11 @@ namespace System.Windows.Navigation
             Content = content;
             Uri = uri;
             NavigationMode = mode;
-            IsNavigationInitiator = true;
         }
 
         public object Content { get; private set; }
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsNavigationInitiator { get; private set; }
     }
 
     public sealed class NavigatingCancelEventArgs : CancelEventArgs
@@ -52,27 +45,10 @@ namespace System.Windows.Navigation
         {
             Uri = uri;
             NavigationMode = mode;
-            IsCancelable = true;
-            IsNavigationInitiator = true;
         }
 
         public Uri Uri { get; private set; }
         public NavigationMode NavigationMode { get; private set; }
-        public bool IsCancelable { get; private set; }
-        public bool IsNavigationInitiator { get; private set; }
-    }
-
-    public sealed class NavigationFailedEventArgs : EventArgs
-    {
-        public NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-        public Exception Exception { get; private set; }
-        public bool Handled { get; set; }
     }
 
     /// <summary>
@@ -89,43 +65,6 @@ namespace System.Windows.Navigation
         public Uri Source { get; private set; }
 
         internal object Content { get; private set; }
-    }
-
-    /// <summary>
-    /// The query string of the address a page was navigated to.
-    /// </summary>
-    public sealed class NavigationContext
-    {
-        internal NavigationContext(IDictionary<string, string> queryString)
-        {
-            QueryString = queryString;
-        }
-
-        public IDictionary<string, string> QueryString { get; private set; }
-
-        internal static NavigationContext FromUri(Uri uri)
-        {
-            var result = new Dictionary<string, string>();
-            var text = uri == null ? string.Empty : uri.OriginalString;
-            var start = text.IndexOf('?');
-            if (start >= 0)
-            {
-                var query = text.Substring(start + 1);
-                var hash = query.IndexOf('#');
-                if (hash >= 0)
-                {
-                    query = query.Substring(0, hash);
-                }
-                foreach (var part in query.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
-                {
-                    var equals = part.IndexOf('=');
-                    var key = equals < 0 ? part : part.Substring(0, equals);
-                    var value = equals < 0 ? string.Empty : part.Substring(equals + 1);
-                    result[Uri.UnescapeDataString(key)] = Uri.UnescapeDataString(value.Replace('+', ' '));
-                }
-            }
-            return new NavigationContext(result);
-        }
     }
 
     /// <summary>

@@ -9,7 +9,6 @@ namespace System.Windows.Shapes
     {
         public Brush Fill { get; set; }
         public Brush Stroke { get; set; }
-        public double StrokeThickness { get; set; } = 1.0;
         public Stretch Stretch { get; set; }
     }
 

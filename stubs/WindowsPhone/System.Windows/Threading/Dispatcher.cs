@@ -1,5 +1,5 @@
-// Stand-in for the Windows Phone 8 SDK's System.Windows.Threading: Dispatcher, DispatcherOperation,
-// DispatcherSynchronizationContext and DispatcherTimer. There is one UI dispatcher, bound to one
+// Stand-in for the Windows Phone 8 SDK's System.Windows.Threading: Dispatcher, DispatcherOperation
+// and DispatcherSynchronizationContext. There is one UI dispatcher, bound to one
 // thread (the first that asks for it, or the one that runs its loop); work handed to it from any
 // thread runs on that thread in order.
 using System;
@@ -284,48 +284,6 @@ namespace System.Windows.Threading
         public override SynchronizationContext CreateCopy()
         {
             return new DispatcherSynchronizationContext(_dispatcher);
-        }
-    }
-
-    /// <summary>
-    /// Raises Tick on the UI thread each Interval while started.
-    /// </summary>
-    public class DispatcherTimer
-    {
-        private Timer _timer;
-
-        public TimeSpan Interval { get; set; }
-
-        public bool IsEnabled
-        {
-            get { return _timer != null; }
-        }
-
-        public event EventHandler Tick;
-
-        public void Start()
-        {
-            Stop();
-            var period = Interval > TimeSpan.Zero ? Interval : TimeSpan.FromMilliseconds(1);
-            _timer = new Timer(_ => Dispatcher.UI.BeginInvoke(new Action(OnTick)), null, period, period);
-        }
-
-        public void Stop()
-        {
-            if (_timer != null)
-            {
-                _timer.Dispose();
-                _timer = null;
-            }
-        }
-
-        private void OnTick()
-        {
-            var handler = Tick;
-            if (_timer != null && handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
         }
     }
 }

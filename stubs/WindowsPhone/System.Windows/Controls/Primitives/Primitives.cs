@@ -155,9 +155,7 @@ namespace System.Windows.Controls.Primitives
             {
                 selector.SelectedIndex = index;
             }
-            selector.OnSelectionChanged(new SelectionChangedEventArgs(
-                e.OldValue == null ? new object[0] : new[] { e.OldValue },
-                e.NewValue == null ? new object[0] : new[] { e.NewValue }));
+            selector.OnSelectionChanged(new SelectionChangedEventArgs());
         }
 
         private static void OnSelectedIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -212,9 +210,6 @@ namespace System.Windows.Controls.Primitives
             set { SetValue(ChildProperty, value); }
         }
 
-        public event EventHandler Opened;
-        public event EventHandler Closed;
-
         internal override IEnumerable<UIElement> ChildElements
         {
             get { return OneChild(Child); }
@@ -235,11 +230,6 @@ namespace System.Windows.Controls.Primitives
                     Open.Add(popup);
                 }
                 popup.RaiseLoaded();
-                var handler = popup.Opened;
-                if (handler != null)
-                {
-                    handler(popup, EventArgs.Empty);
-                }
             }
             else
             {
@@ -248,11 +238,6 @@ namespace System.Windows.Controls.Primitives
                     Open.Remove(popup);
                 }
                 popup.RaiseUnloaded();
-                var handler = popup.Closed;
-                if (handler != null)
-                {
-                    handler(popup, EventArgs.Empty);
-                }
             }
         }
     }

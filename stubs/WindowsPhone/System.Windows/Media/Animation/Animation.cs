@@ -90,14 +90,6 @@ namespace System.Windows.Media.Animation
             : this()
         {
             Count = count;
-            HasCount = true;
-        }
-
-        public RepeatBehavior(TimeSpan duration)
-            : this()
-        {
-            Duration = duration;
-            HasDuration = true;
         }
 
         public static RepeatBehavior Forever
@@ -106,9 +98,6 @@ namespace System.Windows.Media.Animation
         }
 
         public double Count { get; private set; }
-        public TimeSpan Duration { get; private set; }
-        public bool HasCount { get; private set; }
-        public bool HasDuration { get; private set; }
 
         internal bool IsForever { get; private set; }
     }

@@ -1,5 +1,5 @@
-// Stand-in for the Windows Phone 8 SDK's System.Windows.Media.Imaging: BitmapSource, BitmapImage,
-// BitmapCreateOptions and WriteableBitmap. A BitmapImage reads only its size from the PNG, JPEG or
+// Stand-in for the Windows Phone 8 SDK's System.Windows.Media.Imaging: BitmapSource, BitmapImage
+// and WriteableBitmap. A BitmapImage reads only its size from the PNG, JPEG or
 // GIF header of its stream (or of the app resource its relative URI names); a WriteableBitmap keeps
 // premultiplied ARGB pixels, and Render places an element's images, text boxes and backgrounds on them.
 using System;
@@ -45,15 +45,6 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    [Flags]
-    public enum BitmapCreateOptions
-    {
-        None = 0,
-        DelayCreation = 2,
-        IgnoreImageCache = 8,
-        BackgroundCreation = 16
-    }
-
     public sealed class BitmapImage : BitmapSource
     {
         private Uri _uriSource;
@@ -78,11 +69,6 @@ namespace System.Windows.Media.Imaging
             }
         }
 
-        public BitmapCreateOptions CreateOptions { get; set; }
-
-        public event EventHandler<RoutedEventArgs> ImageOpened;
-        public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-
         /// <summary>
         /// The width from the stream set, or from the app resource the relative UriSource names
         /// (read at first use); 0 for web addresses, which are not fetched.
@@ -106,8 +92,7 @@ namespace System.Windows.Media.Imaging
         }
 
         /// <summary>
-        /// Reads the size from the stream; ImageOpened or ImageFailed follow on the UI thread
-        /// (queued only when a handler is attached).
+        /// Reads the size from the stream (0 x 0 when it cannot be read).
         /// </summary>
         public override void SetSource(Stream streamSource)
         {
@@ -116,34 +101,10 @@ namespace System.Windows.Media.Imaging
             if (ImageHeader.TryReadSize(streamSource, out width, out height))
             {
                 SetSize(width, height);
-                if (ImageOpened == null)
-                {
-                    return;
-                }
-                Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    var handler = ImageOpened;
-                    if (handler != null)
-                    {
-                        handler(this, new RoutedEventArgs { OriginalSource = this });
-                    }
-                }));
             }
             else
             {
                 SetSize(0, 0);
-                if (ImageFailed == null)
-                {
-                    return;
-                }
-                Dispatcher.BeginInvoke(new Action(() =>
-                {
-                    var handler = ImageFailed;
-                    if (handler != null)
-                    {
-                        handler(this, new ExceptionRoutedEventArgs("AG_E_NETWORK_ERROR"));
-                    }
-                }));
             }
         }
 
@@ -180,16 +141,6 @@ namespace System.Windows.Media.Imaging
         }
     }
 
-    public class ExceptionRoutedEventArgs : RoutedEventArgs
-    {
-        public ExceptionRoutedEventArgs(string message)
-        {
-            ErrorException = new Exception(message);
-        }
-
-        public Exception ErrorException { get; private set; }
-    }
-
     /// <summary>
     /// A bitmap of premultiplied ARGB pixels.
     /// </summary>
@@ -210,16 +161,6 @@ namespace System.Windows.Media.Imaging
             : this(SizeOf(element, true), SizeOf(element, false))
         {
             Render(element, transform);
-        }
-
-        public WriteableBitmap(BitmapSource source)
-            : this(source.PixelWidth, source.PixelHeight)
-        {
-            var writeable = source as WriteableBitmap;
-            if (writeable != null)
-            {
-                Array.Copy(writeable._pixels, _pixels, _pixels.Length);
-            }
         }
 
         public int[] Pixels
@@ -469,11 +410,6 @@ namespace System.Windows.Media.Imaging
         public enum BlendMode
         {
             Alpha,
-            Additive,
-            Subtractive,
-            Mask,
-            Multiply,
-            ColorKeying,
             None
         }
 
@@ -485,11 +421,6 @@ namespace System.Windows.Media.Imaging
             {
                 pixels[i] = value;
             }
-        }
-
-        public static void Clear(this WriteableBitmap bmp)
-        {
-            Array.Clear(bmp.Pixels, 0, bmp.Pixels.Length);
         }
 
         /// <summary>
