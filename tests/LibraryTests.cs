@@ -1,9 +1,13 @@
+using System;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using Caliburn.Micro;
 using Microsoft.Phone.Shell;
+using RaccoonCore.Infrastructure;
 using RaccoonCore.Settings;
 using RaccoonReader.Screens;
+using RaccoonServices;
 using WindowsPhone;
 using Xunit;
 
@@ -11,11 +15,26 @@ namespace RaccoonReader.Tests
 {
     /// <summary>
     /// Jobs 2 to 6: the library's lists and the title page, run on the phone stand-in the way the
-    /// app joins its screens.
+    /// app joins its screens. Each author's photo is searched for on the outside servers' stand-in,
+    /// which answers with no image.
     /// </summary>
     [Collection("Phone")]
-    public class LibraryTests
+    public class LibraryTests : IDisposable
     {
+        private readonly string _savedUrl = Environment.GetEnvironmentVariable(OutsideAddress.ServicesUrlVariable);
+        private readonly ServicesServer _server = new ServicesServer(Directory.CreateTempSubdirectory().FullName).Start();
+
+        public LibraryTests()
+        {
+            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _server.Url);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _savedUrl);
+            _server.Dispose();
+        }
+
         [Fact]
         public void RecentBooksAreTheThreeOpenedLastNewestFirstAndPickingOneOpensIt()
         {
@@ -59,10 +78,6 @@ namespace RaccoonReader.Tests
         public void AuthorsAreListedOnceEachAndPickingOneListsTheirBooks()
         {
             TestBooks.Install(TestBooks.All());
-            // Each author's photo is searched for; the outside server stand-in answers with no image.
-            using var server = new RaccoonServices.ServicesServer(System.IO.Directory.CreateTempSubdirectory().FullName).Start();
-            var savedUrl = System.Environment.GetEnvironmentVariable(RaccoonCore.Infrastructure.OutsideAddress.ServicesUrlVariable);
-            System.Environment.SetEnvironmentVariable(RaccoonCore.Infrastructure.OutsideAddress.ServicesUrlVariable, server.Url);
             var phone = PhoneApp.Start();
             var main = phone.Screen<MainPageViewModel>();
             phone.Until(() => main.Items.Count == 4);
@@ -71,25 +86,30 @@ namespace RaccoonReader.Tests
             phone.Settle();
 
             Assert.Equal(new[] { "Jules Verne", "Unknown author", "Иван Бунин" },
-                authors.Items.Cast<AuthorViewModel>().Select(a => a.FullName).OrderBy(n => n, System.StringComparer.Ordinal));
+                authors.Items.Cast<AuthorViewModel>().Select(a => a.FullName).OrderBy(n => n, StringComparer.Ordinal));
             authors.SelectedItem = authors.Items.Cast<AuthorViewModel>().Single(a => a.LastName == "Бунин");
             var books = phone.Screen<AuthorBooksViewModel>();
             phone.Until(() => books.Items.Count == 2);
             books.SelectedItem = (BookViewModel)books.Items[0];
             phone.Screen<BookTitleViewModel>();
-            System.Environment.SetEnvironmentVariable(RaccoonCore.Infrastructure.OutsideAddress.ServicesUrlVariable, savedUrl);
         }
 
         [Fact]
         public void DeletingABookAfterTheConfirmationRemovesItItsPlaceAndItsTile()
         {
-            TestBooks.Install(TestBooks.All());
+            TestBooks.Install(TestBooks.Fb2Book(), (TestBooks.EpubName, TestBooks.Epub()));
             var phone = PhoneApp.Start();
             phone.OpenBook(TestBooks.Fb2Name);
             phone.Tap("MakeLiveTile");
             phone.Dialog<ChoiceDialogViewModel>();
             phone.Tap("Choice1");
+            // Back on the main page once, so the refresh asked for by the start-up load is used up.
             phone.Frame.GoBack();
+            phone.Frame.GoBack();
+            var main = phone.Screen<MainPageViewModel>();
+            phone.Settle();
+            var all = (AllBooksViewModel)main.Items[1];
+            all.SelectedItem = all.Items.Cast<BookViewModel>().Single(b => b.Title == "Река");
             var title = phone.Screen<BookTitleViewModel>();
             phone.Until(() => title.CanDelete);
 
@@ -97,9 +117,10 @@ namespace RaccoonReader.Tests
             phone.Dialog<DeleteDialogViewModel>();
             phone.Tap("Delete");
 
-            var all = (AllBooksViewModel)phone.Screen<MainPageViewModel>().Items[1];
-            phone.Until(() => all.Items.Count == 4);
-            Assert.DoesNotContain(all.Items.Cast<BookViewModel>(), b => b.Title == "Река");
+            var authors = (AuthorsViewModel)phone.Screen<MainPageViewModel>().Items[2];
+            phone.Until(() => all.Items.Count == 1 && authors.Items.Count == 1, () => all.Items.Count + " " + authors.Items.Count);
+            Assert.Equal("Sea", all.Items.Cast<BookViewModel>().Single().Title);
+            Assert.Equal("Jules Verne", authors.Items.Cast<AuthorViewModel>().Single().FullName);
             Assert.DoesNotContain("Река-id", IoC.Get<IAppSettings>().RaccoonBooks.Keys);
             Assert.DoesNotContain(ShellTile.ActiveTiles, t => t.NavigationUri.ToString().Contains(TestBooks.Fb2Name));
             Assert.False(IsolatedStorageFile.GetUserStoreForApplication().FileExists("Books/" + TestBooks.Fb2Name));

@@ -43,7 +43,7 @@ namespace RaccoonReader.Localization
             var eventAggregator = IoC.Get<IEventAggregator>();
             if (eventAggregator != null)
             {
-                eventAggregator.PublishOnUIThreadAsync(new NeedStringChangeEvent());
+                eventAggregator.PublishAsync(new NeedStringChangeEvent(), Execute.OnUIThreadAsync);
             }
             return Task.CompletedTask;
         }

@@ -313,7 +313,7 @@ namespace RaccoonReader.Screens
             SelectedSkin = Skins[selectedSkin];
             
             // Recreate the main page strings (about, books, authors)
-            _eventAggregator.PublishOnUIThreadAsync(new CultureChangedEvent());
+            _eventAggregator.PublishAsync(new CultureChangedEvent(), Execute.OnUIThreadAsync);
             
             // Recreate the app settings page strings (align, theme, culture, page shift, orientation, color scheme)
             OnCultureChanged();

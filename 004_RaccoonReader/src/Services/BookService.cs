@@ -167,7 +167,7 @@ namespace RaccoonReader.Services
 
         public void OnFillCompleted()
         {
-            _eventAggregator.PublishOnUIThreadAsync(new FillCompletedEvent());
+            _eventAggregator.PublishAsync(new FillCompletedEvent(), Execute.OnUIThreadAsync);
         }
 
         public void SaveBook(byte[] file, string fileName)
