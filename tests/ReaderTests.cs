@@ -164,6 +164,13 @@ namespace RaccoonReader.Tests
             phone.Settle();
             Assert.NotEqual((0, 0), phone.Place);
             Assert.True(slider.ColumnDefinitions[0].Width.Value > 0);
+
+            // A tap on the book-name box closes the panel; the next tap in the middle turns the page.
+            GestureService.GetGestureListener(phone.Viewer).PerformTap(240, 40);
+            Assert.False(reader.IsPanelShowed);
+            var place = phone.Place;
+            phone.TapPage(true);
+            Assert.NotEqual(place, phone.Place);
         }
 
         [Fact]
