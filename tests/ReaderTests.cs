@@ -1,5 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows;
 using System.Windows.Controls;
 using Caliburn.Micro;
 using Microsoft.Devices.Sensors;
@@ -66,13 +70,20 @@ namespace RaccoonReader.Tests
             var place = phone.Place;
             var pageNumber = reader.PageNumberString;
 
+            // The app is quit from the reader and started again.
+            Application.Current.RaiseExit();
+            phone = PhoneApp.Start();
+            reader = phone.OpenBook(TestBooks.Fb2Name);
+            Assert.Equal(place, phone.Place);
+            Assert.Equal(pageNumber, reader.PageNumberString);
+
+            phone.TapPage(true);
+            place = phone.Place;
             phone.Frame.GoBack();
             var title = phone.Screen<BookTitleViewModel>();
             title.Read();
-            reader = phone.Reader();
-
+            phone.Reader();
             Assert.Equal(place, phone.Place);
-            Assert.Equal(pageNumber, reader.PageNumberString);
         }
 
         [Fact]
@@ -130,18 +141,37 @@ namespace RaccoonReader.Tests
             TestBooks.Install(TestBooks.Fb2Book());
             var phone = PhoneApp.Start();
             phone.OpenBook(TestBooks.Fb2Name);
-
             phone.Tap("MakeLiveTile");
             phone.Dialog<ChoiceDialogViewModel>();
             phone.Tap("Choice1");
-            var tile = ShellTile.ActiveTiles.Single(t => t.NavigationUri.ToString().Contains("FileName"));
-            PhoneLog.Clear();
-            phone.Tap("MakeLiveTile");
-            Assert.Contains(PhoneLog.Lines, l => l.Contains(Properties.AppResources.TileManager_BookmarkHasBeenAlreadyCreated));
-            Assert.Single(ShellTile.ActiveTiles, t => t.NavigationUri.ToString().Contains("FileName"));
+            Application.Current.RaiseExit();
 
-            phone.Frame.Navigate(tile.NavigationUri);
-            Assert.Equal("Река", phone.Reader().BookName);
+            // Started again from the phone shell: the book is still pinned, and its tile opens it.
+            var output = new StringWriter();
+            var host = PhoneHost.Start(() => new App(), output);
+            try
+            {
+                host.Execute("tile");
+                host.Execute("tile 1");
+                // The book loads on a worker, which the shell does not wait for.
+                PageBookViewModel reader = null;
+                for (var end = DateTime.UtcNow.AddSeconds(30); (reader == null || reader.PageNumberString == null) && DateTime.UtcNow < end; Thread.Sleep(50))
+                {
+                    host.Invoke(() => reader = ((FrameworkElement)((PhoneApplicationFrame)host.App.RootVisual).Content).DataContext as PageBookViewModel);
+                }
+                host.Execute("tap MakeLiveTile");
+                host.Execute("show");
+            }
+            finally
+            {
+                host.Execute("quit");
+            }
+
+            var shell = output.ToString();
+            Assert.Contains("[1] /Screens/PageBookView.xaml?FileName=", shell);
+            Assert.Contains("BookName (TextBlock) \"Река\"", shell);
+            Assert.Contains(Properties.AppResources.TileManager_BookmarkHasBeenAlreadyCreated, shell);
+            Assert.Single(ShellTile.ActiveTiles, t => t.NavigationUri.ToString().Contains("FileName"));
         }
 
         [Fact]

@@ -117,8 +117,8 @@ namespace RaccoonReader.Tests
         }
 
         /// <summary>
-        /// The rule under job 22: each start counts a run; every 31st brings the buy proposal and
-        /// every 25th the review proposal.
+        /// The rule under job 22: each start counts a run, a return to the main page does not;
+        /// every 31st run brings the buy proposal and every 25th the review proposal.
         /// </summary>
         [Fact]
         public void RunCountingBringsProposalsOnTheirRuns()
@@ -147,6 +147,9 @@ namespace RaccoonReader.Tests
                     review.Add(run);
                     reviewProposal.Later();
                 }
+                main.GoToAbout();
+                phone.Screen<AboutViewModel>();
+                phone.Frame.GoBack();
                 Deployment.Current.Dispatcher.DoEvents();
             }
 

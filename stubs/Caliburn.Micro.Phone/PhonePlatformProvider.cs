@@ -1,8 +1,9 @@
 // Stand-in for Caliburn.Micro's phone platform provider (XamlPlatformProvider): UI-thread work goes
-// through the phone's dispatcher, a view counts as loaded when its Loaded event was raised, and a
-// view model without a conductor closes by deactivating.
+// through the phone's dispatcher, a view counts as loaded when its Loaded event was raised (its
+// first-load handler runs once per view), and a view model without a conductor closes by deactivating.
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,6 +17,8 @@ namespace Caliburn.Micro
     /// </summary>
     public class PhonePlatformProvider : IPlatformProvider
     {
+        private static readonly ConditionalWeakTable<FrameworkElement, object> AttachedViews = new ConditionalWeakTable<FrameworkElement, object>();
+
         private static Dispatcher Dispatcher
         {
             get { return Deployment.Current.Dispatcher; }
@@ -103,9 +106,28 @@ namespace Caliburn.Micro
         }
 
         /// <summary>
-        /// Runs the handler now when the view is loaded, otherwise once on its first Loaded.
+        /// Once per view: the first time a view is attached, runs the handler now when the view is
+        /// loaded, otherwise on its first Loaded; a view bound again (a page gone back to) is left be.
         /// </summary>
         public void ExecuteOnFirstLoad(object view, Action<object> handler)
+        {
+            var element = view as FrameworkElement;
+            if (element != null && !AttachedViews.TryAdd(element, null))
+            {
+                return;
+            }
+            ExecuteOnLoad(view, handler);
+        }
+
+        public void ExecuteOnLayoutUpdated(object view, Action<object> handler)
+        {
+            ExecuteOnLoad(view, handler);
+        }
+
+        /// <summary>
+        /// Runs the handler now when the view is loaded, otherwise once on its first Loaded.
+        /// </summary>
+        private static void ExecuteOnLoad(object view, Action<object> handler)
         {
             var element = view as FrameworkElement;
             if (element == null || View.IsLoaded(element))
@@ -114,11 +136,6 @@ namespace Caliburn.Micro
                 return;
             }
             View.WhenLoaded(element, () => handler(view));
-        }
-
-        public void ExecuteOnLayoutUpdated(object view, Action<object> handler)
-        {
-            ExecuteOnFirstLoad(view, handler);
         }
 
         /// <summary>

@@ -13,6 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using System.Windows.Controls.Primitives;
+using System.Windows.Navigation;
 using System.Windows.Threading;
 using Microsoft.Devices.Sensors;
 using Microsoft.Phone.Controls;
@@ -32,7 +33,7 @@ namespace WindowsPhone
         private static readonly TimeSpan QuietPeriod = TimeSpan.FromMilliseconds(300);
         private static readonly TimeSpan IdleCap = TimeSpan.FromSeconds(30);
 
-        private const string Commands = "show | tap NAME [INDEX] | type NAME TEXT | gesture NAME tap X Y | gesture NAME drag DX DY | mouse NAME down|move|up X Y | tilt X Y Z | back | quit";
+        private const string Commands = "show | tap NAME [INDEX] | type NAME TEXT | gesture NAME tap X Y | gesture NAME drag DX DY | mouse NAME down|move|up X Y | tilt X Y Z | tile [INDEX] | back | quit";
 
         private readonly Dispatcher _dispatcher = Deployment.Current.Dispatcher;
         private readonly TextWriter _output;
@@ -276,7 +277,7 @@ namespace WindowsPhone
                 case "back":
                     if (!Frame.PressBackKey())
                     {
-                        App.RaiseExit();
+                        App.RaiseExit(NavigationMode.Back);
                         HasExited = true;
                         _stopping = true;
                         _dispatcher.Shutdown();
@@ -291,6 +292,8 @@ namespace WindowsPhone
                     return Gesture(words);
                 case "mouse":
                     return Mouse(words);
+                case "tile":
+                    return Tile(words.Length > 1 ? (int?)int.Parse(words[1], CultureInfo.InvariantCulture) : null);
                 default:
                     return "Unknown command: " + line.Trim() + ". Commands: " + Commands;
             }
@@ -413,6 +416,28 @@ namespace WindowsPhone
                 default:
                     return "Unknown mouse action: " + words[2] + " (down, move or up).";
             }
+        }
+
+        /// <summary>
+        /// Lists the app's tiles on the start screen, or taps tile INDEX: the frame navigates to its
+        /// address, as the phone opens the app there; the app's own tile finds the app open as it is.
+        /// </summary>
+        private string Tile(int? index)
+        {
+            var tiles = ShellTile.ActiveTiles.ToList();
+            if (!index.HasValue)
+            {
+                return string.Join(Environment.NewLine, tiles.Select((t, i) => "[" + i + "] " + t.NavigationUri.OriginalString));
+            }
+            if (index.Value < 0 || index.Value >= tiles.Count)
+            {
+                return "No tile " + index.Value + ".";
+            }
+            if (index.Value > 0)
+            {
+                Frame.Navigate(tiles[index.Value].NavigationUri);
+            }
+            return null;
         }
 
         private static float Number(string[] words, int index)

@@ -12,6 +12,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Navigation;
 using System.Windows.Resources;
 
 namespace System.Windows
@@ -116,12 +117,18 @@ namespace System.Windows
         }
 
         /// <summary>
-        /// Raises Exit and then saves the application settings, as the phone does when an app ends.
+        /// Leaves the page shown (back from the first page, or away to the outside), raises Exit and
+        /// then saves the application settings, as the phone does when an app ends.
         /// </summary>
-        public void RaiseExit()
+        public void RaiseExit(NavigationMode leaving = NavigationMode.New)
         {
             try
             {
+                var frame = RootVisual as Frame;
+                if (frame != null)
+                {
+                    frame.LeaveApp(leaving);
+                }
                 var handler = Exit;
                 if (handler != null)
                 {

@@ -1,9 +1,10 @@
 // Stand-in for the Windows Phone 8 SDK's Microsoft.Phone.Shell: the application bar (ApplicationBar,
-// its icon buttons, clicked by the shell or a test through RaiseClick), ShellTile as a
-// registry of pinned tiles with the tile data, and SystemTray.
+// its icon buttons, clicked by the shell or a test through RaiseClick), ShellTile as the registry
+// of pinned tiles, kept across runs, and SystemTray.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Markup;
@@ -94,32 +95,29 @@ namespace Microsoft.Phone.Shell
     }
 
     /// <summary>
-    /// A tile on the start screen: the app's own tile is always there; Create pins another.
+    /// A tile on the start screen: the app's own tile ("/") is always there; Create pins another.
+    /// The pinned tiles are the phone's, not the app's: their addresses are kept in a file beside
+    /// the isolated store, so they stay across runs until deleted.
     /// </summary>
     public sealed class ShellTile
     {
-        private static readonly List<ShellTile> Tiles = new List<ShellTile> { new ShellTile(new Uri("/", UriKind.Relative), null) };
+        private const string AppTileAddress = "/";
+        private static readonly object SyncRoot = new object();
 
-        private ShellTile(Uri navigationUri, ShellTileData data)
+        private ShellTile(string address)
         {
-            NavigationUri = navigationUri;
-            Data = data;
+            NavigationUri = new Uri(address, UriKind.RelativeOrAbsolute);
         }
 
         public Uri NavigationUri { get; private set; }
-
-        /// <summary>
-        /// What the tile shows, as last created or updated.
-        /// </summary>
-        public ShellTileData Data { get; private set; }
 
         public static IEnumerable<ShellTile> ActiveTiles
         {
             get
             {
-                lock (Tiles)
+                lock (SyncRoot)
                 {
-                    return Tiles.ToArray();
+                    return Addresses().Select(a => new ShellTile(a)).ToArray();
                 }
             }
         }
@@ -129,28 +127,59 @@ namespace Microsoft.Phone.Shell
         /// </summary>
         public static void Create(Uri navigationUri, ShellTileData initialData)
         {
-            lock (Tiles)
+            lock (SyncRoot)
             {
-                if (Tiles.Any(t => t.NavigationUri.OriginalString == navigationUri.OriginalString))
+                var addresses = Addresses();
+                if (addresses.Contains(navigationUri.OriginalString))
                 {
                     throw new InvalidOperationException("Tiles can only be created when the application is in the foreground and a tile for this address does not exist.");
                 }
-                Tiles.Add(new ShellTile(navigationUri, initialData));
+                addresses.Add(navigationUri.OriginalString);
+                Save(addresses);
             }
             PhoneLog.Write("ShellTile", "created " + navigationUri.OriginalString + (initialData == null ? string.Empty : " \"" + initialData.Title + "\""));
         }
 
         public void Delete()
         {
-            lock (Tiles)
+            if (NavigationUri.OriginalString == AppTileAddress)
             {
-                if (Tiles.IndexOf(this) == 0)
-                {
-                    throw new InvalidOperationException("The application's own tile cannot be deleted.");
-                }
-                Tiles.Remove(this);
+                throw new InvalidOperationException("The application's own tile cannot be deleted.");
+            }
+            lock (SyncRoot)
+            {
+                var addresses = Addresses();
+                addresses.Remove(NavigationUri.OriginalString);
+                Save(addresses);
             }
             PhoneLog.Write("ShellTile", "deleted " + NavigationUri.OriginalString);
+        }
+
+        /// <summary>
+        /// The file of the pinned tiles' addresses, one a line, in the user's data folder that holds
+        /// the isolated store.
+        /// </summary>
+        private static string PinnedFile
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "ShellTiles.txt"); }
+        }
+
+        /// <summary>
+        /// The app's own tile's address, then the pinned ones in the order they were pinned.
+        /// </summary>
+        private static List<string> Addresses()
+        {
+            var addresses = new List<string> { AppTileAddress };
+            if (File.Exists(PinnedFile))
+            {
+                addresses.AddRange(File.ReadAllLines(PinnedFile).Where(a => a.Length > 0));
+            }
+            return addresses;
+        }
+
+        private static void Save(List<string> addresses)
+        {
+            File.WriteAllLines(PinnedFile, addresses.Skip(1));
         }
     }
 

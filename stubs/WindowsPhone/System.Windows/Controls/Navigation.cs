@@ -1,7 +1,7 @@
 // Stand-in for the Windows Phone 8 SDK's System.Windows.Controls.Page and Frame: a frame navigates to
 // a page address ("/Screens/MainPage.xaml?Key=Value"), makes the page whose XAML has that path (its
 // x:Class), or else the page class of the file's name, shows it as its Content, keeps the pages it
-// left on a back stack and calls the pages' OnNavigatedFrom/OnNavigatedTo.
+// left on a back stack and calls the pages' OnNavigatedFrom/OnNavigatedTo, also when the app is left.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,6 +108,21 @@ namespace System.Windows.Controls
             }
             _backStack.RemoveAt(_backStack.Count - 1);
             Show(entry.Source, entry.Content, NavigationMode.Back);
+        }
+
+        /// <summary>
+        /// The app is left: the page shown gets Navigating and NavigatedFrom to the outside, as on
+        /// the phone before the app ends; it stays the frame's content.
+        /// </summary>
+        internal void LeaveApp(NavigationMode mode)
+        {
+            var outside = new Uri("app://external/");
+            RaiseNavigating(outside, mode);
+            var page = Content as Page;
+            if (page != null)
+            {
+                page.CallNavigatedFrom(new NavigationEventArgs(null, outside, mode));
+            }
         }
 
         private bool RaiseNavigating(Uri source, NavigationMode mode)
