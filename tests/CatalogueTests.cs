@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using GoogleSearch;
 using Microsoft.Phone.Controls;
 using RaccoonCore.Atom;
-using RaccoonCore.Infrastructure;
 using RaccoonReader.Properties;
 using RaccoonReader.Screens;
 using RaccoonServices;
@@ -28,8 +27,7 @@ namespace RaccoonReader.Tests
     public class CatalogueTests : IDisposable
     {
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "catalogue-" + Guid.NewGuid().ToString("N"));
-        private readonly string _savedUrl = Environment.GetEnvironmentVariable(OutsideAddress.ServicesUrlVariable);
-        private readonly ServicesServer _server;
+        private readonly TestServices _services;
 
         public CatalogueTests()
         {
@@ -47,14 +45,12 @@ namespace RaccoonReader.Tests
             {
                 File.WriteAllBytes(Path.Combine(_folder, "Adventures", string.Format("Ivan Bunin {0:00}.png", i)), TestBooks.Png(40, 50));
             }
-            _server = new ServicesServer(_folder).Start();
-            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _server.Url);
+            _services = new TestServices(_folder);
         }
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _savedUrl);
-            _server.Dispose();
+            _services.Dispose();
             Directory.Delete(_folder, true);
         }
 
@@ -75,7 +71,7 @@ namespace RaccoonReader.Tests
             Assert.Equal("Around the World", dialog.Title);
             Assert.Equal("Jules Verne", dialog.Authors);
             Assert.Equal("Around the World.epub", dialog.Annotation);
-            Assert.Equal(_server.Url + "/images/Around%20the%20World.png", ((BitmapImage)dialog.ImageSource).UriSource.AbsoluteUri);
+            Assert.Equal(_services.Url + "/images/Around%20the%20World.png", ((BitmapImage)dialog.ImageSource).UriSource.AbsoluteUri);
             dialog.Download();
             InLibraryAfterBack(phone, allBooks, "Books/AroundtheWorld.epub");
 
@@ -133,7 +129,7 @@ namespace RaccoonReader.Tests
             phone.Until(() => main.Items.Count == 4);
             var authors = (AuthorsViewModel)main.Items[2];
             phone.Until(() => authors.Items.Count == 1 && ((BitmapImage)((AuthorViewModel)authors.Items[0]).ImageSource).UriSource.IsAbsoluteUri);
-            Assert.Equal(_server.Url + "/images/Jules%20Verne.png", ((BitmapImage)((AuthorViewModel)authors.Items[0]).ImageSource).UriSource.AbsoluteUri);
+            Assert.Equal(_services.Url + "/images/Jules%20Verne.png", ((BitmapImage)((AuthorViewModel)authors.Items[0]).ImageSource).UriSource.AbsoluteUri);
         }
 
         [Fact]
@@ -142,12 +138,12 @@ namespace RaccoonReader.Tests
             Deployment.Current.Dispatcher.BindToCurrentThread();
             GoogleSearchResultSet verne = null;
             GoogleSearchResultSet bunin = null;
-            GoogleSearchResultSetFactory.Instance.GetResultSet(_server.Url + "/search?tbm=isch&q=Jules+Verne", set => verne = set, error => { });
-            GoogleSearchResultSetFactory.Instance.GetResultSet(_server.Url + "/search?tbm=isch&q=Ivan+Bunin", set => bunin = set, error => { });
-            Assert.Equal(_server.Url + "/images/Jules%20Verne.png", verne.Results.Single().Link);
+            GoogleSearchResultSetFactory.Instance.GetResultSet(_services.Url + "/search?tbm=isch&q=Jules+Verne", set => verne = set, error => { });
+            GoogleSearchResultSetFactory.Instance.GetResultSet(_services.Url + "/search?tbm=isch&q=Ivan+Bunin", set => bunin = set, error => { });
+            Assert.Equal(_services.Url + "/images/Jules%20Verne.png", verne.Results.Single().Link);
             Assert.Empty(verne.PagingLinks);
             Assert.Equal(ServicesServer.PageSize, bunin.Results.Count);
-            Assert.Equal(_server.Url + "/images/Adventures/Ivan%20Bunin%2001.png", bunin.Results[0].Link);
+            Assert.Equal(_services.Url + "/images/Adventures/Ivan%20Bunin%2001.png", bunin.Results[0].Link);
             Assert.Equal(new[] { "Ivan", "Bunin" }, bunin.RelatedTermLinks.Select(link => link.Title));
             Assert.Equal(new[] { "1", "2", "Next" }, bunin.PagingLinks.Select(link => link.Title));
             Assert.True(bunin.PagingLinks[2].Next);

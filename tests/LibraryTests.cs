@@ -4,10 +4,8 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using Caliburn.Micro;
 using Microsoft.Phone.Shell;
-using RaccoonCore.Infrastructure;
 using RaccoonCore.Settings;
 using RaccoonReader.Screens;
-using RaccoonServices;
 using WindowsPhone;
 using Xunit;
 
@@ -21,18 +19,11 @@ namespace RaccoonReader.Tests
     [Collection("Phone")]
     public class LibraryTests : IDisposable
     {
-        private readonly string _savedUrl = Environment.GetEnvironmentVariable(OutsideAddress.ServicesUrlVariable);
-        private readonly ServicesServer _server = new ServicesServer(Directory.CreateTempSubdirectory().FullName).Start();
-
-        public LibraryTests()
-        {
-            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _server.Url);
-        }
+        private readonly TestServices _services = new TestServices(Directory.CreateTempSubdirectory().FullName);
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _savedUrl);
-            _server.Dispose();
+            _services.Dispose();
         }
 
         [Fact]

@@ -8,7 +8,6 @@ using Caliburn.Micro;
 using RaccoonReader.Properties;
 using RaccoonReader.Screens;
 using RaccoonReader.Services;
-using RaccoonServices;
 using WindowsPhone;
 using Xunit;
 
@@ -26,8 +25,7 @@ namespace RaccoonReader.Tests
 
         private readonly string _folder = Directory.CreateTempSubdirectory("raccoon-storages").FullName;
         private readonly string _dropboxFolder = Environment.GetEnvironmentVariable(DropboxFolderVariable);
-        private readonly string _servicesUrl = Environment.GetEnvironmentVariable("RACCOON_SERVICES_URL");
-        private readonly ServicesServer _server;
+        private readonly TestServices _services;
 
         /// <summary>
         /// The storage holds two books at its root and one in the subfolder "Sea".
@@ -38,16 +36,14 @@ namespace RaccoonReader.Tests
             File.WriteAllBytes(Path.Combine(_folder, TestBooks.Utf8Name), Encoding.UTF8.GetBytes(TestBooks.Text("Луг")));
             Directory.CreateDirectory(Path.Combine(_folder, "Sea"));
             File.WriteAllBytes(Path.Combine(_folder, "Sea", TestBooks.EpubName), TestBooks.Epub());
-            _server = new ServicesServer(_folder).Start();
+            _services = new TestServices(_folder);
             Environment.SetEnvironmentVariable(DropboxFolderVariable, _folder);
-            Environment.SetEnvironmentVariable("RACCOON_SERVICES_URL", _server.Url);
         }
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable(DropboxFolderVariable, _dropboxFolder);
-            Environment.SetEnvironmentVariable("RACCOON_SERVICES_URL", _servicesUrl);
-            _server.Dispose();
+            _services.Dispose();
             Directory.Delete(_folder, true);
         }
 

@@ -9,8 +9,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Microsoft.Phone.Controls;
+using RaccoonCore.Infrastructure;
 using RaccoonReader.Controls;
 using RaccoonReader.Screens;
+using RaccoonServices;
 
 namespace RaccoonReader.Tests
 {
@@ -183,6 +185,33 @@ namespace RaccoonReader.Tests
                 (Utf8Name, Encoding.UTF8.GetBytes(Text("Луг"))),
                 (EpubName, Epub())
             };
+        }
+    }
+
+    /// <summary>
+    /// The outside servers' stand-in serving a folder, with the app's outside addresses pointed at it
+    /// until it is disposed.
+    /// </summary>
+    internal sealed class TestServices : IDisposable
+    {
+        private readonly string _savedUrl = Environment.GetEnvironmentVariable(OutsideAddress.ServicesUrlVariable);
+        private readonly ServicesServer _server;
+
+        public TestServices(string folder)
+        {
+            _server = new ServicesServer(folder).Start();
+            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _server.Url);
+        }
+
+        public string Url
+        {
+            get { return _server.Url; }
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, _savedUrl);
+            _server.Dispose();
         }
     }
 
