@@ -150,7 +150,7 @@ namespace RaccoonReader.Tests
                 main.GoToAbout();
                 phone.Screen<AboutViewModel>();
                 phone.Frame.GoBack();
-                Deployment.Current.Dispatcher.DoEvents();
+                phone.Settle();
             }
 
             Assert.Equal(new[] { 31, 62 }, buy);
