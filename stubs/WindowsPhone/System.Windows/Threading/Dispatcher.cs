@@ -74,14 +74,6 @@ namespace System.Windows.Threading
         public SynchronizationContext SynchronizationContext { get; private set; }
 
         /// <summary>
-        /// The thread the dispatcher runs its work on.
-        /// </summary>
-        public Thread Thread
-        {
-            get { return _thread; }
-        }
-
-        /// <summary>
         /// True when work is queued and not yet run, or a call is running now.
         /// </summary>
         public bool HasPendingWork
@@ -185,24 +177,6 @@ namespace System.Windows.Threading
         {
             _shutdown = true;
             _wake.Set();
-        }
-
-        /// <summary>
-        /// Blocks the calling (non-UI) thread until the queue is empty and nothing runs, or the time
-        /// is over; true when idle.
-        /// </summary>
-        public bool WaitForIdle(TimeSpan timeout)
-        {
-            var end = DateTime.UtcNow + timeout;
-            while (HasPendingWork)
-            {
-                if (DateTime.UtcNow > end)
-                {
-                    return false;
-                }
-                Thread.Sleep(5);
-            }
-            return true;
         }
 
         private bool RunOne()
