@@ -10,6 +10,7 @@ using System.Windows.Media.Imaging;
 using GoogleSearch;
 using Microsoft.Phone.Controls;
 using RaccoonCore.Atom;
+using RaccoonCore.Infrastructure;
 using RaccoonReader.Properties;
 using RaccoonReader.Screens;
 using RaccoonServices;
@@ -130,6 +131,27 @@ namespace RaccoonReader.Tests
             var authors = (AuthorsViewModel)main.Items[2];
             phone.Until(() => authors.Items.Count == 1 && ((BitmapImage)((AuthorViewModel)authors.Items[0]).ImageSource).UriSource.IsAbsoluteUri);
             Assert.Equal(_services.Url + "/images/Jules%20Verne.png", ((BitmapImage)((AuthorViewModel)authors.Items[0]).ImageSource).UriSource.AbsoluteUri);
+        }
+
+        /// <summary>
+        /// No server answers: without a cookie yet its fetch fails, with one the search itself
+        /// fails; either way the author is listed with the default picture.
+        /// </summary>
+        [Theory]
+        [InlineData(null)]
+        [InlineData("NID=42")]
+        public void AnAuthorIsListedWhenTheImageSearchFails(string cookie)
+        {
+            TestBooks.Install((TestBooks.EpubName, TestBooks.Epub()));
+            GoogleSearch.GoogleSearch.Instance.Cookie = cookie;
+            // A stand-in made but not started: nothing answers on its free port.
+            Environment.SetEnvironmentVariable(OutsideAddress.ServicesUrlVariable, new ServicesServer(_folder).Url);
+            var phone = PhoneApp.Start();
+            var main = phone.Screen<MainPageViewModel>();
+            phone.Until(() => main.Items.Count == 4);
+            var authors = (AuthorsViewModel)main.Items[2];
+            phone.Until(() => authors.Items.Count == 1);
+            Assert.False(((BitmapImage)((AuthorViewModel)authors.Items[0]).ImageSource).UriSource.IsAbsoluteUri);
         }
 
         [Fact]

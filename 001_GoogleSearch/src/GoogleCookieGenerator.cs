@@ -49,11 +49,14 @@ namespace GoogleSearch
                                 sb.Append(value);
 
                                 // Success is called with the first Set-Cookie header only. When
-                                // there is no such header, neither callback is called.
+                                // there is no such header, failure is called below.
                                 success(sb.ToString());
                                 break;
                             }
                         }
+                        response.Close();
+                        if (sb.Length == 0)
+                            failure(new Exception("No cookies found"));
                     }
                     catch (Exception ex1)
                     {

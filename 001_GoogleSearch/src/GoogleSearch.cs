@@ -54,8 +54,9 @@ namespace GoogleSearch
         }
 
         /// <summary>
-        /// Blocks the calling thread until the cookie and the page have arrived, so the call must
-        /// not come from the thread that dispatched the work.
+        /// Blocks the calling thread until the cookie and the page have arrived or failed, so the
+        /// call must not come from the thread that dispatched the work. A failure goes to failure
+        /// and gives null.
         /// </summary>
         public IGoogleSearchResultSet Search(string query, Action<GoogleSearchResultSet> success, Action<Exception> failure)
         {
@@ -70,12 +71,16 @@ namespace GoogleSearch
                         myCookie = success1;
                     }, failure1 =>
                     {
+                        failure(failure1);
+                        myCookie = string.Empty;
                     });
                 });
 
-                // Waits until myCookie is non-null; if the cookie fetch fails the value is never
-                // set, so this wait does not end.
+                // Waits until myCookie is non-null; a failed cookie fetch sets it empty and the
+                // search ends there.
                 DispatcherHelper.AwaitNonDefault<string>(ref myCookie);
+                if (myCookie.Length == 0)
+                    return null;
 
                 string[] cookieVals = myCookie.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                 // Keeps only the first name=value pair of the Set-Cookie header and drops
@@ -83,14 +88,14 @@ namespace GoogleSearch
                 _cookie = cookieVals[0];
             }
 
-            return CreateRequestHeaders(query);
+            return CreateRequestHeaders(query, failure);
         }
 
 
         /// <summary>
         /// The search argument is used directly as the request URI, so it must be an absolute URL.
         /// </summary>
-        IGoogleSearchResultSet CreateRequestHeaders(string search)
+        IGoogleSearchResultSet CreateRequestHeaders(string search, Action<Exception> failure)
         {
             CookieContainer cookieJar = new CookieContainer();
 
@@ -110,7 +115,7 @@ namespace GoogleSearch
 
 
             GoogleSearchResultSet rs = null;
-            // The response handler swallows every exception, and rs then stays null.
+            // The response handler hands every exception to failure and sets an empty rs.
             RaccoonCore.Infrastructure.DispatcherHelper.SafeDispatch(() =>
             {
                 request.BeginGetResponse(res =>
@@ -131,18 +136,20 @@ namespace GoogleSearch
                             }
                             catch (Exception ex)
                             {
-
+                                throw;
                             }
                         }
                     }
                     catch (Exception ex)
                     {
+                        failure(ex);
+                        rs = new GoogleSearchResultSet();
                     }
                 }, request);
             });
-            // Waits for rs to be non-null; after a failed request the wait never ends.
+            // Waits for rs to be non-null; a failed request gives an empty rs and null here.
             DispatcherHelper.AwaitNonDefault<GoogleSearchResultSet>(ref rs);
-            return rs;
+            return rs.Content != null ? rs : null;
         }
 
 

@@ -39,14 +39,16 @@ namespace GoogleSearch
         }
 
         /// <summary>
-        /// Blocks until the page has been fetched, then parses it synchronously; success and
-        /// failure are only passed through to the search.
+        /// Blocks until the page has been fetched, then parses it synchronously and gives the set to
+        /// success; failure is passed through to the search, and a failed search gives null.
         /// </summary>
         public IGoogleSearchResultSet GetResultSet(string query, Action<GoogleSearchResultSet> success, Action<Exception> failure)
         {
-            // The cast requires Search to return a GoogleSearchResultSet; a null result makes the
-            // Content read below throw.
+            // The cast requires Search to return a GoogleSearchResultSet; null means the search
+            // failed and has told failure.
             GoogleSearchResultSet googleSet = (GoogleSearchResultSet)GoogleSearch.Instance.Search(query, success, failure);
+            if (googleSet == null)
+                return null;
 
             HtmlNode n = googleSet.Content;
 
