@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Net;
 using System.Text;
 using System.Threading;
 using System.Windows;
@@ -152,6 +153,22 @@ namespace RaccoonReader.Tests
             var authors = (AuthorsViewModel)main.Items[2];
             phone.Until(() => authors.Items.Count == 1);
             Assert.False(((BitmapImage)((AuthorViewModel)authors.Items[0]).ImageSource).UriSource.IsAbsoluteUri);
+        }
+
+        [Fact]
+        public void AnImageSearchSendsTheSessionCookie()
+        {
+            Deployment.Current.Dispatcher.BindToCurrentThread();
+            // A server of its own on a free port, to see the request's Cookie header.
+            var url = new ServicesServer(_folder).Url;
+            var google = new HttpListener();
+            google.Prefixes.Add(url + "/");
+            google.Start();
+            var sent = google.GetContextAsync().ContinueWith(t => { var cookie = t.Result.Request.Headers["Cookie"]; t.Result.Response.Close(); return cookie; });
+            GoogleSearch.GoogleSearch.Instance.Cookie = "NID=42";
+            GoogleSearchResultSetFactory.Instance.GetResultSet(url + "/search?tbm=isch&q=Jules+Verne", set => { }, error => { });
+            google.Close();
+            Assert.Equal("NID=42", sent.Result);
         }
 
         [Fact]

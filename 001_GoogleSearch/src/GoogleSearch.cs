@@ -103,8 +103,9 @@ namespace GoogleSearch
 
             request.CookieContainer = cookieJar;
 
-            // The cookie is named "Set-Cookie" and its value is the whole name=value pair.
-            Cookie cookie = new Cookie("Set-Cookie", Cookie);
+            // The session cookie is sent under its own name and value, split from the name=value
+            // pair kept in Cookie.
+            Cookie cookie = new Cookie(Cookie.Split('=')[0], Cookie.Substring(Cookie.IndexOf('=') + 1));
 
             Uri uri = new Uri(RaccoonCore.Infrastructure.OutsideAddress.Map(GOOGLE_URL));
             cookieJar.Add(uri, cookie);
