@@ -252,15 +252,16 @@ namespace RaccoonEpubLibrary
                 // already kind 3, and it copies the last running total so TextSizes stays the same
                 // length as TextParagraphs.
                 var pageBreak = new TextParagraph((byte)3, p2, string.Empty);
-                if ((TextParagraphs.Last() != null) && (((ITextParagraph)TextParagraphs.Last()).Kind != 3))
+                if ((TextParagraphs.LastOrDefault() != null) && (((ITextParagraph)TextParagraphs.Last()).Kind != 3))
                 {
                     TextParagraphs.Add(pageBreak);
                     var tss = TextSizes.Last();
                     TextSizes.Add(tss);
                 }
-                // The first entry of the chapter is forced bold, which makes its opening line
-                // stand out as a heading.
-                TextParagraphs[startParIndex].Bold = true;
+                // The first entry of the chapter, if it has any, is forced bold, which makes its
+                // opening line stand out as a heading.
+                if (startParIndex < TextParagraphs.Count)
+                    TextParagraphs[startParIndex].Bold = true;
             }
             chapter.Loaded = true;
         }
@@ -512,12 +513,14 @@ namespace RaccoonEpubLibrary
                 size += tempLen;
             }
             var result = new byte[size];
+            long offset = 0;
             for (int i = 0; i < data.Count; i++)
             {
                 for (int j = 0; j < len[i]; j++)
                 {
-                    result[i * 2048 + j] = data[i][j];
+                    result[offset + j] = data[i][j];
                 }
+                offset += len[i];
             }
             return result;
         }
