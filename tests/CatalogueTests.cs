@@ -123,6 +123,18 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void GutenbergListsABookWhoseLinksLackATypeOrAnAddress()
+        {
+            var book = new Entry
+            {
+                ID = "http://m.gutenberg.org/ebooks/7.opds",
+                Title = "Plain Tale",
+                Links = new[] { new Link { Rel = "alternate", Href = "http://m.gutenberg.org/ebooks/7" }, new Link { Rel = "http://opds-spec.org/image/thumbnail", Type = "image/png" } },
+            };
+            Assert.Same(book, GutenbergReader.FilterEntries(new[] { book }).Single());
+        }
+
+        [Fact]
         public void AnAuthorsPhotoComesFromTheImageSearch()
         {
             TestBooks.Install((TestBooks.EpubName, TestBooks.Epub()));

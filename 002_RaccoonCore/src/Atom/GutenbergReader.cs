@@ -372,11 +372,11 @@ namespace RaccoonCore.Atom
             {
                 foreach (Link link in entry.Links)
                 {
-                    // Audio books are spotted by their exact inline icon data. A link with a null
-                    // Type or Href throws here, and that exception propagates to FilterEntries.
+                    // Audio books are spotted by their exact inline icon data. A link without a
+                    // type or href is no audio book icon.
                     if (link != null && 
-                        link.Type.ToLower().Equals("image/png") && 
-                        link.Href.Equals(GutenbergAudioBookImage))
+                        !string.IsNullOrEmpty(link.Type) && link.Type.ToLower().Equals("image/png") && 
+                        GutenbergAudioBookImage.Equals(link.Href))
                     {
                         return true;
                     }
