@@ -72,9 +72,17 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 		{
 			// A cached feed is handed back on the caller's thread; otherwise processFeed runs
 			// later in the response callback.
-			if (useCache && _cachedFeeds.ContainsKey(path))
+			Feed cachedFeed = null;
+			lock (_cachedFeeds)
 			{
-				processFeed(_cachedFeeds[path]);
+				if (useCache && _cachedFeeds.ContainsKey(path))
+				{
+					cachedFeed = _cachedFeeds[path];
+				}
+			}
+			if (cachedFeed != null)
+			{
+				processFeed(cachedFeed);
 				return;
 			}
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(path, UriKind.Absolute));
@@ -97,13 +105,16 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 						{
 							// A known path is always refreshed; a new path is cached only while
 							// fewer than 100 are held, so later pages are fetched every time.
-							if (_cachedFeeds.ContainsKey(path))
+							lock (_cachedFeeds)
 							{
-								_cachedFeeds[path] = feed;
-							}
-							else if (_cachedFeeds.Count < 100)
-							{
-								_cachedFeeds[path] = feed;
+								if (_cachedFeeds.ContainsKey(path))
+								{
+									_cachedFeeds[path] = feed;
+								}
+								else if (_cachedFeeds.Count < 100)
+								{
+									_cachedFeeds[path] = feed;
+								}
 							}
 						}
 						processFeed(feed);

@@ -56,9 +56,15 @@ namespace RaccoonCore.Atom
 				// A cache hit calls processFeed at once on the caller's thread. A miss calls it
 				// later from the response callback, so callers must not assume which thread they
 				// are on.
-				if (useCache && _cachedFeeds.ContainsKey(path))
+				Feed cachedFeed = null;
+				lock (_cachedFeeds)
 				{
-					processFeed(_cachedFeeds[path]);
+					if (useCache && _cachedFeeds.ContainsKey(path))
+						cachedFeed = _cachedFeeds[path];
+				}
+				if (cachedFeed != null)
+				{
+					processFeed(cachedFeed);
 					return;
 				}
 
@@ -81,16 +87,19 @@ namespace RaccoonCore.Atom
                                         Feed feed = (Feed) do_it.Deserialize(stream);
                                         if (feed != null)
                                         {
+                                          lock (_cachedFeeds)
+                                          {
 																					// A path already cached is always refreshed. A new
 																					// path is added only while fewer than 100 feeds are
 																					// held. Nothing is ever evicted, so once the cache
 																					// is full, new paths are never cached.
 																					if (_cachedFeeds.ContainsKey(path))
-                                            _cachedFeeds[path] = feed;
-                                          else
-                                          {
-                                            if (_cachedFeeds.Count < CacheSizeLimit)
+                                              _cachedFeeds[path] = feed;
+                                            else
+                                            {
+                                              if (_cachedFeeds.Count < CacheSizeLimit)
 																						  _cachedFeeds[path] = feed;
+                                            }
                                           }
                                         }
                                         processFeed(feed);

@@ -58,9 +58,17 @@ namespace RaccoonCore.Atom
         {
             try
             {
-                if (useCache && _cachedFeeds.ContainsKey(path))
+                Feed cachedFeed = null;
+                lock (_cachedFeeds)
                 {
-                    processFeed(_cachedFeeds[path]);
+                    if (useCache && _cachedFeeds.ContainsKey(path))
+                    {
+                        cachedFeed = _cachedFeeds[path];
+                    }
+                }
+                if (cachedFeed != null)
+                {
+                    processFeed(cachedFeed);
                 }
                 else
                 {
@@ -83,13 +91,16 @@ namespace RaccoonCore.Atom
                                 {
                                     // A path that is already cached is always replaced, even at
                                     // the limit. A new path is added only below it.
-                                    if (_cachedFeeds.ContainsKey(path))
+                                    lock (_cachedFeeds)
                                     {
-                                        _cachedFeeds[path] = feed;
-                                    }
-                                    else if (_cachedFeeds.Count < CacheSizeLimit)
-                                    {
-                                        _cachedFeeds[path] = feed;
+                                        if (_cachedFeeds.ContainsKey(path))
+                                        {
+                                            _cachedFeeds[path] = feed;
+                                        }
+                                        else if (_cachedFeeds.Count < CacheSizeLimit)
+                                        {
+                                            _cachedFeeds[path] = feed;
+                                        }
                                     }
                                 }
                                 // This also runs when deserialization yields null.

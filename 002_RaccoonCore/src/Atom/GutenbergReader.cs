@@ -52,11 +52,19 @@ namespace RaccoonCore.Atom
         {
             try
             {
-                if (useCache && CachedFeeds.ContainsKey(path))
+                Feed cachedFeed = null;
+                lock (CachedFeeds)
+                {
+                    if (useCache && CachedFeeds.ContainsKey(path))
+                    {
+                        cachedFeed = CachedFeeds[path];
+                    }
+                }
+                if (cachedFeed != null)
                 {
                     // A cache hit calls back at once, on the caller's thread, before Parse
                     // returns.
-                    processFeed(CachedFeeds[path]);
+                    processFeed(cachedFeed);
                 }
                 else
                 {
@@ -77,13 +85,16 @@ namespace RaccoonCore.Atom
                                     // A path that is already cached is always refreshed. A new
                                     // path is only added while fewer than CacheSizeLimit feeds are
                                     // stored, and nothing is ever evicted.
-                                    if (CachedFeeds.ContainsKey(path))
+                                    lock (CachedFeeds)
                                     {
-                                        CachedFeeds[path] = feed;
-                                    }
-                                    else if(CachedFeeds.Count < CacheSizeLimit)
-                                    {
-                                        CachedFeeds[path] = feed;
+                                        if (CachedFeeds.ContainsKey(path))
+                                        {
+                                            CachedFeeds[path] = feed;
+                                        }
+                                        else if(CachedFeeds.Count < CacheSizeLimit)
+                                        {
+                                            CachedFeeds[path] = feed;
+                                        }
                                     }
                                 }
 
