@@ -206,6 +206,7 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 						byte[] array = Convert.FromBase64String(link.Href.Substring(link.Href.IndexOf(",") + 1));
 						MemoryStream memoryStream = new MemoryStream(array);
 						memoryStream.Write(array, 0, array.Length);
+						memoryStream.Position = 0;
 						BitmapImage image = new BitmapImage();
 						image.SetSource(memoryStream);
 						memoryStream.Close();

@@ -183,6 +183,7 @@ namespace RaccoonCore.Atom
 							byte[] bytes = Convert.FromBase64String(link.Href.Substring(link.Href.IndexOf(",") + 1));
 							MemoryStream stream = new MemoryStream(bytes);
 							stream.Write(bytes, 0, bytes.Length);
+							stream.Position = 0;
 							BitmapImage bmp = new BitmapImage();
 							bmp.SetSource(stream);
 							stream.Close();

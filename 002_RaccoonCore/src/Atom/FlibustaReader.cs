@@ -202,6 +202,7 @@ namespace RaccoonCore.Atom
                             byte[] bin = Convert.FromBase64String(link.Href.Substring(link.Href.IndexOf(",") + 1));
                             var stream = new MemoryStream(bin);
                             stream.Write(bin, 0, bin.Length);
+                            stream.Position = 0;
                             var image = new BitmapImage();
                             image.SetSource(stream);
                             stream.Close();

@@ -272,10 +272,11 @@ namespace RaccoonCore.Atom
                                 byte[] bytes = Convert.FromBase64String(link.Href.Substring(link.Href.IndexOf(",") + 1));
 
                                 MemoryStream ms = new MemoryStream(bytes);
-                                // The stream is already filled by the constructor. Writing to it
-                                // again throws, because a MemoryStream built over a byte array has
-                                // a fixed size. The catch then falls through to the folder icon.
+                                // The stream is already filled by the constructor. Writing the
+                                // bytes again leaves its position at the end, so it is moved back
+                                // to the start for the image to read.
                                 ms.Write(bytes, 0, bytes.Length);
+                                ms.Position = 0;
 
                                 BitmapImage ret = new BitmapImage();
                                 ret.SetSource(ms);
