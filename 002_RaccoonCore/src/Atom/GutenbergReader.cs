@@ -337,9 +337,9 @@ namespace RaccoonCore.Atom
                 keywords = "";
             }
 
-            // The keywords are inserted as given, without URL escaping. A null becomes an empty
-            // query.
-            return string.Format(GutenbergTitleSearchPathFormat, keywords);
+            // The keywords are URL-encoded so characters such as & or # stay inside the query
+            // value. A null becomes an empty query.
+            return string.Format(GutenbergTitleSearchPathFormat, HttpUtility.UrlEncode(keywords));
         }
 
         /// <summary>
