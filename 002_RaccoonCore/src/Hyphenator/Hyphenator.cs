@@ -55,8 +55,9 @@ namespace RaccoonCore.Hyphenator
 
 			int last = parts.Count - 1;
 
-			parts[0] = leftSeparator + parts[0].TrimStart('.');
+			parts[0] = parts[0].TrimStart('.');
 			parts[last] = parts[last].TrimEnd('.') + rightSeparator;
+			parts[0] = leftSeparator + parts[0];
 
 			return parts.ToArray();
 		}
@@ -85,7 +86,7 @@ namespace RaccoonCore.Hyphenator
 			//Условия применимы только для русского языка, 
 			//так как мне неизвестны правила расстановки знаков переноса в других языках.
 			int left = LeftLimit;
-			string firstLetter = word.First().ToString();
+			string firstLetter = word[1].ToString();
 			string upperFirstLetter = firstLetter.ToUpper();
 			if (firstLetter == upperFirstLetter)
 			{
