@@ -15,7 +15,7 @@ public class EUCJPContextAnalyser : JapaneseContextAnalyser
 		{
 			charLen = 2;
 		}
-		else if (b == 191)
+		else if (b == 143)
 		{
 			charLen = 3;
 		}
