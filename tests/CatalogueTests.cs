@@ -135,6 +135,19 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void ABookWhoseFirstLinkHasNoTypeIsNoFolder()
+        {
+            var reader = new FeedbooksReader();
+            var book = new Entry
+            {
+                Title = "Around the World",
+                Links = new[] { new Link { Rel = "alternate", Href = _services.Url + "/books/1" }, new Link { Rel = "http://opds-spec.org/acquisition", Type = "application/epub+zip", Href = _services.Url + "/download/Around%20the%20World.epub" } },
+            };
+            Assert.False(reader.GetIsEntryFolder(book));
+            Assert.Equal(book.Links[1].Href, reader.GetOpdsBookDownloadPath(book));
+        }
+
+        [Fact]
         public void AnAuthorsPhotoComesFromTheImageSearch()
         {
             TestBooks.Install((TestBooks.EpubName, TestBooks.Epub()));

@@ -15,7 +15,7 @@ namespace RaccoonCore.Atom
             {
                 if (entry.Links != null)
                 {
-                    if (entry.Links.Length > 0 && entry.Links[0].Type.ToLower().Contains("opds-catalog"))
+                    if (entry.Links.Length > 0 && !string.IsNullOrEmpty(entry.Links[0].Type) && entry.Links[0].Type.ToLower().Contains("opds-catalog"))
                     {
                         return true;
                     }
