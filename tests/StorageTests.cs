@@ -8,6 +8,7 @@ using Caliburn.Micro;
 using RaccoonReader.Properties;
 using RaccoonReader.Screens;
 using RaccoonReader.Services;
+using RaccoonReader.SLUtils;
 using WindowsPhone;
 using Xunit;
 
@@ -203,6 +204,19 @@ namespace RaccoonReader.Tests
 
             Assert.Equal(new[] { "[MessageBox] " + AppResources.DropBoxView_ErrorDuringDownloading }, PhoneLog.Lines);
             Assert.Empty(IoC.Get<IBookService>().Books);
+        }
+
+        /// <summary>
+        /// A file whose name is shorter than three characters gets the unknown file template.
+        /// </summary>
+        [Fact]
+        public void ShortFileNameGetsTheUnknownTemplate()
+        {
+            var unknown = new DataTemplate();
+            var selector = new FileTemplateSelector { Fb2 = new DataTemplate(), Txt = new DataTemplate(), Fb2Zip = new DataTemplate(), Unknown = unknown };
+
+            Assert.Same(unknown, selector.SelectTemplate(new DropNet.Models.MetaData { Name = "ab" }, null));
+            Assert.Same(unknown, selector.SelectTemplate(new SkyDrive.SkyDriveItem { Name = "ab" }, null));
         }
     }
 }

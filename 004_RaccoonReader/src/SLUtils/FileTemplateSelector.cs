@@ -52,8 +52,8 @@ namespace RaccoonReader.SLUtils
                 else
                 {
                     // The last three characters decide the template, e.g. "book.fb2.zip" gives
-                    // "zip"; a name shorter than three characters makes Substring throw.
-                    string fileExt = metaData.Name.Substring(metaData.Name.Length - 3, 3).ToLower();
+                    // "zip"; a name shorter than three characters is of no known type.
+                    string fileExt = metaData.Name.Length < 3 ? string.Empty : metaData.Name.Substring(metaData.Name.Length - 3, 3).ToLower();
                     switch (fileExt)
                     {
                         case "zip":
@@ -75,7 +75,7 @@ namespace RaccoonReader.SLUtils
                     return Folder;
                 else
                 {
-                    string fileExt = skyDriveItem.Name.Substring(skyDriveItem.Name.Length - 3, 3).ToLower();
+                    string fileExt = skyDriveItem.Name.Length < 3 ? string.Empty : skyDriveItem.Name.Substring(skyDriveItem.Name.Length - 3, 3).ToLower();
                     switch (fileExt)
                     {
                         case "zip":
