@@ -207,6 +207,26 @@ namespace RaccoonReader.Tests
         }
 
         /// <summary>
+        /// A SkyDrive folder that cannot be listed (gone from the storage since it was listed) ends
+        /// the loading state, and the screen can be used again.
+        /// </summary>
+        [Fact]
+        public void FailedSkyDriveListingEndsLoading()
+        {
+            TestBooks.Install();
+            var phone = PhoneApp.Start();
+            dynamic view = SignIn(phone, MainItemType.SkyDrive);
+            Directory.Delete(Path.Combine(_folder, "Sea"), true);
+            PhoneLog.Clear();
+
+            Pick(phone, view, "Sea");
+
+            Assert.Equal(Visibility.Collapsed, ((UIElement)phone.Page.FindName("loadingGrid")).Visibility);
+            Assert.Empty(PhoneLog.Lines);
+            Assert.True((bool)view.CanGoBack);
+        }
+
+        /// <summary>
         /// A file whose name is shorter than three characters gets the unknown file template.
         /// </summary>
         [Fact]

@@ -216,6 +216,8 @@ namespace RaccoonReader.Screens
             bool isNetworkAvailable = NetworkInterface.GetIsNetworkAvailable();
             if (result != null && isNetworkAvailable)
             {
+                _folderStack.Clear();
+                FolderName = RootDir;
                 GetRootInfo(RootDir);
             }
         }
@@ -314,12 +316,13 @@ namespace RaccoonReader.Screens
             SetProgressState(true);
             // The list is cleared before the request is sent, so it stays empty while the request
             // runs. If the request fails, the list stays empty and only the progress indicator is
-            // reset.
+            // reset. A response replaces the list, so overlapping requests do not add up.
             _metadata.Clear();
             var client = (DropNetClient)_dropboxService.GlobalClient;
             client.GetMetaDataAsync(currentDir,
                                     response =>
                                     {
+                                        _metadata.Clear();
                                         // Directories are listed first, and files are sorted by
                                         // name inside each group. The first OrderBy is kept
                                         // because the OrderByDescending that follows is a stable

@@ -219,6 +219,7 @@ namespace RaccoonReader.Screens
             // The Can* properties all depend on IsEnabled, so the screen stays inert without a
             // network.
             IsEnabled = NetworkInterface.GetIsNetworkAvailable();
+            NotifyButtons();
         }
 
         private void SetProgressState(Boolean state)
@@ -237,6 +238,9 @@ namespace RaccoonReader.Screens
             DispatcherHelper.SafeDispatch(() => _metadata.Clear());
             if (NetworkInterface.GetIsNetworkAvailable())
             {
+                // A new sign-in lists the root again.
+                _folderStack.Clear();
+                FolderName = RootDir;
                 LaunchOAuthFlow();
             }
         }
@@ -330,6 +334,14 @@ namespace RaccoonReader.Screens
         /// </summary>
         private void OnClientOpenReadComplete(Object sender, OpenReadCompletedEventArgs e)
         {
+            // A failed request has no result to read; the loading state ends as on a failed
+            // download.
+            if (e.Error != null)
+            {
+                SetProgressState(false);
+                _view.loadingGrid.Visibility = Visibility.Collapsed;
+                return;
+            }
             if (e.UserState.Equals(Results.User))
             {
                 DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(UserInfo));
@@ -510,6 +522,7 @@ namespace RaccoonReader.Screens
                     // The whole response is held in memory; a network stream has no Length.
                     var bStream = new System.IO.MemoryStream();
                     e.Result.CopyTo(bStream);
+                    e.Result.Dispose();
                     byte[] b = bStream.ToArray();
 
                     _bookService.SaveBook(b, file.Name);
