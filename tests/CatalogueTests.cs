@@ -244,6 +244,27 @@ namespace RaccoonReader.Tests
         }
 
         /// <summary>
+        /// A Flibusta book served with an empty body is reported as a failed download and the
+        /// screen can be used again.
+        /// </summary>
+        [Fact]
+        public void FlibustaEmptyDownloadIsReported()
+        {
+            File.WriteAllBytes(Path.Combine(_folder, "Empty.fb2.zip"), new byte[0]);
+            TestBooks.Install();
+            var phone = PhoneApp.Start();
+            var flibusta = OpenCatalogue<OpdsViewModel>(phone, MainItemType.Flibusta);
+            phone.Until(() => flibusta.MetaData.Count == 3);
+            flibusta.SelectedItem = flibusta.MetaData.Single(e => e.Title == "Empty");
+            PhoneLog.Clear();
+            TapDownload(phone).Download();
+            phone.Until(() => PhoneLog.Lines.Count > 0 && flibusta.IsEnabled);
+
+            Assert.Equal(new[] { "[MessageBox] " + AppResources.DropBoxView_ErrorDuringDownloading }, PhoneLog.Lines);
+            Assert.True(flibusta.CanDownload);
+        }
+
+        /// <summary>
         /// Picks the catalogue on the storages page, as a tap on its item does, and returns its
         /// screen.
         /// </summary>

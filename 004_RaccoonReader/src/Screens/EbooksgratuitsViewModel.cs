@@ -152,7 +152,7 @@ namespace RaccoonReader.Screens
 
         /// <summary>
         /// Runs on the dispatcher because the feed arrives from the reader's callback; a null feed
-        /// leaves the list and progress bar unchanged.
+        /// (a failed fetch) leaves the list unchanged and only stops the progress bar.
         /// </summary>
         private void ProcessFeed(Feed feed)
         {
@@ -212,6 +212,10 @@ namespace RaccoonReader.Screens
 
                                                       SetProgressState(false);
 
+                                                  }
+                                                  else
+                                                  {
+                                                      SetProgressState(false);
                                                   }
                                               });
         }
@@ -370,6 +374,7 @@ namespace RaccoonReader.Screens
                                                 var resStream = new System.IO.MemoryStream();
 
                                                 e.Result.CopyTo(resStream);
+                                                e.Result.Dispose();
                                                 var res = resStream.ToArray();
 
                                                 var resFileName = FilterInvalidCharFromFileName(file.Title);
@@ -414,6 +419,7 @@ namespace RaccoonReader.Screens
             {
                 SetProgressState(false);
                 IsEnabled = true;
+                NotifyButtons();
             }
         }
 

@@ -158,8 +158,8 @@ namespace RaccoonReader.Screens
 			// all changes are dispatched.
 			DispatcherHelper.SafeDispatch(() =>
 			                              	{
-			                              		// A null feed leaves the list and the progress
-			                              		// indicator untouched.
+			                              		// A null feed (a failed fetch) leaves the list and
+			                              		// only stops the progress indicator.
 			                              		if (feed != null)
 			                              		{
 													_metadata.Clear();
@@ -203,8 +203,12 @@ namespace RaccoonReader.Screens
 														}
 													}
 
-													// Progress is switched off only after a non-null
-													// feed has been shown.
+													// Progress is switched off once the feed has been
+													// shown.
+													SetProgressState(false);
+			                              		}
+			                              		else
+			                              		{
 													SetProgressState(false);
 			                              		}
 			                              	});
@@ -376,6 +380,7 @@ namespace RaccoonReader.Screens
 					// The whole response is read into one buffer; a network stream has no Length.
 					var bufferStream = new System.IO.MemoryStream();
 					e.Result.CopyTo(bufferStream);
+					e.Result.Dispose();
 					var buffer = bufferStream.ToArray();
 					var title = FilterInvalidCharFromFileName(file.Title);
 
@@ -416,6 +421,7 @@ namespace RaccoonReader.Screens
 			{
 				SetProgressState(false);
 				IsEnabled = true;
+				NotifyButtons();
 			}
 		}
 

@@ -147,9 +147,8 @@ namespace RaccoonReader.Screens
             // touched only through the dispatcher.
             DispatcherHelper.SafeDispatch(delegate()
                                               {
-                                                  // A null feed leaves the old entries on screen and
-                                                  // keeps the progress indicator running, since
-                                                  // SetProgressState(false) is never reached.
+                                                  // A null feed (a failed fetch) leaves the old entries
+                                                  // on screen and only stops the progress indicator.
                                                   if (feed != null)
                                                   {
                                                       _metadata.Clear();
@@ -207,6 +206,10 @@ namespace RaccoonReader.Screens
                                                           }
                                                       }
 
+                                                      SetProgressState(false);
+                                                  }
+                                                  else
+                                                  {
                                                       SetProgressState(false);
                                                   }
                                               });
@@ -359,13 +362,23 @@ namespace RaccoonReader.Screens
                                              // stream has no Length.
                                              var bookStream = new System.IO.MemoryStream();
                                              e.Result.CopyTo(bookStream);
+                                             e.Result.Dispose();
                                              var bookData = bookStream.ToArray();
+                                             // A body shorter than two bytes holds no book and is
+                                             // reported as a failed download.
+                                             if (bookData.Length < 2)
+                                             {
+                                                 SetProgressState(false);
+                                                 IsEnabled = true;
+                                                 NotifyButtons();
+                                                 MessageBox.Show(AppResources.DropBoxView_ErrorDuringDownloading);
+                                                 return;
+                                             }
 
                                              string fileName = FilterInvalidCharFromFileName(file.Title);
                                              // Non-epub files starting with the bytes 0x50 0x4B,
                                              // the zip signature "PK", are saved as .fb2.zip;
-                                             // anything else is treated as plain fb2. A response
-                                             // shorter than two bytes would fail this check.
+                                             // anything else is treated as plain fb2.
                                              string extension = _opdsReader.OpdsFileType == "epub" ? ".epub" :
                                                  (bookData[0] == 0x50 && bookData[1] == 0x4B) ? ".fb2.zip" :
                                                      ".fb2";
@@ -400,10 +413,9 @@ namespace RaccoonReader.Screens
             }
             else
             {
-                // This branch does not call NotifyButtons, so CanDownload and CanGoBack bindings
-                // are not refreshed here.
                 SetProgressState(false);
                 IsEnabled = true;
+                NotifyButtons();
             }
         }
 
