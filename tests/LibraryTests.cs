@@ -86,6 +86,30 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void AnAuthorFilterSetTwiceAtOnceFillsTheListsOnce()
+        {
+            TestBooks.Install(TestBooks.All());
+            var phone = PhoneApp.Start();
+            var main = phone.Screen<MainPageViewModel>();
+            phone.Until(() => main.Items.Count == 4);
+            var all = (AllBooksViewModel)main.Items[1];
+            phone.Until(() => all.Items != null && all.Items.Count == 5);
+            phone.Settle();
+            all.FilterAuthor = "Иван|Бунин";
+            all.FilterAuthor = "Иван|Бунин";
+            var authors = (AuthorsViewModel)main.Items[2];
+            phone.Until(() => authors.Items.Count == 3);
+            authors.SelectedItem = authors.Items.Cast<AuthorViewModel>().Single(a => a.LastName == "Бунин");
+            var books = phone.Screen<AuthorBooksViewModel>();
+            books.FilterAuthor = "Jules|Verne";
+            books.FilterAuthor = "Иван|Бунин";
+            phone.Settle();
+
+            Assert.Equal(5, all.Items.Count);
+            Assert.Equal(2, books.Items.Count);
+        }
+
+        [Fact]
         public void DeletingABookAfterTheConfirmationRemovesItItsPlaceAndItsTile()
         {
             TestBooks.Install(TestBooks.Fb2Book(), (TestBooks.EpubName, TestBooks.Epub()));

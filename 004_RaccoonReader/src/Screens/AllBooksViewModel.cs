@@ -82,9 +82,12 @@ namespace RaccoonReader.Screens
 
         public override void ShowItems()
         {
-            // A BackgroundWorker throws if started while still busy, so this must not run before
-            // the previous run completes.
-            _backgroundWorker.RunWorkerAsync();
+            // A BackgroundWorker throws if started while still busy, so a call made while a run is
+            // busy starts none; that run's fill on the UI thread reads the books when it runs.
+            if (!_backgroundWorker.IsBusy)
+            {
+                _backgroundWorker.RunWorkerAsync();
+            }
         }
 
         public override void PopulateItems() { 

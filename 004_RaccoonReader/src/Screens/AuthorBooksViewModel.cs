@@ -67,8 +67,12 @@ namespace RaccoonReader.Screens
         // Implementing the report asynchronous input
         public override void ShowItems()
         {
-            // Throws if the worker is still busy from an earlier filter change.
-            _backgroundWorker.RunWorkerAsync();
+            // A call made while the worker is still busy from an earlier filter change starts none;
+            // that run's fill on the UI thread reads the filter when it runs.
+            if (!_backgroundWorker.IsBusy)
+            {
+                _backgroundWorker.RunWorkerAsync();
+            }
         }
 
         // Completion of the list of displayed BookViewModel
