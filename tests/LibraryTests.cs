@@ -110,6 +110,24 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void AnAuthorGivenByNicknameOnlyListsTheirBook()
+        {
+            TestBooks.Install(TestBooks.Fb2Book(), ("nose.fb2", System.Text.Encoding.UTF8.GetBytes(
+                TestBooks.Fb2("Нос").Replace("<first-name>Иван</first-name><last-name>Бунин</last-name>", "<nickname>Гоголь</nickname>"))));
+            var phone = PhoneApp.Start();
+            var main = phone.Screen<MainPageViewModel>();
+            phone.Until(() => main.Items.Count == 4);
+            var authors = (AuthorsViewModel)main.Items[2];
+            phone.Until(() => authors.Items.Count == 2);
+            phone.Settle();
+
+            authors.SelectedItem = authors.Items.Cast<AuthorViewModel>().Single(a => a.LastName == "");
+            var books = phone.Screen<AuthorBooksViewModel>();
+            phone.Settle();
+            Assert.Equal("Нос", books.Items.Cast<BookViewModel>().Single().Title);
+        }
+
+        [Fact]
         public void DeletingABookAfterTheConfirmationRemovesItItsPlaceAndItsTile()
         {
             TestBooks.Install(TestBooks.Fb2Book(), (TestBooks.EpubName, TestBooks.Epub()));

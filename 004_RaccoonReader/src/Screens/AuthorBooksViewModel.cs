@@ -158,14 +158,15 @@ namespace RaccoonReader.Screens
 		    {
 		        IEnumerable<FB2Library.Elements.AuthorType> authorTypes =
 		            book.AllAuthors.Where(
-		                authorType => authorType.FirstName.Text == firstName && authorType.LastName != null &&
-                                      authorType.LastName.Text == lastName);
+		                authorType => (authorType.FirstName == null ? string.Empty : authorType.FirstName.Text) == firstName &&
+                                      (authorType.LastName == null ? string.Empty : authorType.LastName.Text) == lastName);
 		        
-                // A book is added once per matching author entry, so duplicate matches list it
-                // twice.
+                // A book is added once, at its first matching author entry, even when it lists the
+                // author twice.
                 foreach (FB2Library.Elements.AuthorType authorType in authorTypes)
 		        {
 		            Items.Add(book);
+		            break;
 		        }
 		    }
 		}
