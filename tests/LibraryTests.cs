@@ -128,6 +128,29 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void ATitlePageWhoseBookCannotBeReadOffersNeitherReadNorDelete()
+        {
+            TestBooks.Install(TestBooks.Fb2Book(), (TestBooks.EpubName, TestBooks.Epub()));
+            var phone = PhoneApp.Start();
+            var main = phone.Screen<MainPageViewModel>();
+            phone.Until(() => main.Items.Count == 4);
+            var all = (AllBooksViewModel)main.Items[1];
+            phone.Until(() => all.Items != null && all.Items.Count == 2);
+            phone.Settle();
+            // The file is spoilt after the library has read it.
+            using (var file = IsolatedStorageFile.GetUserStoreForApplication().CreateFile("Books/" + TestBooks.Fb2Name))
+            {
+                file.Write(System.Text.Encoding.ASCII.GetBytes("<FictionBook><body>"));
+            }
+
+            all.SelectedItem = all.Items.Cast<BookViewModel>().Single(b => b.Title == "Река");
+            var title = phone.Screen<BookTitleViewModel>();
+            phone.Settle();
+            Assert.False(title.CanDelete);
+            Assert.False(title.CanRead);
+        }
+
+        [Fact]
         public void DeletingABookAfterTheConfirmationRemovesItItsPlaceAndItsTile()
         {
             TestBooks.Install(TestBooks.Fb2Book(), (TestBooks.EpubName, TestBooks.Epub()));

@@ -21,7 +21,7 @@ namespace RaccoonReader.Screens
 {
     /// <summary>
     /// Title page of one stored book. Setting FileName starts a header-only load on a background
-    /// worker; Read and Delete stay disabled until that load completes.
+    /// worker; Read and Delete stay disabled until that load succeeds.
     /// </summary>
     public class BookTitleViewModel : LocalizableScreen,
         IHandle<NeedStringChangeEvent>
@@ -233,8 +233,8 @@ namespace RaccoonReader.Screens
         {
             bookLoadCompleted = false;
             bookFile = bookService.LoadBookFile(FileName, true);
-            // A failed load leaves Book as before, but BookLoadCompleted still runs and sets
-            // bookLoadCompleted.
+            // A failed load leaves Book as before, and BookLoadCompleted leaves bookLoadCompleted
+            // unset.
             if (bookFile == null)
             {
                 return;
@@ -247,9 +247,9 @@ namespace RaccoonReader.Screens
 
         private void BookLoadCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Set whether or not the load succeeded or threw; CanRead and CanDelete still also
-            // require the file to exist.
-            bookLoadCompleted = true;
+            // Set only when the load neither threw nor failed, so Read and Delete have the book;
+            // CanRead and CanDelete still also require the file to exist.
+            bookLoadCompleted = e.Error == null && bookFile != null;
             NotifyOfPropertyChange(() => CanRead);
             NotifyOfPropertyChange(() => CanDelete);
         }
