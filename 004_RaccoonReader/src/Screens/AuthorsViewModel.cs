@@ -49,12 +49,17 @@ namespace RaccoonReader.Screens
         private void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             PopulateAuthors();
-            if (Items.Count > 0)
+            // Dispatched after the adds, so the check and the activation run on the UI thread once
+            // the authors are in Items.
+            DispatcherHelper.SafeDispatch(() =>
             {
-                // The first author is activated after loading so that the conductor has an active
-                // item.
-                ActivateItemAsync(Items[0]);
-            }
+                if (Items.Count > 0)
+                {
+                    // The first author is activated after loading so that the conductor has an active
+                    // item.
+                    ActivateItemAsync(Items[0]);
+                }
+            });
         }
 
         public override string DisplayName
