@@ -76,6 +76,7 @@ namespace RaccoonReader.Screens
 		{
 			await base.OnDeactivateAsync(close, cancellationToken);
 			_appSettingsViewModel.CultureChanged -= CultureChanged;
+			_appSettingsViewModel.BackgroundChanged -= BackgroundChanged;
 		}
 
         /// <summary>
