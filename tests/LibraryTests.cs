@@ -197,5 +197,33 @@ namespace RaccoonReader.Tests
             Assert.Contains(PhoneLog.Lines, l => l.Contains("broken.fb2"));
             Assert.False(IsolatedStorageFile.GetUserStoreForApplication().FileExists("Books/broken.fb2"));
         }
+
+        /// <summary>
+        /// Readable books that the library once removed or failed on: an FB2 and a zipped FB2 in plain
+        /// ASCII, a text with no blank line, and a text whose author line has only spaces after the
+        /// colon.
+        /// </summary>
+        [Fact]
+        public void PlainAsciiFb2sAndTextsWithoutABlankLineOrAnAuthorNameAreListed()
+        {
+            var fb2 = System.Text.Encoding.ASCII.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
+                "<FictionBook xmlns=\"http://www.gribuser.ru/xml/fictionbook/2.0\"><description><title-info>" +
+                "<book-title>Plain</book-title></title-info><document-info><id>plain-id</id></document-info></description>" +
+                "<body><section><p>A plain story.</p></section></body></FictionBook>");
+            TestBooks.Install(("plain.fb2", fb2), ("plain.fb2.zip", TestBooks.Zip("plain.fb2", fb2)),
+                ("note.txt", System.Text.Encoding.ASCII.GetBytes("A short note.\nIts second line.\n")),
+                ("nameless.txt", System.Text.Encoding.ASCII.GetBytes("Raccoon Book\n\n\n\nAuthor:   \n\nThe story.\n\n")));
+            PhoneLog.Clear();
+            var phone = PhoneApp.Start();
+            var main = phone.Screen<MainPageViewModel>();
+            phone.Until(() => main.Items.Count == 4);
+            var all = (AllBooksViewModel)main.Items[1];
+            phone.Until(() => all.Items != null && all.Items.Count > 0);
+            phone.Settle();
+
+            Assert.Equal(new[] { "Books/nameless.txt", "Books/note.txt", "Books/plain.fb2", "Books/plain.fb2.zip" },
+                all.Items.Cast<BookViewModel>().Select(b => b.FileName).OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Empty(PhoneLog.Lines);
+        }
     }
 }

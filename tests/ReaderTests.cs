@@ -87,6 +87,17 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void ATextBooksLastParagraphWithNoBlankLineAfterItIsRead()
+        {
+            TestBooks.Install((TestBooks.Utf8Name, System.Text.Encoding.UTF8.GetBytes(TestBooks.Text("Луг").TrimEnd('\n'))));
+            var phone = PhoneApp.Start();
+            phone.OpenBook(TestBooks.Utf8Name);
+
+            var paragraphs = IoC.Get<Services.IBookService>().FileSource.TextParagraphs;
+            Assert.Equal(TestBooks.Paragraphs("Луг два", 12).Last(), paragraphs.Last(p => p.Data.Length > 0).Data);
+        }
+
+        [Fact]
         public void GoToPageTakesANumberOrAPercentageAndRefusesAWrongEntry()
         {
             TestBooks.Install(TestBooks.Fb2Book());

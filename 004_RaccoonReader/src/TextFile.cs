@@ -163,9 +163,9 @@ namespace RaccoonReader
         {
             var author = Author;
             // "A B C" gives first name "A" and last name "B C". "A B" gives last name "B". A
-            // single word leaves the last name empty.
+            // single word leaves the last name empty, and only spaces leave both empty.
             var parts = author.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-            var firstName = parts[0];
+            var firstName = parts.Length > 0 ? parts[0] : string.Empty;
             var lastName = string.Empty;
             if (parts.Length > 2)
             {

@@ -266,8 +266,8 @@ namespace RaccoonReader.Services
         }
 
         /// <summary>
-        /// Only windows-1251 and utf-8 are parsed; any other detected charset, or none at all,
-        /// gives null.
+        /// Only windows-1251 and utf-8 (ascii being part of it) are parsed; any other detected
+        /// charset, or none at all, gives null.
         /// </summary>
         private static IFile ReadUnzippedFbBookFile(string fileName, IsolatedStorageFile isoStorage, bool loadHeadersOnly)
         {
@@ -289,7 +289,7 @@ namespace RaccoonReader.Services
                 }
             }
             
-            if (encodingPageString.ToLower() == "utf-8")
+            if (encodingPageString.ToLower() == "utf-8" || encodingPageString.ToLower() == "ascii")
             {
                 using (var fs = isoStorage.OpenFile(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
@@ -398,8 +398,8 @@ namespace RaccoonReader.Services
         /// <summary>
         /// A blank line ends a paragraph. Each paragraph is stored as a type 0 text entry followed
         /// by a type 1 empty entry, and TextSizes gets the running character total for each entry.
-        /// Example: paragraphs of 10 and 5 characters give sizes 10, 10, 15, 15. A last paragraph
-        /// with no blank line after it is never written.
+        /// Example: paragraphs of 10 and 5 characters give sizes 10, 10, 15, 15. The end of the file
+        /// ends a last paragraph with no blank line after it.
         /// </summary>
         private static void AppendParagraphs(StringBuilder paragraph, StreamReader reader, IFile file)
         {
@@ -408,7 +408,7 @@ namespace RaccoonReader.Services
             int textSizesChecker = 0;
             int emptyStringsChecker = 0;
 
-            while ((line = reader.ReadLine()) != null)
+            while ((line = reader.ReadLine() ?? (paragraph.Length > 0 ? String.Empty : null)) != null)
             {
                 if (line.Length == 0)
                 {
@@ -514,7 +514,7 @@ namespace RaccoonReader.Services
                                 }
                             }
 
-                            if (encodingPageString.ToLower() == "utf-8")
+                            if (encodingPageString.ToLower() == "utf-8" || encodingPageString.ToLower() == "ascii")
                             {
                                 var finalReader = XmlReader.Create(zis, new XmlReaderSettings {IgnoreWhitespace = true});
 
