@@ -97,6 +97,38 @@ namespace RaccoonReader.Tests
             Assert.Equal(TestBooks.Paragraphs("Луг два", 12).Last(), paragraphs.Last(p => p.Data.Length > 0).Data);
         }
 
+        /// <summary>
+        /// The reader's book load reports the book asked for last, also when another was loading
+        /// then, and no book when loading fails.
+        /// </summary>
+        [Fact]
+        public void TheBookLoadReportsTheBookAskedForLastAndNoBookWhenLoadingFails()
+        {
+            TestBooks.Install(TestBooks.All());
+            var phone = PhoneApp.Start();
+            phone.Until(() => phone.Screen<MainPageViewModel>().Items.Count == 4);
+            var books = IoC.Get<Services.IBookService>();
+            var reports = new System.Collections.Generic.List<Fb2Library.IFile>();
+            books.BookLoadingCompleted += (sender, e) => reports.Add(e.FileSource);
+
+            books.LoadBook("Books/" + TestBooks.Fb2Name);
+            // The first book is loaded, but its completion has not run on the UI thread yet.
+            Assert.True(SpinWait.SpinUntil(() => books.FileSource != null, 30000));
+            books.LoadBook("Books/" + TestBooks.EpubName);
+            phone.Until(() => reports.Count > 0);
+            phone.Settle();
+            Assert.Equal("Books/" + TestBooks.EpubName, reports.Single().FileName);
+
+            using (var store = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication())
+            using (var file = store.CreateFile("Books/broken.fb2.zip"))
+            {
+                file.Write(new byte[] { 1, 2, 3 }, 0, 3);
+            }
+            books.LoadBook("Books/broken.fb2.zip");
+            phone.Until(() => reports.Count > 1);
+            Assert.Null(reports[1]);
+        }
+
         [Fact]
         public void GoToPageTakesANumberOrAPercentageAndRefusesAWrongEntry()
         {

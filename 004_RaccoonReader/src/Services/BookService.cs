@@ -31,6 +31,7 @@ namespace RaccoonReader.Services
         private readonly List<BookViewModel> _books = new List<BookViewModel>();
         private readonly List<IFile> _files = new List<IFile>();
         private readonly BackgroundWorker _loadingWorker;
+        private string _loadingFileName;
 
         public BookService(IEventAggregator eventAggregator,
             INavigationService navigationService,
@@ -48,14 +49,19 @@ namespace RaccoonReader.Services
         public delegate void FillCompletedHandler();
 
         /// <summary>
-        /// Raised on the worker's completion, even after a cancel or an error; FileSource may then
-        /// still be the old value or null.
+        /// Raised on the worker's completion, even after a cancel; after an error FileSource is null.
+        /// A book asked for while another was loading is loaded then, and the other is not reported.
         /// </summary>
         private void BookLoadCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (FileName != _loadingFileName)
+            {
+                LoadBook(FileName);
+                return;
+            }
             if (BookLoadingCompleted != null)
             {
-                var args = new BookLoadingCompletedEventArgs { FileSource = FileSource };
+                var args = new BookLoadingCompletedEventArgs { FileSource = e.Error == null ? FileSource : null };
                 BookLoadingCompleted(this, args);
             }
         }
@@ -235,21 +241,22 @@ namespace RaccoonReader.Services
         }
 
         /// <summary>
-        /// Only one full load runs at a time. A call made while busy only changes FileName, and the
-        /// running worker may pick up that new name.
+        /// Only one full load runs at a time. A call made while busy only changes FileName, which is
+        /// loaded when the running load completes.
         /// </summary>
         public void LoadBook(string fileName)
         {
             FileName = fileName;
             if (!_loadingWorker.IsBusy)
             {
+                _loadingFileName = fileName;
                 _loadingWorker.RunWorkerAsync();
             }
         }
 
         private void AsyncExecuteBookLoad(object sender, DoWorkEventArgs e)
         {
-            FileSource = LoadBookFile(FileName, false);
+            FileSource = LoadBookFile(_loadingFileName, false);
         }
     }
 }
