@@ -147,5 +147,31 @@ namespace RaccoonReader.Tests
                 Thread.CurrentThread.CurrentUICulture = uiCulture;
             }
         }
+
+        /// <summary>
+        /// The brightness set while French was the language is read back after English was chosen.
+        /// </summary>
+        [Fact]
+        public void PageOpacityIsKeptAcrossALanguageChange()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            var uiCulture = Thread.CurrentThread.CurrentUICulture;
+            TestBooks.Install();
+            try
+            {
+                var first = new AppSettings { UsedCulture = new CultureInfo("fr-FR") };
+                first.CurrentPageOpacity = 0.375;
+                first.UsedCulture = new CultureInfo("en-US");
+
+                Assert.Equal(0.375, new AppSettings().CurrentPageOpacity);
+            }
+            finally
+            {
+                TestBooks.Install();
+                RaccoonReader.Properties.AppResources.Culture = null;
+                Thread.CurrentThread.CurrentCulture = culture;
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
+            }
+        }
     }
 }

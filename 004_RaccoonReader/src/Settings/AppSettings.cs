@@ -359,8 +359,8 @@ namespace RaccoonReader.Settings
         }
 
         /// <summary>
-        /// Saved with the current culture's ToString, so the decimal separator depends on the
-        /// culture in force when it is written.
+        /// Saved in the invariant culture, so the decimal separator does not depend on the culture
+        /// in force when it is written or read.
         /// </summary>
         public double CurrentPageOpacity
         {
@@ -370,11 +370,11 @@ namespace RaccoonReader.Settings
                 _currentPageOpacity = value;
                 if (System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Contains("CurrentPageOpacity"))
                 {
-                    System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["CurrentPageOpacity"] = _currentPageOpacity.ToString();
+                    System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["CurrentPageOpacity"] = _currentPageOpacity.ToString(CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Add("CurrentPageOpacity", _currentPageOpacity.ToString());
+                    System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Add("CurrentPageOpacity", _currentPageOpacity.ToString(CultureInfo.InvariantCulture));
                 }
             }
         }
@@ -493,8 +493,11 @@ namespace RaccoonReader.Settings
             if (System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Contains("CurrentPageOpacity"))
             {
                 // A failed parse sets the field to 0 through the out argument and the setter then
-                // overwrites the stored text with "0".
-                var parsed = double.TryParse((string)System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["CurrentPageOpacity"], out _currentPageOpacity);
+                // overwrites the stored text with "0". A value stored before in the culture of
+                // that time is still read in the current one.
+                var stored = (string)System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["CurrentPageOpacity"];
+                var parsed = double.TryParse(stored, NumberStyles.Float, CultureInfo.InvariantCulture, out _currentPageOpacity)
+                    || double.TryParse(stored, out _currentPageOpacity);
                 if (!parsed)
                 {
                     CurrentPageOpacity = 0d;
