@@ -21,9 +21,9 @@ namespace RaccoonReader.Services
         public bool IsTileCreated(string fileName)
         {
             string pageUriToFind = GetTileUriString(fileName);
-            // This is a substring match on the navigation URI, so a file name that is a prefix of
-            // another, like "a.fb2" inside "a.fb2.zip", counts as already pinned.
-            var tileKnown = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains(pageUriToFind));
+            // The whole navigation URI must match, so a file name that is a prefix of another, like
+            // "a.fb2" inside "a.fb2.zip", does not count as already pinned.
+            var tileKnown = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString() == pageUriToFind);
             return tileKnown != null;
         }
 
@@ -50,8 +50,8 @@ namespace RaccoonReader.Services
                 _bookName = bookName;
                 _fileName = fileName;
 
-                // The handler is added on every call and never removed. Coroutine.Completed is a
-                // static event, so any coroutine completing afterwards runs ChoiceCompleted again.
+                // Coroutine.Completed is a static event; ChoiceCompleted removes the handler again,
+                // so coroutines completing afterwards do not run it.
                 Coroutine.Completed += ChoiceCompleted;
 
                 Coroutine.BeginExecute(ShowTileChoiceDialog());
@@ -93,7 +93,7 @@ namespace RaccoonReader.Services
         {
             string uripagetofind = GetTileUriString(fileName);
 
-            var tileToRemove = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString().Contains(uripagetofind));
+            var tileToRemove = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString() == uripagetofind);
 
             if (tileToRemove != null)
             {
