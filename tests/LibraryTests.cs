@@ -225,5 +225,17 @@ namespace RaccoonReader.Tests
                 all.Items.Cast<BookViewModel>().Select(b => b.FileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.Empty(PhoneLog.Lines);
         }
+
+        [Fact]
+        public void AnFb2WithoutADocumentIdIsListedAndOpens()
+        {
+            TestBooks.Install((TestBooks.Fb2Name, System.Text.Encoding.UTF8.GetBytes(
+                TestBooks.Fb2("Река").Replace("<document-info><id>Река-id</id></document-info>", string.Empty))));
+            PhoneLog.Clear();
+            var phone = PhoneApp.Start();
+
+            Assert.Equal("Река", phone.OpenBook(TestBooks.Fb2Name).BookName);
+            Assert.Empty(PhoneLog.Lines);
+        }
     }
 }

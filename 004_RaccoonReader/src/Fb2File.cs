@@ -127,6 +127,11 @@ namespace RaccoonReader
                     DocumentInfo.Load(documentInfo);
                 }
             }
+            // A book without an id gets the one the reader keys its place by, as a text book does.
+            if (DocumentInfo.ID == null)
+            {
+                DocumentInfo.ID = MD5Core.GetDeterministicGuid(FileName).ToString();
+            }
 
             foreach (var binaryElement in root.Elements(ns + BinaryElementName))
             {
