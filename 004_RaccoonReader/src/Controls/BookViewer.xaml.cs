@@ -235,9 +235,11 @@ namespace RaccoonReader.Controls
         {
             if (this._gestureInProgress)
             {
+                // As in DragDelta, an inverted X axis mirrors the flick (angle a becomes 180° - a).
+                var angle = this.PageTransition.IsXInverted ? (540 - args.Angle) % 360 : args.Angle;
                 // Angles under 45° or over 315° mean a flick to the right, which turns back;
                 // 135–225° is a flick to the left, which turns forward.
-                if (args.Angle < 45 || args.Angle > 315)
+                if (angle < 45 || angle > 315)
                 {
                     // At page 0 of a chapter, the last page of the previous chapter may not have
                     // been loaded yet, so it is fetched lazily here.
@@ -256,7 +258,7 @@ namespace RaccoonReader.Controls
                         this.AnimateToPreviousPage();
                     }
                 }
-                else if (args.Angle > 135 && args.Angle < 225)
+                else if (angle > 135 && angle < 225)
                 {
                     if (this._canGoNextPage)
                     {
