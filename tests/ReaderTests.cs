@@ -368,6 +368,22 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void APlaceSavedOnTheLastParagraphUnderAnotherFontOpensInItsChapter()
+        {
+            var file = LoadFb2();
+            var last = file.TextParagraphs.Count - 1;
+            var paginator = new Paginator(file);
+            var chapter = paginator.GetPreviousChapterIndex(last);
+            var saved = new BookInfoSettings { CurrentFontName = "Другой", CurrentFontSize = 1, ChapterIndex = chapter, PageNumber = 0 };
+            saved.Pages.Add(new PageInfo { ChapterIndex = chapter, PageOffsetIndex = 0, ParagraphIndex = last });
+            IoC.Get<IAppSettings>().RaccoonBooks[file.DocumentInfo.ID] = saved;
+
+            paginator.SetRealPageOrientation(PageOrientation.PortraitUp);
+            paginator.Initialize();
+            Assert.Equal(chapter, paginator.ChapterIndex);
+        }
+
+        [Fact]
         public void ALongWordAtALineEndIsSplitWhereTheRulesAllowWithAHyphen()
         {
             var paginator = new Paginator(LoadFb2());

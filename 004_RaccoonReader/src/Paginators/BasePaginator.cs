@@ -171,9 +171,9 @@ namespace RaccoonReader.Paginators
 						var par = currentPage.ParagraphIndex;
 
 						// Paginates one paragraph further unless that paragraph is an epigraph, so
-						// the anchor paragraph is inside the pages produced. It indexes par + 1,
-						// so the saved paragraph must not be the last one.
-						if (FileSource.TextParagraphs[par + 1].Kind != ParagraphKind.SectionBreak)
+						// the anchor paragraph is inside the pages produced. After the last
+						// paragraph there is none to check, so it goes to the end.
+						if (par + 1 == FileSource.TextParagraphs.Count || FileSource.TextParagraphs[par + 1].Kind != ParagraphKind.SectionBreak)
 							par++;
 						_bookInfo.ChangeFont(FontNameFromSettings, FontSizeFromSettings);
 						var pages = PaginateOneChapter(_chapterIndex, par);
