@@ -247,6 +247,36 @@ namespace RaccoonReader.Tests
         }
 
         [Fact]
+        public void ThePagesSliderPressedWhileTheBookLoadsDoesNothing()
+        {
+            TestBooks.Install(TestBooks.Fb2Book());
+            var phone = PhoneApp.Start();
+            Exception error = null;
+            // Pressed right after the reader's page has loaded and started loading the book.
+            phone.Frame.Navigated += (sender, e) =>
+            {
+                var view = e.Content as PageBookView;
+                try
+                {
+                    if (view != null)
+                    {
+                        ((TextBlock)view.FindName("PageNumberString")).RaiseMouseLeftButtonDown(5, 5);
+                        ((Grid)view.FindName("PagesSlider")).RaiseMouseLeftButtonDown(240, 5);
+                        ((Grid)view.FindName("PagesSlider")).RaiseMouseLeftButtonUp(240, 5);
+                    }
+                }
+                catch (Exception exception)
+                {
+                    error = exception;
+                }
+            };
+
+            phone.OpenBook(TestBooks.Fb2Name);
+            Assert.Null(error);
+            Assert.Equal((0, 0), phone.Place);
+        }
+
+        [Fact]
         public void BrightnessSliderDimsThePageAndIsRemembered()
         {
             TestBooks.Install(TestBooks.Fb2Book());

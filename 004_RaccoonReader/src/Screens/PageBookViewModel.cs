@@ -611,6 +611,8 @@ namespace RaccoonReader.Screens
         /// </summary>
         public IEnumerable<IResult> ShowGoToPageDialog()
         {
+            if (!IsBookLoaded) yield break;
+
 ShowDialog<GoToPageDialogViewModel> showDialog = new ShowDialog<GoToPageDialogViewModel>().Init(
 	x => x.MaxPageNumber = _paginator.PagesCount);
 yield return showDialog;
@@ -628,6 +630,8 @@ int result = showDialog.Dialog.PageIndexToGo;
 
         public void MakeLiveTile()
         {
+            if (!IsBookLoaded) return;
+
             var manager = new TileManager();
             manager.CreateLiveTile(BookViewModel.GetAuthors(FileSource.TitleInfo.BookAuthors), BookName, FileName);
         }
@@ -637,6 +641,8 @@ int result = showDialog.Dialog.PageIndexToGo;
         /// </summary>
         public IEnumerable<IResult> GoToContents()
         {
+            if (!IsBookLoaded) yield break;
+
 var showDialog = new ShowDialog<BookContentViewModel>();
 yield return showDialog;
 
@@ -783,6 +789,8 @@ BookContentItemViewModel bookTitlesViewModel = (BookContentItemViewModel) showDi
         /// </summary>
         private void SetupPagesSlider(double value, bool applyOnPages)
         {
+            if (!IsBookLoaded) return;
+
             double sliderValue = value;
             var pageNumber = (int)(((double)sliderValue / SliderMaximalValue) * _paginator.PagesCount);
 
