@@ -365,7 +365,7 @@ namespace RaccoonReader.Screens
 
         /// <summary>
         /// Guarded by _eventSigned so repeated activation does not attach handlers twice; the
-        /// accelerometer handler is added outside that guard.
+        /// accelerometer starts with them, so a screen activated again reads the tilt again.
         /// </summary>
         private void SignToEvents()
         {
@@ -393,9 +393,10 @@ namespace RaccoonReader.Screens
                 _pageGl.DragDelta += gestureListener_DragDelta_Handler;
                 _pageGl.DragCompleted += gestureListener_DragCompleted_Handler;
 
+                _accelerometer.CurrentValueChanged += OnAccelerometerCurrentValueChanged;
+                _accelerometer.Start();
                 _eventSigned = true;
             }
-            _accelerometer.CurrentValueChanged += OnAccelerometerCurrentValueChanged;
         }
 
         /// <summary>
@@ -438,6 +439,8 @@ namespace RaccoonReader.Screens
                 _pageView.BrightnessSlider.MouseMove -= OnBrightnessSliderMouseMove;
                 _pageView.BrightnessSlider.MouseLeftButtonUp -= OnBrightnessSliderMouseLeftButtonUp;
 
+                _accelerometer.CurrentValueChanged -= OnAccelerometerCurrentValueChanged;
+                _accelerometer.Stop();
                 _eventSigned = false;
             }
 
