@@ -397,6 +397,36 @@ namespace RaccoonReader.Tests
             Assert.True(numbers.Last() >= paginator.PagesCount);
         }
 
+        /// <summary>
+        /// How many one-line paragraphs follow the given first paragraph on the first page.
+        /// </summary>
+        private static int LinesAfterOnFirstPage(string first)
+        {
+            var text = first + "\n\n" + string.Join("\n\n", Enumerable.Repeat("Строка.", 80)) + "\n\n";
+            TestBooks.Install(("lines.txt", System.Text.Encoding.UTF8.GetBytes(text)));
+            PhoneApp.Start();
+            var file = Services.FilesParser.LoadBook("Books/lines.txt");
+            var settings = IoC.Get<IAppSettings>();
+            RaccoonCore.Fonts.BitmapFont.EnsureFont(Fonts.FontNames[settings.CurrentFontIndex], Fonts.FontSizes[settings.CurrentFontSizeIndex]);
+            var paginator = new PlainTextPaginator(file, settings);
+            paginator.SetRealPageOrientation(PageOrientation.PortraitUp);
+            paginator.Initialize();
+            paginator.GetPage(0, 0);
+            paginator.StopPagination();
+            var second = settings.RaccoonBooks[file.DocumentInfo.ID].Pages.Single(p => p.ChapterIndex == 0 && p.PageOffsetIndex == 1);
+            return file.TextParagraphs.Take(second.ParagraphIndex).Count(p => p.Data == "Строка.");
+        }
+
+        [Fact]
+        public void AWordWiderThanALineGoesOnWholeOverTheNextLines()
+        {
+            var paginator = new Paginator(LoadFb2());
+            // About six lines of a letter that the rules never split.
+            var word = new string('x', (int)(6 * BasePaginator.SCREEN_WIDTH / paginator.Width("x")));
+
+            Assert.True(LinesAfterOnFirstPage("Начало.") - LinesAfterOnFirstPage(word) >= 5);
+        }
+
         [Fact]
         public void APlaceSavedOnTheLastParagraphUnderAnotherFontOpensInItsChapter()
         {

@@ -774,6 +774,12 @@ namespace RaccoonReader.Paginators
 										AddWordToLine(CurrentLine, hyphenatedWord);
 									}
 								}
+								else if (text != RemoveControlSymbolsFromSingleWord(txt))
+								{
+									// The tail of a word wider than a line finds no line left on
+									// this page; it is passed, or each page would begin the word again.
+									parsedCount++;
+								}
 
 								maxLines = AddLineToPage(maxLines, CurrentLine, false, page, indent);
 								indent = false;
@@ -923,6 +929,10 @@ namespace RaccoonReader.Paginators
 										// Called only to set _wordRestPart, which carries the tail
 										// onto the next line as in Paginate.
 										HyphenateWord(text, _spaceWidth, fontStyle, fontWeight, lengthOfLine, out hyphen);
+									}
+									else if (text != RemoveControlSymbolsFromSingleWord(txt))
+									{
+										parsedCount++;
 									}
 									maxLines++;
 									lengthOfLine = LineWidth;
@@ -1171,7 +1181,7 @@ namespace RaccoonReader.Paginators
 						testStr = testStr.Substring(0, testStr.Length - 1);
 						hyph = testStr + "-";
 						size = MeasureString(hyph, fontStyle, fontWeight);
-						newWord = "--;";
+						newWord = txtBlck.Substring(testStr.Length);
 					}
 				}
 
