@@ -1415,7 +1415,7 @@ namespace RaccoonReader.Paginators
 			}
 			if (!hasItalic)
 			{
-				var size = MeasureString(new string(str), FontStyles.Normal, FontWeights.Normal);
+				var size = MeasureString(new string(str, offset, length), FontStyles.Normal, FontWeights.Normal);
 				return (int)((float)size.Width + 0.5f);
 			}
 			char[] _str = new char[length];
@@ -1429,7 +1429,7 @@ namespace RaccoonReader.Paginators
 				}
 			}
 
-			var size1 = MeasureString(new string(_str), FontStyles.Italic, FontWeights.Normal);
+			var size1 = MeasureString(new string(_str, 0, shift), FontStyles.Italic, FontWeights.Normal);
 			return (int)((float)size1.Width + 0.5f);
 		}
 

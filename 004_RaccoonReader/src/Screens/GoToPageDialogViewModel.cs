@@ -47,9 +47,8 @@ namespace RaccoonReader.Screens
         }
 
         /// <summary>
-        /// A valid page number wins, but execution continues, so a valid percent afterwards
-        /// overrides it. There is no lower bound on the page number, so 0 or negatives are
-        /// accepted.
+        /// A valid page number wins, and the percent is then not read. There is no lower bound
+        /// on the page number, so 0 or negatives are accepted.
         /// </summary>
         public void Goto()
         {
@@ -59,7 +58,7 @@ namespace RaccoonReader.Screens
             {
                 PageIndexToGo = number;
                 TryCloseAsync();
-
+                return;
             }
 
             float percent;
