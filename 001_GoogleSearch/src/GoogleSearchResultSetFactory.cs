@@ -313,7 +313,7 @@ namespace GoogleSearch
 
         #endregion
 
-        #region A
+        #region Parsing
 
         #region Table Detection
 
@@ -600,6 +600,6 @@ namespace GoogleSearch
             return null;
         }
 
-    }
         #endregion
+    }
 }
