@@ -66,12 +66,12 @@ namespace GoogleSearch
                 string myCookie = null;
                 RaccoonCore.Infrastructure.DispatcherHelper.SafeDispatch(() =>
                 {
-                    CookieGenerator.GetCookies(success1 =>
+                    CookieGenerator.GetCookies(cookie =>
                     {
-                        myCookie = success1;
-                    }, failure1 =>
+                        myCookie = cookie;
+                    }, error =>
                     {
-                        failure(failure1);
+                        failure(error);
                         myCookie = string.Empty;
                     });
                 });
@@ -88,14 +88,14 @@ namespace GoogleSearch
                 _cookie = cookieVals[0];
             }
 
-            return CreateRequestHeaders(query, failure);
+            return DownloadResultSet(query, failure);
         }
 
 
         /// <summary>
         /// The search argument is used directly as the request URI, so it must be an absolute URL.
         /// </summary>
-        IGoogleSearchResultSet CreateRequestHeaders(string search, Action<Exception> failure)
+        IGoogleSearchResultSet DownloadResultSet(string search, Action<Exception> failure)
         {
             CookieContainer cookieJar = new CookieContainer();
 

@@ -573,8 +573,8 @@ namespace GoogleSearch
                     HtmlAttributeCollection attributes = node.Attributes;
                     if (attributes != null)
                     {
-                        HtmlAttribute id = attributes["class"];
-                        if (id != null && id.Value == "rg_li")
+                        HtmlAttribute cssClass = attributes["class"];
+                        if (cssClass != null && cssClass.Value == "rg_li")
                         {
                             return true;
                         }
