@@ -36,9 +36,6 @@ namespace GoogleSearch
                         HttpWebRequest resRequest = (HttpWebRequest)res.AsyncState;
                         HttpWebResponse response = (HttpWebResponse)resRequest.EndGetResponse(res);
 
-                        WebHeaderCollection heads = response.Headers;
-
-
                         // Header names are compared without regard to case.
                         foreach (var head in response.Headers)
                         {

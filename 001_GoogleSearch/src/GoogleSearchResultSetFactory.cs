@@ -341,7 +341,6 @@ namespace GoogleSearch
         {
             if (node.NodeType == HtmlNodeType.Element)
             {
-                string name = node.Name;
                 if (node.Name == "table")
                 {
                     HtmlAttributeCollection attributes = node.Attributes;
