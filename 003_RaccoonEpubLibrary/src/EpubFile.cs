@@ -248,11 +248,11 @@ namespace RaccoonEpubLibrary
                 chapter.ParagraphIndex = startParIndex + 1;
                 AddParagraphsToFile(chapter, body);
                 int p2 = TextParagraphs.Count;
-                // A kind 3 entry ends the chapter. It is added only when the last entry is not
-                // already kind 3, and it copies the last running total so TextSizes stays the same
-                // length as TextParagraphs.
-                var pageBreak = new TextParagraph((byte)3, p2, string.Empty);
-                if ((TextParagraphs.LastOrDefault() != null) && (((ITextParagraph)TextParagraphs.Last()).Kind != 3))
+                // A SectionBreak entry ends the chapter. It is added only when the last entry is
+                // not already a SectionBreak, and it copies the last running total so TextSizes
+                // stays the same length as TextParagraphs.
+                var pageBreak = new TextParagraph(ParagraphKind.SectionBreak, p2, string.Empty);
+                if ((TextParagraphs.LastOrDefault() != null) && (TextParagraphs.Last().Kind != ParagraphKind.SectionBreak))
                 {
                     TextParagraphs.Add(pageBreak);
                     var tss = TextSizes.Last();
@@ -282,12 +282,12 @@ namespace RaccoonEpubLibrary
                     if (attr != null)
                     {
                         string fileName = _oebps + attr.Value;
-                        TextParagraphs.Add(new TextParagraph((byte)2, TextParagraphs.Count, fileName));
+                        TextParagraphs.Add(new TextParagraph(ParagraphKind.Picture, TextParagraphs.Count, fileName));
                         // Image entries add no text, so they repeat the previous running total. An
                         // image as the very first entry gets 0.
                         int prevtss = TextSizes.Count == 0 ? 0 : TextSizes[TextSizes.Count - 1];
                         TextSizes.Add(prevtss);
-                        var pb = new TextParagraph((byte)1, TextParagraphs.Count, string.Empty);
+                        var pb = new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty);
                         TextParagraphs.Add(pb);
                         TextSizes.Add(prevtss);
                     }
@@ -296,10 +296,10 @@ namespace RaccoonEpubLibrary
                 {
                     // Italic and bold look only at the immediate parent tag. Text nested deeper
                     // inside i or b is not marked.
-                    TextParagraphs.Add(new TextParagraph((byte)0, TextParagraphs.Count, node.InnerText) { Italic = (node.ParentNode.Name == "i"), Bold = (node.ParentNode.Name == "b") });
+                    TextParagraphs.Add(new TextParagraph(ParagraphKind.Text, TextParagraphs.Count, node.InnerText) { Italic = (node.ParentNode.Name == "i"), Bold = (node.ParentNode.Name == "b") });
                     // TextSizes holds a running total of characters, one value per paragraph
                     // entry. For example, texts "abc" and "de" give 3, 3, 5, 5: each total appears
-                    // twice, once for the text and once for its following kind 1 entry.
+                    // twice, once for the text and once for its following ParagraphBreak.
                     int tss;
                     if (TextSizes.Count == 0)
                         tss = node.InnerText.Length;
@@ -309,7 +309,7 @@ namespace RaccoonEpubLibrary
                         tss += node.InnerText.Length;
                     }
                     TextSizes.Add(tss);
-                    var pb = new TextParagraph((byte)1, TextParagraphs.Count, string.Empty);
+                    var pb = new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty);
                     TextParagraphs.Add(pb);
                     TextSizes.Add(tss);
                 }
