@@ -124,22 +124,19 @@ namespace RaccoonEpubLibrary
                     var entry = zipFile.Entries.Where(e => e.FileName == Metadata).FirstOrDefault();
                     if (entry != null)
                     {
-                        var zis = entry.OpenReader();
-                        GetOpfPath(zis);
+                        GetOpfPath(entry.OpenReader());
                     }
                     entry = zipFile.Entries.Where(e => e.FileName == _opfPath).FirstOrDefault();
                     if (entry != null)
                     {
-                        var zis = entry.OpenReader();
-                        LoadChaptersFromOpf(zis);
+                        LoadChaptersFromOpf(entry.OpenReader());
                     }
                     // This takes the first entry whose name contains ".ncx" anywhere, in any
                     // letter case.
                     entry = zipFile.Entries.Where(e => e.FileName.ToLower().Contains(".ncx")).FirstOrDefault();
                     if (entry != null)
                     {
-                        var zis = entry.OpenReader();
-                        LoadTocFromStream(zis);
+                        LoadTocFromStream(entry.OpenReader());
                     }
                 }
             }
@@ -255,8 +252,7 @@ namespace RaccoonEpubLibrary
                 if ((TextParagraphs.LastOrDefault() != null) && (TextParagraphs.Last().Kind != ParagraphKind.SectionBreak))
                 {
                     TextParagraphs.Add(pageBreak);
-                    var tss = TextSizes.Last();
-                    TextSizes.Add(tss);
+                    TextSizes.Add(TextSizes.Last());
                 }
                 // The first entry of the chapter, if it has any, is forced bold, which makes its
                 // opening line stand out as a heading.
@@ -287,8 +283,7 @@ namespace RaccoonEpubLibrary
                         // image as the very first entry gets 0.
                         int prevtss = TextSizes.Count == 0 ? 0 : TextSizes[TextSizes.Count - 1];
                         TextSizes.Add(prevtss);
-                        var pb = new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty);
-                        TextParagraphs.Add(pb);
+                        TextParagraphs.Add(new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty));
                         TextSizes.Add(prevtss);
                     }
                 }
@@ -309,8 +304,7 @@ namespace RaccoonEpubLibrary
                         tss += node.InnerText.Length;
                     }
                     TextSizes.Add(tss);
-                    var pb = new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty);
-                    TextParagraphs.Add(pb);
+                    TextParagraphs.Add(new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty));
                     TextSizes.Add(tss);
                 }
             }
@@ -625,14 +619,12 @@ namespace RaccoonEpubLibrary
 
         private static XElement GetGenreElement()
         {
-            var a = new XElement("genre", "Unknown");
-            return a;
+            return new XElement("genre", "Unknown");
         }
 
         private XElement GetBookTitleElement()
         {
-            var a = new XElement("book-title", _newTitle);
-            return a;
+            return new XElement("book-title", _newTitle);
         }
 
         private object[] GetAuthorElements()
@@ -651,8 +643,7 @@ namespace RaccoonEpubLibrary
         {
             if (!string.IsNullOrEmpty(_newAnnotation))
             {
-                var a = new XElement("p", _newAnnotation);
-                return new XElement(AnnotationElementName, a);
+                return new XElement(AnnotationElementName, new XElement("p", _newAnnotation));
             }
             return new XElement(AnnotationElementName, new XElement("p", string.Empty));
         }
