@@ -32,7 +32,7 @@ namespace RaccoonEpubLibrary
 
         private const string FullPathAttribute = "full-path";
 
-        private const string Metadata = "META-INF/container.xml";
+        private const string ContainerPath = "META-INF/container.xml";
 
         private const string TitleInfoElementName = "title-info";
         private const string AnnotationElementName = "annotation";
@@ -121,7 +121,7 @@ namespace RaccoonEpubLibrary
             {
                 using (var zipFile = ZipFile.Read(fs))
                 {
-                    var entry = zipFile.Entries.Where(e => e.FileName == Metadata).FirstOrDefault();
+                    var entry = zipFile.Entries.Where(e => e.FileName == ContainerPath).FirstOrDefault();
                     if (entry != null)
                     {
                         GetOpfPath(entry.OpenReader());
@@ -460,7 +460,7 @@ namespace RaccoonEpubLibrary
                                 // The whole entry is copied into a MemoryStream because the zip
                                 // and file streams are disposed once this method returns.
                                 var stream = entry.OpenReader();
-                                byte[] data = GetDataFromFs(stream);
+                                byte[] data = GetDataFromStream(stream);
                                 var ms = new MemoryStream(data);
                                 var bi = new BitmapImage();
                                 bi.SetSource(ms);
@@ -491,7 +491,7 @@ namespace RaccoonEpubLibrary
         /// Reads the stream to its end in 2048-byte chunks, then copies them into one array sized
         /// to the total byte count. The length need not be known beforehand.
         /// </summary>
-        private static byte[] GetDataFromFs(Stream zis)
+        private static byte[] GetDataFromStream(Stream zis)
         {
             var data = new List<byte[]>();
             var len = new List<int>();
@@ -667,7 +667,7 @@ namespace RaccoonEpubLibrary
                             if ((entry != null) && !entry.IsDirectory)
                             {
                                 var stream = entry.OpenReader();
-                                byte[] base64 = GetDataFromFs(stream);
+                                byte[] base64 = GetDataFromStream(stream);
                                 try
                                 {
                                     var fb = new XElement(Fb2Const.Fb2DefaultNamespace + "binary");
@@ -725,7 +725,7 @@ namespace RaccoonEpubLibrary
                             if ((entry != null) && !entry.IsDirectory)
                             {
                                 var stream = entry.OpenReader();
-                                byte[] base64 = GetDataFromFs(stream);
+                                byte[] base64 = GetDataFromStream(stream);
                                 try
                                 {
                                     var fb = new XElement(Fb2Const.Fb2DefaultNamespace + "binary");
