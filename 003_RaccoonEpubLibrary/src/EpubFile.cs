@@ -207,16 +207,16 @@ namespace RaccoonEpubLibrary
                             // the first path segment is used as a prefix. For example,
                             // "OEBPS/content.opf" gives "OEBPS/", while "content.opf" gives no
                             // prefix.
-                            string[] spl = _opfPath.Split(new[] { @"/" }, StringSplitOptions.RemoveEmptyEntries);
-                            string oebps = spl.Length > 1 ? spl[0] + "/" : string.Empty;
+                            string[] opfPathParts = _opfPath.Split(new[] { @"/" }, StringSplitOptions.RemoveEmptyEntries);
+                            string oebps = opfPathParts.Length > 1 ? opfPathParts[0] + "/" : string.Empty;
                             string fileName = !string.IsNullOrEmpty(oebps) ? oebps + ((Chapter)chapter).ChapterName : ((Chapter)chapter).ChapterName;
                             
                             ZipEntry entry = zipFile.Entries.Where(e => e.FileName == fileName ).FirstOrDefault();
                             if ( ( entry != null ) && !entry.IsDirectory )
                             {
-                                var zis = entry.OpenReader();
-                                LoadHtmlChapterFromStream(chapter, zis);
-                                zis.Close();
+                                var stream = entry.OpenReader();
+                                LoadHtmlChapterFromStream(chapter, stream);
+                                stream.Close();
                             }
                         }
                     }
@@ -244,11 +244,11 @@ namespace RaccoonEpubLibrary
                 int startParIndex = TextParagraphs.Count > 0 ? TextParagraphs.Count : 0;
                 chapter.ParagraphIndex = startParIndex + 1;
                 AddParagraphsToFile(chapter, body);
-                int p2 = TextParagraphs.Count;
+                int paragraphCount = TextParagraphs.Count;
                 // A SectionBreak entry ends the chapter. It is added only when the last entry is
                 // not already a SectionBreak, and it copies the last running total so TextSizes
                 // stays the same length as TextParagraphs.
-                var pageBreak = new TextParagraph(ParagraphKind.SectionBreak, p2, string.Empty);
+                var pageBreak = new TextParagraph(ParagraphKind.SectionBreak, paragraphCount, string.Empty);
                 if ((TextParagraphs.LastOrDefault() != null) && (TextParagraphs.Last().Kind != ParagraphKind.SectionBreak))
                 {
                     TextParagraphs.Add(pageBreak);
@@ -281,10 +281,10 @@ namespace RaccoonEpubLibrary
                         TextParagraphs.Add(new TextParagraph(ParagraphKind.Picture, TextParagraphs.Count, fileName));
                         // Image entries add no text, so they repeat the previous running total. An
                         // image as the very first entry gets 0.
-                        int prevtss = TextSizes.Count == 0 ? 0 : TextSizes[TextSizes.Count - 1];
-                        TextSizes.Add(prevtss);
+                        int previousTextSize = TextSizes.Count == 0 ? 0 : TextSizes[TextSizes.Count - 1];
+                        TextSizes.Add(previousTextSize);
                         TextParagraphs.Add(new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty));
-                        TextSizes.Add(prevtss);
+                        TextSizes.Add(previousTextSize);
                     }
                 }
                 else if (node.InnerText.ToString(CultureInfo.InvariantCulture).Trim().Length > 0)
@@ -295,17 +295,17 @@ namespace RaccoonEpubLibrary
                     // TextSizes holds a running total of characters, one value per paragraph
                     // entry. For example, texts "abc" and "de" give 3, 3, 5, 5: each total appears
                     // twice, once for the text and once for its following ParagraphBreak.
-                    int tss;
+                    int textSize;
                     if (TextSizes.Count == 0)
-                        tss = node.InnerText.Length;
+                        textSize = node.InnerText.Length;
                     else
                     {
-                        tss = TextSizes[TextSizes.Count - 1];
-                        tss += node.InnerText.Length;
+                        textSize = TextSizes[TextSizes.Count - 1];
+                        textSize += node.InnerText.Length;
                     }
-                    TextSizes.Add(tss);
+                    TextSizes.Add(textSize);
                     TextParagraphs.Add(new TextParagraph(ParagraphKind.ParagraphBreak, TextParagraphs.Count, string.Empty));
-                    TextSizes.Add(tss);
+                    TextSizes.Add(textSize);
                 }
             }
         }
@@ -491,7 +491,7 @@ namespace RaccoonEpubLibrary
         /// Reads the stream to its end in 2048-byte chunks, then copies them into one array sized
         /// to the total byte count. The length need not be known beforehand.
         /// </summary>
-        private static byte[] GetDataFromStream(Stream zis)
+        private static byte[] GetDataFromStream(Stream stream)
         {
             var data = new List<byte[]>();
             var len = new List<int>();
@@ -499,7 +499,7 @@ namespace RaccoonEpubLibrary
             while (true)
             {
                 var tempData = new byte[2048];
-                int tempLen = zis.Read(tempData, 0, 2048);
+                int tempLen = stream.Read(tempData, 0, 2048);
                 if (tempLen <= 0)
                     break;
                 data.Add(tempData);
@@ -519,13 +519,13 @@ namespace RaccoonEpubLibrary
             return result;
         }
 
-        private void GetOpfPath(Stream zis)
+        private void GetOpfPath(Stream stream)
         {
             var settings = new XmlReaderSettings()
             {
                 IgnoreWhitespace = true
             };
-            using (XmlReader xmlReader = XmlReader.Create(zis, settings))
+            using (XmlReader xmlReader = XmlReader.Create(stream, settings))
             {
                 try
                 {
@@ -547,10 +547,10 @@ namespace RaccoonEpubLibrary
                             {
                                 _opfPath = attribute.Value;
                             }
-                            string[] spl = _opfPath.Split(new[] { @"/" }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] opfPathParts = _opfPath.Split(new[] { @"/" }, StringSplitOptions.RemoveEmptyEntries);
                             // This computes the same folder prefix as in LoadChapter. It is later
                             // prepended to image and cover hrefs.
-                            _oebps = spl.Length > 1 ? spl[0] + "/" : string.Empty;
+                            _oebps = opfPathParts.Length > 1 ? opfPathParts[0] + "/" : string.Empty;
                         }
                     }
                 }
@@ -574,23 +574,23 @@ namespace RaccoonEpubLibrary
             // name and the remaining words the last name. For example, "John Ronald Tolkien" gives
             // "John" and "Ronald Tolkien ", and the trailing space is trimmed when the author
             // element is built. A single word gives an empty last name.
-            string[] arrau = authors.Split(',');
-            foreach (string author in arrau)
+            string[] authorNames = authors.Split(',');
+            foreach (string author in authorNames)
             {
-                string[] a = author.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                if (a.Length == 0)
+                string[] nameParts = author.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                if (nameParts.Length == 0)
                     continue;
-                string firstPart = a[0];
+                string firstPart = nameParts[0];
                 string lastPart = string.Empty;
-                if (a.Length > 2)
+                if (nameParts.Length > 2)
                 {
-                    for (int i = 1; i < a.Length; i++)
+                    for (int i = 1; i < nameParts.Length; i++)
                     {
-                        lastPart = lastPart + a[i] + " ";
+                        lastPart = lastPart + nameParts[i] + " ";
                     }
                 }
                 else
-                    lastPart = a.Length == 1 ? string.Empty : a[1];
+                    lastPart = nameParts.Length == 1 ? string.Empty : nameParts[1];
                 _tempAuthors.Add(new TempAuthor
                 {
                     FirstName = firstPart,
@@ -667,17 +667,17 @@ namespace RaccoonEpubLibrary
                             if ((entry != null) && !entry.IsDirectory)
                             {
                                 var stream = entry.OpenReader();
-                                byte[] base64 = GetDataFromStream(stream);
+                                byte[] data = GetDataFromStream(stream);
                                 try
                                 {
-                                    var fb = new XElement(Fb2Const.Fb2DefaultNamespace + "binary");
+                                    var binaryElement = new XElement(Fb2Const.Fb2DefaultNamespace + "binary");
                                     // The content type is always written as image/jpg, whatever
                                     // the cover's actual extension.
-                                    fb.Add(new XAttribute("content-type", "image/jpg"));
-                                    fb.Add(new XAttribute("id", id));
-                                    fb.Value = Convert.ToBase64String(base64);
+                                    binaryElement.Add(new XAttribute("content-type", "image/jpg"));
+                                    binaryElement.Add(new XAttribute("id", id));
+                                    binaryElement.Value = Convert.ToBase64String(data);
                                     var bi = new BinaryItem();
-                                    bi.Load(fb);
+                                    bi.Load(binaryElement);
                                     Images.Add(id, bi);
                                 }
                                 catch (Exception)
@@ -695,8 +695,8 @@ namespace RaccoonEpubLibrary
             }
 
             XNamespace ns = "http://www.w3.org/1999/xlink";
-            var ts = new XElement("image", new XAttribute(ns + "href", string.Format("#{0}", id)));
-            return new XElement("coverpage", ts);
+            var imageElement = new XElement("image", new XAttribute(ns + "href", string.Format("#{0}", id)));
+            return new XElement("coverpage", imageElement);
         }
 
         private void LoadDocumentInfo()
@@ -725,15 +725,15 @@ namespace RaccoonEpubLibrary
                             if ((entry != null) && !entry.IsDirectory)
                             {
                                 var stream = entry.OpenReader();
-                                byte[] base64 = GetDataFromStream(stream);
+                                byte[] data = GetDataFromStream(stream);
                                 try
                                 {
-                                    var fb = new XElement(Fb2Const.Fb2DefaultNamespace + "binary");
-                                    fb.Add(new XAttribute("content-type", "image/jpg"));
-                                    fb.Add(new XAttribute("id", imageName));
-                                    fb.Value = Convert.ToBase64String(base64);
+                                    var binaryElement = new XElement(Fb2Const.Fb2DefaultNamespace + "binary");
+                                    binaryElement.Add(new XAttribute("content-type", "image/jpg"));
+                                    binaryElement.Add(new XAttribute("id", imageName));
+                                    binaryElement.Value = Convert.ToBase64String(data);
                                     var bi = new BinaryItem();
-                                    bi.Load(fb);
+                                    bi.Load(binaryElement);
                                     // Adding an image name that is already present throws, and the
                                     // exception is ignored. The first copy of the image is kept.
                                     Images.Add(imageName, bi);
