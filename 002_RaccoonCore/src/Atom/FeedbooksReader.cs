@@ -83,8 +83,8 @@ namespace RaccoonCore.Atom
                                       {
                                         // The Atom namespace is the default namespace, so feed
                                         // elements outside it are not bound.
-                                        var do_it = new XmlSerializer(typeof (Feed), AtomNamespace);
-                                        Feed feed = (Feed) do_it.Deserialize(stream);
+                                        var xmlSerializer = new XmlSerializer(typeof (Feed), AtomNamespace);
+                                        Feed feed = (Feed) xmlSerializer.Deserialize(stream);
                                         if (feed != null)
                                         {
                                           lock (_cachedFeeds)
