@@ -23,7 +23,7 @@ public class EUCJPContextAnalyser : JapaneseContextAnalyser
 		{
 			charLen = 1;
 		}
-		if (b == 164)
+		if (b == HIRAGANA_FIRST_BYTE)
 		{
 			// Reads one byte past offset, so the buffer must hold it.
 			byte b2 = buf[offset + 1];
@@ -38,7 +38,7 @@ public class EUCJPContextAnalyser : JapaneseContextAnalyser
 
 	protected override int GetOrder(byte[] buf, int offset)
 	{
-		if (buf[offset] == 164)
+		if (buf[offset] == HIRAGANA_FIRST_BYTE)
 		{
 			byte b = buf[offset + 1];
 			if (b >= 161 && b <= 243)
