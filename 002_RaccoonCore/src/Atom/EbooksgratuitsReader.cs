@@ -111,7 +111,7 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 								{
 									_cachedFeeds[path] = feed;
 								}
-								else if (_cachedFeeds.Count < 100)
+								else if (_cachedFeeds.Count < CacheSizeLimit)
 								{
 									_cachedFeeds[path] = feed;
 								}
