@@ -158,8 +158,7 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 	{
 		if (OpdsReaderBase.IsOpdsPath(entry) && entry.Links != null)
 		{
-			Link[] links = entry.Links;
-			foreach (Link link in links)
+			foreach (Link link in entry.Links)
 			{
 				// Link type is compared ignoring case.
 				if (!string.IsNullOrEmpty(link.Type) && link.Type.Equals("application/epub+zip", StringComparison.CurrentCultureIgnoreCase))
@@ -176,8 +175,7 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 	{
 		if (entry.Links != null)
 		{
-			Link[] links = entry.Links;
-			foreach (Link link in links)
+			foreach (Link link in entry.Links)
 			{
 				if (!string.IsNullOrEmpty(link.Type) && link.Type.Equals("application/epub+zip", StringComparison.CurrentCultureIgnoreCase) && !string.IsNullOrEmpty(link.Href))
 				{
@@ -198,8 +196,7 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 		{
 			if (entry != null && entry.Links != null && entry.Links.Length > 0)
 			{
-				Link[] links = entry.Links;
-				foreach (Link link in links)
+				foreach (Link link in entry.Links)
 				{
 					if (!string.IsNullOrEmpty(link.Type) && link.Type.StartsWith("image/") && !string.IsNullOrEmpty(link.Href) && link.Href.IndexOf(",") >= 0)
 					{
@@ -281,8 +278,7 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 		{
 			if (entry != null && entry.Links != null && entry.Links.Length > 0)
 			{
-				Link[] links = entry.Links;
-				foreach (Link link in links)
+				foreach (Link link in entry.Links)
 				{
 					if (!string.IsNullOrEmpty(link.Type) && link.Type.StartsWith("image/") && !string.IsNullOrEmpty(link.Rel) && link.Rel.Equals("http://opds-spec.org/image") && !string.IsNullOrEmpty(link.Href))
 					{
@@ -304,8 +300,7 @@ public class EbooksgratuitsReader : OpdsReaderBase, IOpdsReader
 	{
 		if (feed != null && feed.Links != null && feed.Links.Length > 0)
 		{
-			Link[] links = feed.Links;
-			foreach (Link link in links)
+			foreach (Link link in feed.Links)
 			{
 				if (!string.IsNullOrEmpty(link.Rel) && link.Rel.ToLower().Equals("next") && !string.IsNullOrEmpty(link.Href))
 				{
