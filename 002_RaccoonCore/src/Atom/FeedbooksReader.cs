@@ -285,12 +285,11 @@ namespace RaccoonCore.Atom
               !String.IsNullOrEmpty(link.Href))
           {
             // The next page is a made-up entry whose ID carries the next page's address.
-            var e = new Entry
+            return new Entry
             {
               ID = link.Href,
               Title = OpdsNextPageTitle
             };
-            return e;
           }
         }
       }

@@ -294,8 +294,7 @@ namespace RaccoonCore.Atom
                     {
                         // The next-page address travels in ID, and the title is what
                         // IsNextPageEntry and IsOpdsPath recognise.
-                        var nextPageEntry = new Entry() { ID = link.Href, Title = OpdsNextPageTitle };
-                        return nextPageEntry;
+                        return new Entry() { ID = link.Href, Title = OpdsNextPageTitle };
                     }
                 }
             }
