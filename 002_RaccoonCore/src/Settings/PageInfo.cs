@@ -39,27 +39,27 @@ namespace RaccoonCore.Settings
       return ChapterIndex ^ ParagraphIndex ^ WordIndex ^ PageOffsetIndex;
     }
 
-    public static bool operator ==(PageInfo emp1, PageInfo emp2)
+    public static bool operator ==(PageInfo left, PageInfo right)
     {
       // Two nulls compare equal. One null against a non-null compares unequal.
-      if (ReferenceEquals(emp1, emp2))
+      if (ReferenceEquals(left, right))
         return true;
-      if (ReferenceEquals(emp1, null))
+      if (ReferenceEquals(left, null))
         return false;
-      if (ReferenceEquals(emp2, null))
+      if (ReferenceEquals(right, null))
         return false;
-      return emp1.Equals(emp2);
+      return left.Equals(right);
     }
 
-    public static bool operator !=(PageInfo emp1, PageInfo emp2)
+    public static bool operator !=(PageInfo left, PageInfo right)
     {
-      if (ReferenceEquals(emp1, emp2))
+      if (ReferenceEquals(left, right))
         return false;
-      if (ReferenceEquals(emp1, null))
+      if (ReferenceEquals(left, null))
         return true;
-      if (ReferenceEquals(emp2, null))
+      if (ReferenceEquals(right, null))
         return true;
-      return !emp1.Equals(emp2);
+      return !left.Equals(right);
     }
   }
 }
