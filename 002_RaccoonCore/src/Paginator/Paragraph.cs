@@ -12,7 +12,7 @@ public class Paragraph
 
 	public System.Windows.FontStyle FontStyle { get; set; }
 
-	public System.Windows.FontWeight Fontweight { get; set; }
+	public System.Windows.FontWeight FontWeight { get; set; }
 
 	public Type ParagraphType { get; set; }
 
