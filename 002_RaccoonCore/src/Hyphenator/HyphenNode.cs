@@ -6,11 +6,11 @@ namespace RaccoonCore.Hyphenator
 	{
 		public HyphenNode()
 		{
-			Childs = new Dictionary<char, HyphenNode>();
+			Children = new Dictionary<char, HyphenNode>();
 		}
 
 		public HyphenItem Value { get; set; }
-		public Dictionary<char, HyphenNode> Childs { get; private set; }
+		public Dictionary<char, HyphenNode> Children { get; private set; }
 
 		/// <summary>
 		/// Yields each pattern whose key is a prefix of text starting at index, shortest first; an
@@ -22,7 +22,7 @@ namespace RaccoonCore.Hyphenator
 			{
 				char key = text[index];
 				HyphenNode node;
-				if (Childs.TryGetValue(key, out node))
+				if (Children.TryGetValue(key, out node))
 				{
 					if (node.Value != null)
 						yield return node.Value;

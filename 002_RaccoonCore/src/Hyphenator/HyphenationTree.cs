@@ -31,10 +31,10 @@ namespace RaccoonCore.Hyphenator
 			foreach (char c in letters.ToString())
 			{
 				HyphenNode child;
-				if (!node.Childs.TryGetValue(c, out child))
+				if (!node.Children.TryGetValue(c, out child))
 				{
 					child = new HyphenNode();
-					node.Childs.Add(c, child);
+					node.Children.Add(c, child);
 				}
 				node = child;
 			}
