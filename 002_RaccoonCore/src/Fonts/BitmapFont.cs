@@ -147,7 +147,7 @@ namespace RaccoonCore.Fonts
                 FontStyle = font.Style,
                 FontWeight = font.Weight,
                 Text = c.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                Foreground = new SolidColorBrush(Colors.White) as Brush
+                Foreground = new SolidColorBrush(Colors.White)
             };
 
             WriteableBitmap bitmap;
