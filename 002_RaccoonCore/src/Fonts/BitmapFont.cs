@@ -125,11 +125,11 @@ namespace RaccoonCore.Fonts
             // GetSymbolRectangle clamps sizes to at least 1, so the rectangle never stays default.
             DispatcherHelper.AwaitNonDefault(ref rectangle);
 
-            FontMetrics par;
+            FontMetrics cachedMetrics;
 
             // Checked again because another call may have added the same character while this one
             // waited.
-            if (!font.Metrics.TryGetValue(c, out par))
+            if (!font.Metrics.TryGetValue(c, out cachedMetrics))
             {
                 font.Metrics.Add(c, rect[0]);
             }
