@@ -32,19 +32,19 @@ namespace RaccoonCore.Hyphenator
 
 			string leftSeparator = index > 0 ? word.Substring(0, index) : string.Empty;
 
-			int index2 = word.Length - 1;
+			int endIndex = word.Length - 1;
 			int counter = 0;
-			while (index2 > index && !char.IsLetterOrDigit(word[index2]))
+			while (endIndex > index && !char.IsLetterOrDigit(word[endIndex]))
 			{
-				index2--;
+				endIndex--;
 				counter++;
 			}
 			string rightSeparator = string.Empty;
 
 			if (counter > 0)
 			{
-				rightSeparator = word.Substring(index2 + 1, counter);
-				word = word.Substring(0, index2 + 1);
+				rightSeparator = word.Substring(endIndex + 1, counter);
+				word = word.Substring(0, endIndex + 1);
 			}
 
 			if (index > 0)
@@ -130,9 +130,9 @@ namespace RaccoonCore.Hyphenator
 		/// </summary>
 		private List<int> InitializeLevels(int length)
 		{
-			int l = length + 1;
-			var result = new List<int>(l);
-			for (int i = 0; i < l; i++)
+			int count = length + 1;
+			var result = new List<int>(count);
+			for (int i = 0; i < count; i++)
 			{
 				result.Add(0);
 			}
