@@ -132,11 +132,11 @@ namespace RaccoonCore.Atom
                         return;
                     }
 
-                    string temp = entry.ID.Substring(entry.ID.IndexOf(GutenbergPathPrefix) + GutenbergPathPrefix.Length);
+                    string idWithSuffix = entry.ID.Substring(entry.ID.IndexOf(GutenbergPathPrefix) + GutenbergPathPrefix.Length);
                     // Drops the ".opds" suffix, so "1342.opds" gives "1342". If the suffix is
                     // absent, LastIndexOf returns -1 and Substring throws, which the outer catch
                     // reports as a null result.
-                    string id = temp.Substring(0, temp.LastIndexOf(GutenbergTxtPathSuffix));
+                    string id = idWithSuffix.Substring(0, idWithSuffix.LastIndexOf(GutenbergTxtPathSuffix));
 
                     // The index is static and shared by all downloads, so it is pulled back into
                     // range before it is used as an array index.
