@@ -93,11 +93,11 @@ namespace RaccoonReader.Screens
         public override void PopulateItems() { 
             // A new list instance each time, so the view sees a changed reference when notified.
             Items = new List<IScreen>();
-            ApplyNoFilers();
+            ApplyNoFilters();
             NotifyOfPropertyChange(() => Items);
         }
 
-        private void ApplyNoFilers()
+        private void ApplyNoFilters()
         {
             foreach (var book in BookService.Books)
             {

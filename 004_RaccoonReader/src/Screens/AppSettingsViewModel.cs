@@ -29,7 +29,7 @@ namespace RaccoonReader.Screens
         #region Fields
         private readonly IAppSettings _appSettings;
 	    private readonly IEventAggregator _eventAggregator;
-        private readonly Thickness _selectedButtonTickness = new Thickness(5);
+        private readonly Thickness _selectedButtonThickness = new Thickness(5);
         private readonly Thickness _notSelectedButtonThickness = new Thickness(1);
         private string _selectedSkin;
         private string _selectedCatalog;
@@ -260,19 +260,19 @@ namespace RaccoonReader.Screens
             switch (_appSettings.UsedCulture.Name)
             {
                case "ru-RU":
-                    RussianBorder = _selectedButtonTickness;
+                    RussianBorder = _selectedButtonThickness;
                     break;
                 case "en-US":
-                    EnglishBorder = _selectedButtonTickness;
+                    EnglishBorder = _selectedButtonThickness;
                     break;
                case "de-DE":
-                   GermanBorder = _selectedButtonTickness;
+                   GermanBorder = _selectedButtonThickness;
                    break;
                case "es-ES":
-                    SpanishBorder = _selectedButtonTickness;
+                    SpanishBorder = _selectedButtonThickness;
                     break;
                 case "fr-FR":
-                    FrenchBorder = _selectedButtonTickness;
+                    FrenchBorder = _selectedButtonThickness;
                     break;
                   default:
                    break;
@@ -423,11 +423,11 @@ namespace RaccoonReader.Screens
 			// Highlight the selected option frame
 			if (_appSettings.TextAlignment == HorizontalAlignment.Stretch)
 			{
-				AlignStretchBorder = _selectedButtonTickness;
+				AlignStretchBorder = _selectedButtonThickness;
 			}
 			else if (_appSettings.TextAlignment == HorizontalAlignment.Left)
 			{
-				AlignLeftBorder = _selectedButtonTickness;
+				AlignLeftBorder = _selectedButtonThickness;
 			}
 
             NotifyOfPropertyChange(() => AlignLeftBorder);
@@ -448,19 +448,19 @@ namespace RaccoonReader.Screens
 			switch (_appSettings.CurrentThemeIndex)
 			{
 				case 0:
-                    Theme0Border = _selectedButtonTickness;
+                    Theme0Border = _selectedButtonThickness;
 					break;
 				case 1:
-                    Theme1Border = _selectedButtonTickness;
+                    Theme1Border = _selectedButtonThickness;
 					break;
 				case 2:
-                    Theme2Border = _selectedButtonTickness;
+                    Theme2Border = _selectedButtonThickness;
 					break;
 				case 3:
-                    Theme3Border = _selectedButtonTickness;
+                    Theme3Border = _selectedButtonThickness;
 					break;
 				case 4:
-                    Theme4Border = _selectedButtonTickness;
+                    Theme4Border = _selectedButtonThickness;
 					break;
 				default:
 					break;

@@ -54,8 +54,8 @@ namespace RaccoonReader.Screens
             // This worker loads the library off the UI thread. It is set to null once loading
             // completes, so it runs once per instance.
             _backgroundWorker = new BackgroundWorker();
-            _backgroundWorker.DoWork += BackroungWorkerDoWork;
-            _backgroundWorker.RunWorkerCompleted += BackroungWorkerRunWorkerCompleted;
+            _backgroundWorker.DoWork += BackgroundWorkerDoWork;
+            _backgroundWorker.RunWorkerCompleted += BackgroundWorkerRunWorkerCompleted;
 
             // This second worker repopulates the child screens after a FillCompletedEvent. It has
             // no completed handler.
@@ -90,14 +90,14 @@ namespace RaccoonReader.Screens
           _backgroundWorker.RunWorkerAsync(); 
         }
 
-        private void BackroungWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void BackgroundWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // RunWorkerCompleted is marshalled through the dispatcher because CompleteLoadingData
             // touches the popup and Items.
             Deployment.Current.Dispatcher.BeginInvoke(CompleteLoadingData);
         }
 
-        private void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
+        private void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             _bookService.LoadAll();
         }

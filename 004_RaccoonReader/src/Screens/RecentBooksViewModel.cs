@@ -87,7 +87,7 @@ namespace RaccoonReader.Screens
 			// A fresh list is built because List raises no change events; only the property
 			// notification refreshes the view.
 			Items = new List<IScreen>();
-			ApplyNoFilers();
+			ApplyNoFilters();
 			// Refresh the list
             NotifyOfPropertyChange(() => Items);
 		}
@@ -102,7 +102,7 @@ namespace RaccoonReader.Screens
 
         #region Private methods
         // Complete the list of recent open books
-		private void ApplyNoFilers()
+		private void ApplyNoFilters()
 		{
 		    List<BookViewModel> books = BookService.GetRecentBooks();
 		    foreach (BookViewModel book in books)

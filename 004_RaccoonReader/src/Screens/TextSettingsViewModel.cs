@@ -16,7 +16,7 @@ namespace RaccoonReader.Screens
         /// <summary>
         /// A selected alignment button gets a border of 5 and the other one a border of 1.
         /// </summary>
-        private readonly Thickness _selectedButtonTickness = new Thickness(5);
+        private readonly Thickness _selectedButtonThickness = new Thickness(5);
         private readonly Thickness _notSelectedButtonThickness = new Thickness(1);
 
         public TextSettingsViewModel(IAppSettings appSettings)
@@ -139,11 +139,11 @@ namespace RaccoonReader.Screens
 
             if (_appSettings.TextAlignment == HorizontalAlignment.Stretch)
             {
-                AlignStretchBorder = _selectedButtonTickness;
+                AlignStretchBorder = _selectedButtonThickness;
             }
             else if (_appSettings.TextAlignment == HorizontalAlignment.Left)
             {
-                AlignLeftBorder = _selectedButtonTickness;
+                AlignLeftBorder = _selectedButtonThickness;
             }
 
             NotifyOfPropertyChange(() => AlignLeftBorder);
