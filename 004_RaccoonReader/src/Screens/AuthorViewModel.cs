@@ -147,7 +147,7 @@ namespace RaccoonReader.Screens
             }
         }
 
-        public void GetPicure()
+        public void LoadPicture()
         {
             GetAuthorPhotoAsync();
         }

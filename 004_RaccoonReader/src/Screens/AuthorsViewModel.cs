@@ -35,18 +35,18 @@ namespace RaccoonReader.Screens
             _navigationService = navigationService;
 
             _backgroundWorker = new BackgroundWorker();
-            _backgroundWorker.DoWork += BackroungWorkerDoWork;
-            _backgroundWorker.RunWorkerCompleted += BackroungWorkerRunWorkerCompleted;
+            _backgroundWorker.DoWork += BackgroundWorkerDoWork;
+            _backgroundWorker.RunWorkerCompleted += BackgroundWorkerRunWorkerCompleted;
         }
 
-        private void BackroungWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void BackgroundWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
 
         }
         #endregion /Constructor
 
         #region Properties
-        private void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
+        private void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             PopulateAuthors();
             // Dispatched after the adds, so the check and the activation run on the UI thread once
@@ -101,7 +101,7 @@ namespace RaccoonReader.Screens
                     AuthorViewModel author = authors.Current;
                     // The picture is requested for every author, even one that is dropped later as
                     // a duplicate.
-                    author.GetPicure();
+                    author.LoadPicture();
                     if(added.Any())
                     {
                         AuthorViewModel author1 = author;
