@@ -132,8 +132,8 @@ namespace RaccoonReader.Screens
             lock (_accelerometerVectorLock)
             {
                 var accelerometerReading = e.SensorReading;
-                xnaAcceleration = new Vector3((float) accelerometerReading.Acceleration.X,
-                    (float) e.SensorReading.Acceleration.Y, (float) e.SensorReading.Acceleration.Z);
+                xnaAcceleration = new Vector3(accelerometerReading.Acceleration.X,
+                    e.SensorReading.Acceleration.Y, e.SensorReading.Acceleration.Z);
                 // A large Z component means the phone lies close to flat, where X and Y give no
                 // reliable direction.
                 if (Math.Abs(e.SensorReading.Acceleration.Z) > 0.5) return;
@@ -774,7 +774,7 @@ BookContentItemViewModel bookTitlesViewModel = (BookContentItemViewModel) showDi
                 return;
             }
 
-            var sliderValue = ((double)SliderMaximalValue / (double)_paginator.PagesCount) * (double)pageNumber;
+            var sliderValue = (SliderMaximalValue / (double)_paginator.PagesCount) * (double)pageNumber;
             if (sliderValue <= SliderMinimalValue)
             {
                 sliderValue = SliderMinimalValue;
@@ -795,7 +795,7 @@ BookContentItemViewModel bookTitlesViewModel = (BookContentItemViewModel) showDi
             if (!IsBookLoaded) return;
 
             double sliderValue = value;
-            var pageNumber = (int)(((double)sliderValue / SliderMaximalValue) * _paginator.PagesCount);
+            var pageNumber = (int)((sliderValue / SliderMaximalValue) * _paginator.PagesCount);
 
             if (value <= SliderMinimalValue)
             {
