@@ -255,16 +255,16 @@ namespace RaccoonReader.Screens
         {
             if (this._view == null)
                 return;
-            PhoneApplicationPage _view = this._view as PhoneApplicationPage;
-            if (_view == null)
+            PhoneApplicationPage page = this._view as PhoneApplicationPage;
+            if (page == null)
                 return;
-            AppBarButton appBarButton1 = _view.ApplicationBar.Buttons[0] as AppBarButton;
-            if (appBarButton1 != null)
-                ((ApplicationBarIconButton) appBarButton1).Text = AppResources.StoragesView_Back;
-            AppBarButton appBarButton2 = _view.ApplicationBar.Buttons[1] as AppBarButton;
-            if (appBarButton2 == null)
+            AppBarButton backButton = page.ApplicationBar.Buttons[0] as AppBarButton;
+            if (backButton != null)
+                backButton.Text = AppResources.StoragesView_Back;
+            AppBarButton downloadButton = page.ApplicationBar.Buttons[1] as AppBarButton;
+            if (downloadButton == null)
                 return;
-            ((ApplicationBarIconButton) appBarButton2).Text = AppResources.StoragesView_Download;
+            downloadButton.Text = AppResources.StoragesView_Download;
         }
 
 
