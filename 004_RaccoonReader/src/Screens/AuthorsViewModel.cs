@@ -104,10 +104,9 @@ namespace RaccoonReader.Screens
                     author.LoadPicture();
                     if(added.Any())
                     {
-                        AuthorViewModel author1 = author;
                         // Authors are treated as the same person when their first and last names
                         // match. Only the first occurrence is kept, and other fields are ignored.
-                        IScreen existingItem = added.Where(i => ((AuthorViewModel)i).FirstName == author1.FirstName && ((AuthorViewModel)i).LastName == author1.LastName).FirstOrDefault();
+                        IScreen existingItem = added.Where(i => i.FirstName == author.FirstName && i.LastName == author.LastName).FirstOrDefault();
                         if (existingItem == null)
                         {
                             added.Add(author);
