@@ -72,8 +72,6 @@ namespace RaccoonReader.Screens
         try
         {
             RemoveAdControl();
-
-            AdControl c = (AdControl)sender;
         }
         catch (System.Exception)
         {
