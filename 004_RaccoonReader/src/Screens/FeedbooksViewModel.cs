@@ -387,8 +387,8 @@ namespace RaccoonReader.Screens
 					// For an epub reader the extension is always ".epub". Otherwise a buffer
 					// starting with 0x50 0x4B (the zip signature "PK") is saved as ".fb2.zip", and
 					// anything else as ".fb2".
-					var dotSymbol = _opdsReader.OpdsFileType == "epub" ? ".epub" : (buffer[0] == 0x50 && buffer[1] == 0x4B ? ".fb2.zip" : ".fb2");
-					_bookService.SaveBook(buffer, title + dotSymbol);
+					var extension = _opdsReader.OpdsFileType == "epub" ? ".epub" : (buffer[0] == 0x50 && buffer[1] == 0x4B ? ".fb2.zip" : ".fb2");
+					_bookService.SaveBook(buffer, title + extension);
 
 					SetProgressState(false);
 					IsEnabled = true;

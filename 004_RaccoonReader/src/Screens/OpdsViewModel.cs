@@ -405,10 +405,10 @@ namespace RaccoonReader.Screens
 
             // A null path means the entry has no usable download link; the UI is unlocked without
             // a request.
-            string GzipedLink = _opdsReader.GetOpdsBookDownloadPath(file);
-            if (GzipedLink != null)
+            string downloadLink = _opdsReader.GetOpdsBookDownloadPath(file);
+            if (downloadLink != null)
             {
-                var path = new Uri(GzipedLink, UriKind.RelativeOrAbsolute);
+                var path = new Uri(downloadLink, UriKind.RelativeOrAbsolute);
                 wc.OpenReadAsync(path);
             }
             else

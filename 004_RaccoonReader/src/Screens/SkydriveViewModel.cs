@@ -520,12 +520,12 @@ namespace RaccoonReader.Screens
                 if (e.Error == null)
                 {
                     // The whole response is held in memory; a network stream has no Length.
-                    var bStream = new System.IO.MemoryStream();
-                    e.Result.CopyTo(bStream);
+                    var bookStream = new System.IO.MemoryStream();
+                    e.Result.CopyTo(bookStream);
                     e.Result.Dispose();
-                    byte[] b = bStream.ToArray();
+                    byte[] bookData = bookStream.ToArray();
 
-                    _bookService.SaveBook(b, file.Name);
+                    _bookService.SaveBook(bookData, file.Name);
 
                     SetProgressState(false);
                     IsEnabled = true;
