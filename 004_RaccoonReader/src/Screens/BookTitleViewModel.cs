@@ -152,9 +152,9 @@ namespace RaccoonReader.Screens
         /// </summary>
         public IEnumerable<IResult> Delete()
         {
-            var view = new ShowDialog<DeleteDialogViewModel>();
-            yield return view;
-            var result = view.Dialog.Result;
+            var dialog = new ShowDialog<DeleteDialogViewModel>();
+            yield return dialog;
+            var result = dialog.Dialog.Result;
             if (result != null)
             {
                 bookService.DeleteBook(FileName, bookFile.DocumentInfo.ID);
