@@ -185,11 +185,11 @@ namespace RaccoonReader.Screens
         {
             if (!IsBookLoaded) return;
 
-            double screen;
+            double textSampleY;
 
-            screen = e.GetPosition(_pageView.TextSampleWindow).Y;
+            textSampleY = e.GetPosition(_pageView.TextSampleWindow).Y;
             // True only when the tap lands inside the text sample window's height.
-            var isClickOnPageNumber = screen > 0 && screen < _pageView.TextSampleWindow.Height;
+            var isClickOnPageNumber = textSampleY > 0 && textSampleY < _pageView.TextSampleWindow.Height;
             if (IsPanelShowed)
             {
                 if (isClickOnPageNumber)
@@ -649,12 +649,12 @@ int result = showDialog.Dialog.PageIndexToGo;
 var showDialog = new ShowDialog<BookContentViewModel>();
 yield return showDialog;
 
-BookContentItemViewModel bookTitlesViewModel = (BookContentItemViewModel) showDialog.Dialog.Result;
+BookContentItemViewModel contentItem = (BookContentItemViewModel) showDialog.Dialog.Result;
 
-            if (bookTitlesViewModel == null) yield break;
+            if (contentItem == null) yield break;
 
             ShowWaitProgress();
-            _paginator.GoToChapter(bookTitlesViewModel);
+            _paginator.GoToChapter(contentItem);
             _bookViewer.JumpToPage(_paginator.ChapterIndex, _paginator.PageOffsetIndex);
         }
 
