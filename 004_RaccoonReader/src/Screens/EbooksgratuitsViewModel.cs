@@ -226,13 +226,13 @@ namespace RaccoonReader.Screens
         {
             get
             {
-                var str = _appSettings.IsRaccoonBackground ? "../Icons/OnePageBackground.jpg" : "../Icons/panoramaBackgroundBlue.jpg";
+                var imagePath = _appSettings.IsRaccoonBackground ? "../Icons/OnePageBackground.jpg" : "../Icons/panoramaBackgroundBlue.jpg";
 
                 return new ImageBrush
                 {
                     // Get the image
                     ImageSource =
-                        new BitmapImage(new Uri(str, UriKind.Relative)),
+                        new BitmapImage(new Uri(imagePath, UriKind.Relative)),
                     Stretch = Stretch.None
                 };
             }
