@@ -39,11 +39,11 @@ namespace RaccoonReader.Screens
         private readonly IAppSettings _appSettings;
         private object _view;
         private BackgroundWorker _backgroundWorker;
-        private BackgroundWorker _backgroundWorker2;
+        private BackgroundWorker _repopulateWorker;
 
         public MainPageViewModel(IBookService bookService,
                                  StoragesViewModel storagesViewModel,
-                                 RecentBooksViewModel recentBooksView,
+                                 RecentBooksViewModel recentBooksViewModel,
                                  AllBooksViewModel allBooksViewModel, 
                                  AuthorsViewModel authorsViewModel,
                                  INavigationService navigationService,
@@ -59,10 +59,10 @@ namespace RaccoonReader.Screens
 
             // This second worker repopulates the child screens after a FillCompletedEvent. It has
             // no completed handler.
-            _backgroundWorker2 = new BackgroundWorker();
-            _backgroundWorker2.DoWork += DoRepopulate;
+            _repopulateWorker = new BackgroundWorker();
+            _repopulateWorker.DoWork += DoRepopulate;
 
-            _recentBooksViewModel = recentBooksView;
+            _recentBooksViewModel = recentBooksViewModel;
             _allBooksViewModel = allBooksViewModel;
             _authorsViewModel = authorsViewModel;
             _storagesViewModel = storagesViewModel;
@@ -151,7 +151,7 @@ namespace RaccoonReader.Screens
             // first repopulate finishes would fail.
             if (_needViewsUpdate)
             {
-                _backgroundWorker2.RunWorkerAsync();
+                _repopulateWorker.RunWorkerAsync();
             }
 
             await base.OnActivatedAsync(cancellationToken);
