@@ -47,12 +47,11 @@ namespace RaccoonReader.Screens
             {
                 // Background color
                 string background = _settings.IsRaccoonBackground ? "../Icons/aboutBackground.jpg" : "../Icons/panoramaBackgroundBlue.jpg";
-                ImageBrush panoramaBackground = new ImageBrush
+                return new ImageBrush
                 {
                     ImageSource = new BitmapImage(new Uri(background, UriKind.Relative)),
                     Stretch = Stretch.None
                 };
-                return panoramaBackground;
             }
         }
         // Handler OnActivate page

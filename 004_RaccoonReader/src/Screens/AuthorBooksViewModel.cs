@@ -113,12 +113,11 @@ namespace RaccoonReader.Screens
             {
                 // Background color
                 string background = _appSettings.IsRaccoonBackground ? "../Icons/OnePageBackground.jpg" : "../Icons/panoramaBackgroundBlue.jpg";
-                ImageBrush panoramaBackground = new ImageBrush
+                return new ImageBrush
                 {
                     ImageSource = new BitmapImage(new Uri(background, UriKind.Relative)),
                     Stretch = Stretch.None
                 };
-                return panoramaBackground;
             }
         }
         #endregion

@@ -78,8 +78,7 @@ namespace RaccoonReader.Screens
 			{
 				try
 				{
-					var source = new BitmapImage(new Uri("../Icons/bookWithoutImage.png", UriKind.RelativeOrAbsolute));
-					return source;
+					return new BitmapImage(new Uri("../Icons/bookWithoutImage.png", UriKind.RelativeOrAbsolute));
 				}
 				catch (Exception)
 				{

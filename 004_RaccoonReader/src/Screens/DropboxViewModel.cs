@@ -180,12 +180,11 @@ namespace RaccoonReader.Screens
                                  ? "../Icons/OnePageBackground.jpg"
                                  : "../Icons/panoramaBackgroundBlue.jpg";
 
-                ImageBrush brush = new ImageBrush
+                return new ImageBrush
                                    {
                                        ImageSource = new BitmapImage(new Uri(url, UriKind.Relative)),
                                        Stretch = Stretch.None
                                    };
-                return brush;
             }
         }
 

@@ -125,12 +125,11 @@ namespace RaccoonReader.Screens
             get
             {
                 string source = _appSettings.IsRaccoonBackground ? "../Icons/panoramaBackground.jpg" : "../Icons/panoramaBackgroundBlue.jpg";
-                var result = new ImageBrush
+                return new ImageBrush
                 {
                     ImageSource = new BitmapImage(new Uri(source, UriKind.Relative)),
                     Stretch = Stretch.None
                 };
-                return result;
             }
         }
 
@@ -174,14 +173,12 @@ namespace RaccoonReader.Screens
 
         public void GoToSettings()
         {
-            var ub = _navigationService.UriFor<SettingsViewModel>();
-            ub.Navigate();
+            _navigationService.UriFor<SettingsViewModel>().Navigate();
         }
 
         public void GoToAbout()
         {
-            var ub = _navigationService.UriFor<AboutViewModel>();
-            ub.Navigate();
+            _navigationService.UriFor<AboutViewModel>().Navigate();
         }
         public Task HandleAsync(NeedStringChangeEvent message, CancellationToken cancellationToken)
         {

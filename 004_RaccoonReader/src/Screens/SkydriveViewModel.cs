@@ -322,8 +322,7 @@ namespace RaccoonReader.Screens
             UriBuilder userMetadataUriBuilder = new UriBuilder(OutsideAddress.Map(ApiServiceUri));
             userMetadataUriBuilder.Path += path;
             userMetadataUriBuilder.Query = "access_token=" + HttpUtility.UrlEncode(_accessToken);
-            var uri = userMetadataUriBuilder.Uri;
-            return uri;
+            return userMetadataUriBuilder.Uri;
         }
 
         #region Metadata
