@@ -371,11 +371,11 @@ namespace RaccoonReader.Screens
                                             {
                                                 // The whole response is read into one buffer; a network
                                                 // stream has no Length.
-                                                var resStream = new System.IO.MemoryStream();
+                                                var bookStream = new System.IO.MemoryStream();
 
-                                                e.Result.CopyTo(resStream);
+                                                e.Result.CopyTo(bookStream);
                                                 e.Result.Dispose();
-                                                var res = resStream.ToArray();
+                                                var bookData = bookStream.ToArray();
 
                                                 var resFileName = FilterInvalidCharFromFileName(file.Title);
                                                 // Epub feeds always save as .epub; otherwise data
@@ -383,10 +383,10 @@ namespace RaccoonReader.Screens
                                                 // saves as .fb2.zip, anything else as .fb2.
                                                 var fileExt = _opdsReader.OpdsFileType == "epub"
                                                                   ? ".epub"
-                                                                  : ((res[0] == 0x50) && (res[1] == 0x4B))
+                                                                  : ((bookData[0] == 0x50) && (bookData[1] == 0x4B))
                                                                         ? ".fb2.zip"
                                                                         : ".fb2";
-                                                _bookService.SaveBook(res, resFileName + fileExt);
+                                                _bookService.SaveBook(bookData, resFileName + fileExt);
                                                 SetProgressState(false);
                                                 IsEnabled = true;
                                         NotifyButtons();

@@ -343,9 +343,9 @@ namespace RaccoonReader.Screens
 		{
 			if (NetworkInterface.GetIsNetworkAvailable())
 			{
-				var viewModel = new ShowDialog<OpdsBookViewModel>();
+				var dialog = new ShowDialog<OpdsBookViewModel>();
 
-				viewModel.Init(model =>
+				dialog.Init(model =>
 				{
 					model.OpdsDownload = new OpdsDownloadRequiredEvent
 					{
@@ -353,11 +353,11 @@ namespace RaccoonReader.Screens
 						Entry = SelectedItem
 					};
 				});
-				yield return viewModel;
+				yield return dialog;
 
 				// A null Result means the dialog closed without confirming, so nothing is
 				// downloaded.
-				var isNeedDownload = viewModel.Dialog.Result;
+				var isNeedDownload = dialog.Dialog.Result;
 
 				if(isNeedDownload != null)
 				{
