@@ -20,7 +20,7 @@ namespace RaccoonReader.Screens
     /// </summary>
     public class AuthorViewModel : LocalizableScreen, IEquatable<AuthorViewModel>
     {
-        private const string SearchPattern = "{0} {1}";
+        private const string FullNameFormat = "{0} {1}";
         private readonly AuthorType _authorType;
         private readonly INavigationService _navigationService;
 
@@ -94,7 +94,7 @@ namespace RaccoonReader.Screens
         {
             get
             {
-                return string.Format(SearchPattern, FirstName, LastName);
+                return string.Format(FullNameFormat, FirstName, LastName);
             }
         }
         public ImageSource ImageSource { get; set; }
@@ -127,17 +127,17 @@ namespace RaccoonReader.Screens
                 doc.LoadHtml(htmlResult);
 
                 // поиск по всем ссылками в documentNode
-                var images = doc.DocumentNode.Descendants("img").Where(n => n.Attributes.Contains("src")).FirstOrDefault();
+                var imageNode = doc.DocumentNode.Descendants("img").Where(n => n.Attributes.Contains("src")).FirstOrDefault();
 
-                if (images == null)
+                if (imageNode == null)
                     return;
               
-                var hrefs = images.Attributes.Where(a => a.Name == "src").FirstOrDefault();
+                var srcAttribute = imageNode.Attributes.Where(a => a.Name == "src").FirstOrDefault();
 
-                if (hrefs == null)
+                if (srcAttribute == null)
                     return;
 
-                string url = hrefs.Value;
+                string url = srcAttribute.Value;
                 DispatcherHelper.SafeDispatch(() => {
                     ImageSource = new BitmapImage(new Uri(url, UriKind.RelativeOrAbsolute));
                     NotifyOfPropertyChange(() => ImageSource);
