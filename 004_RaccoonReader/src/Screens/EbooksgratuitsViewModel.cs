@@ -377,7 +377,7 @@ namespace RaccoonReader.Screens
                                                 e.Result.Dispose();
                                                 var bookData = bookStream.ToArray();
 
-                                                var resFileName = FilterInvalidCharFromFileName(file.Title);
+                                                var fileName = FilterInvalidCharFromFileName(file.Title);
                                                 // Epub feeds always save as .epub; otherwise data
                                                 // beginning with the bytes "PK", the zip signature,
                                                 // saves as .fb2.zip, anything else as .fb2.
@@ -386,7 +386,7 @@ namespace RaccoonReader.Screens
                                                                   : ((bookData[0] == 0x50) && (bookData[1] == 0x4B))
                                                                         ? ".fb2.zip"
                                                                         : ".fb2";
-                                                _bookService.SaveBook(bookData, resFileName + fileExt);
+                                                _bookService.SaveBook(bookData, fileName + fileExt);
                                                 SetProgressState(false);
                                                 IsEnabled = true;
                                         NotifyButtons();
