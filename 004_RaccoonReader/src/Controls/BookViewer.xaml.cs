@@ -281,7 +281,7 @@ namespace RaccoonReader.Controls
                 var horizontalChange = this.PageTransition.IsXInverted ? -args.HorizontalChange : args.HorizontalChange;
                 // One full screen width (480 px) of drag equals one page; dragging left gives a
                 // positive factor, toward the next page.
-                var dragFactorDelta = -horizontalChange / 480.0;
+                var dragFactorDelta = -horizontalChange / BasePaginator.SCREEN_WIDTH;
                 var newDragFactor = this._dragFactor + dragFactorDelta;
                 // Loading the previous chapter's last page only when the drag goes backward avoids
                 // building that chapter ahead of time.
@@ -389,9 +389,9 @@ namespace RaccoonReader.Controls
             Storyboard.SetTargetProperty(
                 animation, new PropertyPath(PageTransition.FractionalBaseIndexProperty));
 
-            var storyboardy = new Storyboard();
-            storyboardy.Children.Add(animation);
-            storyboardy.Completed += (sender, args) =>
+            var storyboard = new Storyboard();
+            storyboard.Children.Add(animation);
+            storyboard.Completed += (sender, args) =>
             {
                 // Moving forward shifts the base by +1 mod 3; the old current host becomes
                 // "previous" without fetching it again.
@@ -413,7 +413,7 @@ namespace RaccoonReader.Controls
             };
 
             this.AnimationInProgress = true;
-            storyboardy.Begin();
+            storyboard.Begin();
         }
 
         private void AnimateToPreviousPage()
@@ -427,9 +427,9 @@ namespace RaccoonReader.Controls
             Storyboard.SetTargetProperty(
                 animation, new PropertyPath(PageTransition.FractionalBaseIndexProperty));
 
-            var storyboardy = new Storyboard();
-            storyboardy.Children.Add(animation);
-            storyboardy.Completed += (sender, args) =>
+            var storyboard = new Storyboard();
+            storyboard.Children.Add(animation);
+            storyboard.Completed += (sender, args) =>
             {
                 // +2 mod 3 is the same as -1 mod 3 and keeps the index from going negative.
                 this._pageHostBaseIndex = (this._pageHostBaseIndex + 2) % 3;
@@ -446,7 +446,7 @@ namespace RaccoonReader.Controls
             };
 
             this.AnimationInProgress = true;
-            storyboardy.Begin();
+            storyboard.Begin();
         }
 
         private void AnimateToSamePage()
@@ -460,15 +460,15 @@ namespace RaccoonReader.Controls
             Storyboard.SetTargetProperty(
                 animation, new PropertyPath(PageTransition.FractionalBaseIndexProperty));
 
-            var storyboardy = new Storyboard();
-            storyboardy.Children.Add(animation);
-            storyboardy.Completed += (sender, args) =>
+            var storyboard = new Storyboard();
+            storyboard.Children.Add(animation);
+            storyboard.Completed += (sender, args) =>
             {
                 this.AnimationInProgress = false;
             };
 
             this.AnimationInProgress = true;
-            storyboardy.Begin();
+            storyboard.Begin();
         }
 
         private Duration CalculateFractionalDuration(double fractionalBaseIndexDestination)
