@@ -21,8 +21,8 @@ namespace RaccoonReader.Localization
             // The handlers are attached once here. Subclasses override the virtual handlers
             // instead of subscribing again.
             _backgroundWorker = new BackgroundWorker();
-            _backgroundWorker.DoWork += BackroungWorkerDoWork;
-            _backgroundWorker.RunWorkerCompleted += BackroungWorkerRunWorkerCompleted;
+            _backgroundWorker.DoWork += BackgroundWorkerDoWork;
+            _backgroundWorker.RunWorkerCompleted += BackgroundWorkerRunWorkerCompleted;
         }
 
         public string AppTitle { get { return Properties.AppResources.Application_Title; } }
@@ -53,7 +53,7 @@ namespace RaccoonReader.Localization
 
         public virtual void PopulateItems()
         {}
-        protected virtual  void BackroungWorkerDoWork(object sender, DoWorkEventArgs e) {}
-        protected virtual  void BackroungWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {}
+        protected virtual  void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e) {}
+        protected virtual  void BackgroundWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {}
     }
 }

@@ -105,7 +105,7 @@ namespace RaccoonReader.Screens
             }
         }
 
-        protected override void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
+        protected override void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             // Items and its change notification are bound to the view, so the work is marshalled
             // back to the UI thread.

@@ -172,7 +172,7 @@ namespace RaccoonReader.Screens
         }
 		#endregion
             
-        protected override void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
+        protected override void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
 		{
 		    // The worker thread only dispatches the fill back to the UI thread.
 		    DispatcherHelper.SafeDispatch(PopulateItems);

@@ -120,7 +120,7 @@ namespace RaccoonReader.Screens
 			_backgroundWorker.RunWorkerAsync();
 		}
 
-		protected override void BackroungWorkerDoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+		protected override void BackgroundWorkerDoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
 		{
             // Items are added on the UI thread because MetaData is bound to the view.
             DispatcherHelper.SafeDispatch(PopulateItems);

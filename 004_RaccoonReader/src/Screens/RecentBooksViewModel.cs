@@ -93,7 +93,7 @@ namespace RaccoonReader.Screens
 		}
         
         // Asynchronous data entry
-        protected override void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
+        protected override void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
 		{
 			ShowItems();
 		}

@@ -147,7 +147,7 @@ namespace RaccoonReader.Screens
         /// The worker only queues the repopulation onto the UI thread. DisplayName is re-raised so
         /// a language change shows up.
         /// </summary>
-        protected override void BackroungWorkerDoWork(object sender, DoWorkEventArgs e)
+        protected override void BackgroundWorkerDoWork(object sender, DoWorkEventArgs e)
         {
             DispatcherHelper.SafeDispatch(() =>
                                               {
