@@ -23,16 +23,16 @@ namespace RaccoonReader
 			Dialog = screen;
 			WindowManager.ShowDialog(screen);
 
-			var stack = screen as IDeactivate;
+			var deactivatable = screen as IDeactivate;
 			// A screen that cannot be deactivated has no close notification, so the result
 			// completes at once.
-			if (stack == null)
+			if (deactivatable == null)
 			{
 				Completed(this, new ResultCompletionEventArgs());
 			}
 			else
 			{
-				stack.Deactivated += async (o, e) =>
+				deactivatable.Deactivated += async (o, e) =>
 				    {
 				        // Deactivation without closing does not complete the result; only a real
 				        // close resumes the coroutine.
