@@ -365,8 +365,7 @@ namespace RaccoonReader.Paginators
 		public FrameworkElement GetPage(int chapterIndex, int pageOffsetIndex)
 		{
 			var canvas = CreateNewPage();
-			var result = PreparePage(chapterIndex, pageOffsetIndex, canvas);
-			return result;
+			return PreparePage(chapterIndex, pageOffsetIndex, canvas);
 		}
 
 		public FrameworkElement QueryLastPage(int chapterIndex, out int pageOffsetIndex)
@@ -376,8 +375,7 @@ namespace RaccoonReader.Paginators
 
 		public FrameworkElement GetLastPage(int chapterIndex, out int pageOffsetIndex)
 		{
-			var result = GetLastPage(chapterIndex, out pageOffsetIndex, paginateIfNecessary: true);
-			return result;
+			return GetLastPage(chapterIndex, out pageOffsetIndex, paginateIfNecessary: true);
 		}
 
 		/// <summary>
@@ -583,8 +581,7 @@ namespace RaccoonReader.Paginators
 				background.Clear(GetCurrentThemeBackgroundColor());
 			}
 
-			CompositeTransform transform = null;
-			transform = new CompositeTransform();
+			var transform = new CompositeTransform();
 
 			transform.TranslateX = _translateX;
 			transform.TranslateY = _translateY;
@@ -1206,8 +1203,7 @@ namespace RaccoonReader.Paginators
 
 		protected static string RemoveControlSymbols(int wordsCount, string[] words)
 		{
-			var txtBlck = words[wordsCount];
-			return RemoveControlSymbolsFromSingleWord(txtBlck);
+			return RemoveControlSymbolsFromSingleWord(words[wordsCount]);
 		}
 
 		/// <summary>
