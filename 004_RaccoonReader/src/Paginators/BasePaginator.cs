@@ -277,11 +277,11 @@ namespace RaccoonReader.Paginators
 		/// Sets the page size and the rotation that maps the logical page onto the fixed 480x800
 		/// portrait bitmap.
 		/// </summary>
-		public void SetRealPageOrientation(PageOrientation realOrienation)
+		public void SetRealPageOrientation(PageOrientation realOrientation)
 		{
-			_pageOrientation = realOrienation;
+			_pageOrientation = realOrientation;
 
-			if (realOrienation == PageOrientation.PortraitUp)
+			if (realOrientation == PageOrientation.PortraitUp)
 			{
 				MaxPageWidth = SCREEN_WIDTH;
 				MaxPageHeight = SCREEN_HEIGHT;
@@ -293,7 +293,7 @@ namespace RaccoonReader.Paginators
 				_centerX = PageWidth / 2;
 				_centerY = PageHeight / 2;
 			}
-			else if (realOrienation == PageOrientation.PortraitDown)
+			else if (realOrientation == PageOrientation.PortraitDown)
 			{
 				MaxPageWidth = SCREEN_WIDTH;
 				MaxPageHeight = SCREEN_HEIGHT;
@@ -305,7 +305,7 @@ namespace RaccoonReader.Paginators
 				_centerX = PageWidth / 2;
 				_centerY = PageHeight / 2;
 			}
-			else if (realOrienation == PageOrientation.LandscapeLeft)
+			else if (realOrientation == PageOrientation.LandscapeLeft)
 			{
 				MaxPageWidth = SCREEN_HEIGHT;
 				MaxPageHeight = SCREEN_WIDTH;
@@ -319,7 +319,7 @@ namespace RaccoonReader.Paginators
 				_centerX = PageWidth / 2;
 				_centerY = PageHeight / 2;
 			}
-			else if (realOrienation == PageOrientation.LandscapeRight)
+			else if (realOrientation == PageOrientation.LandscapeRight)
 			{
 				MaxPageWidth = SCREEN_HEIGHT;
 				MaxPageHeight = SCREEN_WIDTH;
@@ -491,7 +491,7 @@ namespace RaccoonReader.Paginators
 
 				if (paragraph < FileSource.TextParagraphs.Count)
 				{
-					var newCurrnetPageInfo = new PageInfo
+					var newCurrentPageInfo = new PageInfo
 							{
 								ChapterIndex = chapterIndex,
 								PageOffsetIndex = pageOffsetNumber + 1,
@@ -499,9 +499,9 @@ namespace RaccoonReader.Paginators
 								WordIndex = words
 							};
 
-					if (!_bookInfo.Pages.Contains(newCurrnetPageInfo))
+					if (!_bookInfo.Pages.Contains(newCurrentPageInfo))
 					{
-						_bookInfo.Pages.Add(newCurrnetPageInfo);
+						_bookInfo.Pages.Add(newCurrentPageInfo);
 					}
 				}
 				else
@@ -1479,16 +1479,16 @@ namespace RaccoonReader.Paginators
 
 			var currentPageParagraph = parIndex;
 
-			var nextChaptreParIndex = parIndex;
+			var sectionBreakParIndex = parIndex;
 
 			// Walks back to the nearest epigraph. The chapter starts just after it, or at 0 if
 			// there is none.
-			while (nextChaptreParIndex != 0 && FileSource.TextParagraphs[nextChaptreParIndex].Kind != ParagraphKind.SectionBreak)
+			while (sectionBreakParIndex != 0 && FileSource.TextParagraphs[sectionBreakParIndex].Kind != ParagraphKind.SectionBreak)
 			{
-				nextChaptreParIndex--;
+				sectionBreakParIndex--;
 			}
 
-			var prevChapterParIndex = nextChaptreParIndex > 0 ? nextChaptreParIndex + 1 : 0;
+			var prevChapterParIndex = sectionBreakParIndex > 0 ? sectionBreakParIndex + 1 : 0;
 
 			var pages = PaginateOneChapter(prevChapterParIndex, currentPageParagraph);
 			for (int i = 0; i < pages.Count; i++)

@@ -35,7 +35,7 @@ namespace RaccoonReader.Paginators
 
         void SetPageSize(Size size);
 
-        void SetRealPageOrientation(PageOrientation realOrienation);
+        void SetRealPageOrientation(PageOrientation realOrientation);
 
         FrameworkElement GetPage(int chapterIndex, int pageOffsetIndex);
 
