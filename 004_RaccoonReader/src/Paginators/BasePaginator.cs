@@ -855,9 +855,9 @@ namespace RaccoonReader.Paginators
 					}
 					else
 					{
-						var words1 = Explode(paragraph.Data, SplitChars);
+						var parWords = Explode(paragraph.Data, SplitChars);
 
-						if (words1.Length == 0)
+						if (parWords.Length == 0)
 						{
 							parNumber++;
 							words = 0;
@@ -876,7 +876,7 @@ namespace RaccoonReader.Paginators
 							}
 
 							int parsedCount = words;
-							while (parsedCount <= words1.Length - 1)
+							while (parsedCount <= parWords.Length - 1)
 							{
 								if (maxLines >= MaxLines)
 								{
@@ -884,7 +884,7 @@ namespace RaccoonReader.Paginators
 									pageIsFull = true;
 									break;
 								}
-								var txt = words1[parsedCount];
+								var txt = parWords[parsedCount];
 
 								//patch: some fb2 decoder can generate empty text words, pass it
 								if (txt == " ")
@@ -1004,16 +1004,16 @@ namespace RaccoonReader.Paginators
 												  : _spaceWidth;
 				var needSpace = true;
 
-				var words1 = wordsList.ToList();
+				var lineWords = wordsList.ToList();
 				wordsList.Clear();
 				// A fixed left offset of 5 px, plus the indent on a paragraph's first line.
 				double leftCoord = indent ? (5d + indentValue) : 5d;
-				for (int i = 0; i < words1.Count; i++)
+				for (int i = 0; i < lineWords.Count; i++)
 				{
-					WriteableBitmap word = words1[i];
+					WriteableBitmap word = lineWords[i];
 					double lengthOfWord = word.PixelWidth;
 
-					if (i == words1.Count - 1)
+					if (i == lineWords.Count - 1)
 					{
 						needSpace = false;
 					}
@@ -1029,17 +1029,17 @@ namespace RaccoonReader.Paginators
 			else
 			{
 				var needSpace = true;
-				var words1 = wordsList.ToList();
+				var lineWords = wordsList.ToList();
 				wordsList.Clear();
 				// Centred lines put half of the unused width before the first word.
 				double leftCoord = 5d + (LineWidth - words * _spaceWidth - length) / 2;
 
-				for (int i = 0; i < words1.Count; i++)
+				for (int i = 0; i < lineWords.Count; i++)
 				{
-					WriteableBitmap word = words1[i];
+					WriteableBitmap word = lineWords[i];
 					double lengthOfWord = word.PixelWidth;
 
-					if (i == words1.Count - 1)
+					if (i == lineWords.Count - 1)
 					{
 						needSpace = false;
 					}
@@ -1109,9 +1109,9 @@ namespace RaccoonReader.Paginators
 			}
 
 
-		protected void AddWordToLine(List<WriteableBitmap> line, WriteableBitmap txtBlck)
+		protected void AddWordToLine(List<WriteableBitmap> line, WriteableBitmap word)
 		{
-			line.Add(txtBlck);
+			line.Add(word);
 		}
 
 		protected Size MeasureString(string text, FontStyle fontStyle, FontWeight fontWeight)
@@ -1120,15 +1120,15 @@ namespace RaccoonReader.Paginators
 		}
 
 		/// <summary>
-		/// Splits txtBlck at hyphenation points and keeps the longest head plus "-" that fits in
+		/// Splits text at hyphenation points and keeps the longest head plus "-" that fits in
 		/// lineLength. On success it returns true, sets hyphen to the head and leaves the tail in
 		/// _wordRestPart.
 		/// </summary>
-		protected bool HyphenateWord(string txtBlck, double spaceWidth, FontStyle fontStyle, FontWeight fontWeight, double lineLength, out string hyphen)
+		protected bool HyphenateWord(string text, double spaceWidth, FontStyle fontStyle, FontWeight fontWeight, double lineLength, out string hyphen)
 		{
-			var word = txtBlck;
+			var word = text;
 			
-			var parts = _hyphenBuilder.GetParts(txtBlck.ToLower());
+			var parts = _hyphenBuilder.GetParts(text.ToLower());
 			var result = new string[parts.Length];
 			int start = 0;
 
@@ -1158,7 +1158,7 @@ namespace RaccoonReader.Paginators
 			// the line width.
 			if ((size.Width + spaceWidth) > LineWidth && result.Length == 1)
 			{
-				var tempWord = txtBlck.ToLower();
+				var tempWord = text.ToLower();
 				result = _hyphenBuilder.GetParts(tempWord);
 				newWord = string.Empty;
 				hyph = string.Empty;
@@ -1178,7 +1178,7 @@ namespace RaccoonReader.Paginators
 						testStr = testStr.Substring(0, testStr.Length - 1);
 						hyph = testStr + "-";
 						size = MeasureString(hyph, fontStyle, fontWeight);
-						newWord = txtBlck.Substring(testStr.Length);
+						newWord = text.Substring(testStr.Length);
 					}
 				}
 
@@ -1236,10 +1236,10 @@ namespace RaccoonReader.Paginators
 
 		protected void AddImageToPage(Image image, Canvas page)
 		{
-			Image txtBlck = GetWriteableBitmap(image);
-			txtBlck.Stretch = Stretch.UniformToFill;
-            txtBlck.Tag = "image";
-			page.Children.Add(txtBlck);
+			Image pageImage = GetWriteableBitmap(image);
+			pageImage.Stretch = Stretch.UniformToFill;
+            pageImage.Tag = "image";
+			page.Children.Add(pageImage);
 		}
 
 		private FontStyle GetFontStyle(ITextParagraph paragraph)
@@ -1338,16 +1338,16 @@ namespace RaccoonReader.Paginators
 
 			float charWidth = ComputeCharWidth();
 
-			int spaceWidth = (int)_spaceWidth * FirstLineIndent;
+			int indentWidth = (int)_spaceWidth * FirstLineIndent;
 			// Spreads the first-line indent plus half a line, for a short last line, over the
 			// characters of an average paragraph.
-			float firstLineBonus = (spaceWidth + 0.5f * lineWidth) / charsPerPar;
+			float firstLineBonus = (indentWidth + 0.5f * lineWidth) / charsPerPar;
 			float charsPerLine1 = (lineWidth - firstLineBonus) / charWidth;
 			float charsPerLine2 = charsPerPar * 1.2f;
 			float charsPerLine = Math.Min(charsPerLine1, charsPerLine2);
-			int charsPerPage = MaxLines;
+			int linesPerPage = MaxLines;
 			charsPerline = charsPerLine;
-			return charsPerLine * charsPerPage;
+			return charsPerLine * linesPerPage;
 		}
 
 		private float ComputeCharWidth()
@@ -1400,32 +1400,32 @@ namespace RaccoonReader.Paginators
 
 		public int GetStringWidth(char[] str, int offset, int length)
 		{
-			bool hasItalic = false;
+			bool hasSoftHyphen = false;
 			for (int i = offset; i < offset + length; ++i)
 			{
 				if (str[i] == '\u00AD')
 				{
-					hasItalic = true;
+					hasSoftHyphen = true;
 					break;
 				}
 			}
-			if (!hasItalic)
+			if (!hasSoftHyphen)
 			{
 				var size = MeasureString(new string(str, offset, length), FontStyles.Normal, FontWeights.Normal);
 				return (int)((float)size.Width + 0.5f);
 			}
-			char[] _str = new char[length];
+			char[] strippedChars = new char[length];
 			int shift = 0;
 			for (int l = offset; l < offset + length; ++l)
 			{
 				char ch = str[l];
 				if (ch != '\u00AD')
 				{
-					_str[shift++] = ch;
+					strippedChars[shift++] = ch;
 				}
 			}
 
-			var size1 = MeasureString(new string(_str, 0, shift), FontStyles.Italic, FontWeights.Normal);
+			var size1 = MeasureString(new string(strippedChars, 0, shift), FontStyles.Italic, FontWeights.Normal);
 			return (int)((float)size1.Width + 0.5f);
 		}
 
@@ -1535,8 +1535,8 @@ namespace RaccoonReader.Paginators
 				return textSize;
 			}
 			ITextParagraph par = FileSource.TextParagraphs[paragraphIndex];
-			var txtBlck = Explode(par.Data, SplitChars);
-			int count = txtBlck.Count();
+			var parWords = Explode(par.Data, SplitChars);
+			int count = parWords.Count();
 			if (count > 0)
 			{
 				int parLength = FileSource.TextParagraphs[paragraphIndex].Length;
