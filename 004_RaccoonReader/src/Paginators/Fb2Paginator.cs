@@ -67,10 +67,10 @@ namespace RaccoonReader.Paginators
                 // A section break is added only after a paragraph that is not already a break.
                 // This keeps empty or nested sections from stacking breaks, and keeps a book with
                 // nothing before it from starting with one.
-                var paragrap = new TextParagraph(ParagraphKind.SectionBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                var paragraph = new TextParagraph(ParagraphKind.SectionBreak, _fileSource.TextParagraphs.Count, string.Empty);
                 if (_fileSource.TextParagraphs.LastOrDefault() != null && _fileSource.TextParagraphs.Last().Kind != ParagraphKind.SectionBreak)
                 {
-                    _fileSource.TextParagraphs.Add(paragrap);
+                    _fileSource.TextParagraphs.Add(paragraph);
                     // A break carries no text, so it repeats the last running total, or 0 when no
                     // size exists yet.
                     var size = _fileSource.TextSizes.Any() ? _fileSource.TextSizes.Last() : 0;
@@ -117,8 +117,8 @@ namespace RaccoonReader.Paginators
                     }
                     _fileSource.TextSizes.Add(lastSize);
 
-                    var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                    _fileSource.TextParagraphs.Add(paragrap);
+                    var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                    _fileSource.TextParagraphs.Add(paragraph);
                     _fileSource.TextSizes.Add(lastSize);
                 }
 
@@ -139,8 +139,8 @@ namespace RaccoonReader.Paginators
                     }
                     _fileSource.TextSizes.Add(lastSize);
 
-                    var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                    _fileSource.TextParagraphs.Add(paragrap);
+                    var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                    _fileSource.TextParagraphs.Add(paragraph);
                     _fileSource.TextSizes.Add(lastSize);
                 }
             }
@@ -171,10 +171,10 @@ namespace RaccoonReader.Paginators
                 var textParagraphs = _fileSource.TextParagraphs;
                 var lastIndex = textParagraphs.Count;
 
-                var paragrap = new TextParagraph(ParagraphKind.SectionBreak, lastIndex, string.Empty);
+                var paragraph = new TextParagraph(ParagraphKind.SectionBreak, lastIndex, string.Empty);
                 if (_fileSource.TextParagraphs.LastOrDefault() != null && _fileSource.TextParagraphs.Last().Kind != ParagraphKind.SectionBreak)
                 {
-                    _fileSource.TextParagraphs.Add(paragrap);
+                    _fileSource.TextParagraphs.Add(paragraph);
                     // Last() assumes a size already exists. That holds because a paragraph exists
                     // whenever this branch runs, and each paragraph always adds a size.
                     var size = _fileSource.TextSizes.Last();
@@ -221,8 +221,8 @@ namespace RaccoonReader.Paginators
                     var lastSize = _fileSource.TextSizes.Count == 0 ? 0 : _fileSource.TextSizes[_fileSource.TextSizes.Count - 1];
                     _fileSource.TextSizes.Add(lastSize);
 
-                    var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                    _fileSource.TextParagraphs.Add(paragrap);
+                    var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                    _fileSource.TextParagraphs.Add(paragraph);
                     _fileSource.TextSizes.Add(lastSize);
                 }
                 else
@@ -241,8 +241,8 @@ namespace RaccoonReader.Paginators
                     }
                     _fileSource.TextSizes.Add(lastSize);
 
-                    var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                    _fileSource.TextParagraphs.Add(paragrap);
+                    var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                    _fileSource.TextParagraphs.Add(paragraph);
                     _fileSource.TextSizes.Add(lastSize);
                 }
             }
@@ -273,8 +273,8 @@ namespace RaccoonReader.Paginators
                 }
                 _fileSource.TextSizes.Add(lastSize);
 
-                var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                _fileSource.TextParagraphs.Add(paragrap);
+                var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                _fileSource.TextParagraphs.Add(paragraph);
                 _fileSource.TextSizes.Add(lastSize);
             }
         }
@@ -295,23 +295,23 @@ namespace RaccoonReader.Paginators
         private void ProcessCiteItem(CiteItem citeItem)
         {
             ProcessContentItem(citeItem.CiteData);
-            foreach (var pi in citeItem.TextAuthors)
+            foreach (var textAuthor in citeItem.TextAuthors)
             {
-                _fileSource.TextParagraphs.Add(new TextParagraph(ParagraphKind.Text, _fileSource.TextParagraphs.Count, pi.ToString()) { Italic = true });
+                _fileSource.TextParagraphs.Add(new TextParagraph(ParagraphKind.Text, _fileSource.TextParagraphs.Count, textAuthor.ToString()) { Italic = true });
 
                 int lastSize;
                 if (_fileSource.TextSizes.Count == 0)
                 {
-                    lastSize = pi.ToString().Length;
+                    lastSize = textAuthor.ToString().Length;
                 }
                 else
                 {
                     lastSize = _fileSource.TextSizes[_fileSource.TextSizes.Count - 1];
-                    lastSize += pi.ToString().Length;
+                    lastSize += textAuthor.ToString().Length;
                 }
                 _fileSource.TextSizes.Add(lastSize);
-                var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                _fileSource.TextParagraphs.Add(paragrap);
+                var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                _fileSource.TextParagraphs.Add(paragraph);
                 _fileSource.TextSizes.Add(lastSize);
             }
         }
@@ -336,8 +336,8 @@ namespace RaccoonReader.Paginators
                 var lastSize = _fileSource.TextSizes.Count == 0 ? 0 : _fileSource.TextSizes[_fileSource.TextSizes.Count - 1];
                 _fileSource.TextSizes.Add(lastSize);
 
-                var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                _fileSource.TextParagraphs.Add(paragrap);
+                var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                _fileSource.TextParagraphs.Add(paragraph);
                 _fileSource.TextSizes.Add(lastSize);
             }
 
@@ -389,8 +389,8 @@ namespace RaccoonReader.Paginators
                 }
                 _fileSource.TextSizes.Add(lastSize);
                 
-                var paragrap = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
-                _fileSource.TextParagraphs.Add(paragrap);
+                var paragraph = new TextParagraph(ParagraphKind.ParagraphBreak, _fileSource.TextParagraphs.Count, string.Empty);
+                _fileSource.TextParagraphs.Add(paragraph);
                 _fileSource.TextSizes.Add(lastSize);
             }
         }
