@@ -182,17 +182,15 @@ namespace RaccoonReader.Services
         {
             var data = GetDataFromStream(zis);
 
-            var unicode = PhoneMd5.Encoding.GetEncoding(encodingPage);
-            var str = unicode.GetString(data, 0, data.Length);
+            var encoding = PhoneMd5.Encoding.GetEncoding(encodingPage);
+            var str = encoding.GetString(data, 0, data.Length);
 
             str = ReplaceXmlEncodingHeader(str);
 
             var newStringInUtf8 = System.Text.Encoding.UTF8.GetBytes(str);
             var ms = new MemoryStream(newStringInUtf8);
 
-            var finalReader = XmlReader.Create(ms, new XmlReaderSettings {IgnoreWhitespace = true});
-
-            return finalReader;
+            return XmlReader.Create(ms, new XmlReaderSettings {IgnoreWhitespace = true});
         }
 
         /// <summary>
@@ -203,17 +201,15 @@ namespace RaccoonReader.Services
         {
             var data = GetDataFromStream(zis);
 
-            var unicode = PhoneMd5.Encoding.GetEncoding(1251);
-            var str = unicode.GetString(data, 0, data.Length);
+            var encoding = PhoneMd5.Encoding.GetEncoding(1251);
+            var str = encoding.GetString(data, 0, data.Length);
 
             str = ReplaceXmlEncodingHeader(str);
 
             var newStringInUtf8 = System.Text.Encoding.UTF8.GetBytes(str);
             var ms = new MemoryStream(newStringInUtf8);
 
-            var finalReader = new StreamReader(ms);
-
-            return finalReader;
+            return new StreamReader(ms);
         }
 
         /// <summary>
@@ -427,9 +423,8 @@ namespace RaccoonReader.Services
                         // title.
                         if (emptyStringsChecker >= 3)
                         {
-                            const byte changeTypeImageNewStart = 3;
-                            var changePage = new TextParagraph(changeTypeImageNewStart, paragraphCounter, String.Empty);
-                            file.TextParagraphs.Add(changePage);
+                            var sectionBreak = new TextParagraph(ParagraphKind.SectionBreak, paragraphCounter, String.Empty);
+                            file.TextParagraphs.Add(sectionBreak);
 
                             file.TextSizes.Add(textSizesChecker);
 
@@ -438,7 +433,7 @@ namespace RaccoonReader.Services
                              _newChapter = true;
                         }
 
-                        var textParagraph = new TextParagraph(ParagraphType: 0, Order: paragraphCounter, Text: paragraph.ToString());
+                        var textParagraph = new TextParagraph(ParagraphType: ParagraphKind.Text, Order: paragraphCounter, Text: paragraph.ToString());
 
                         emptyStringsChecker = 0;
 
@@ -459,8 +454,7 @@ namespace RaccoonReader.Services
 
                         paragraph.Remove(0, paragraph.Length);
 
-                        const byte changeTypeImageStart = 1;
-                        var emptyParagraph = new TextParagraph(changeTypeImageStart, paragraphCounter, String.Empty);
+                        var emptyParagraph = new TextParagraph(ParagraphKind.ParagraphBreak, paragraphCounter, String.Empty);
                         file.TextParagraphs.Add(emptyParagraph);
                         
                         file.TextSizes.Add(textSizesChecker);
@@ -696,9 +690,9 @@ namespace RaccoonReader.Services
                         string filePath = directoryName + "/" + fileName;
                         if (isoStorage.FileExists(filePath))
 		                     return;
-                        using (var stream1 = new IsolatedStorageFileStream(filePath, FileMode.Create, isoStorage))
+                        using (var fileStream = new IsolatedStorageFileStream(filePath, FileMode.Create, isoStorage))
                         {
-                            stream1.Write(bytes, 0, bytes.Length);
+                            fileStream.Write(bytes, 0, bytes.Length);
                         }
                     }
                 }
@@ -732,8 +726,7 @@ namespace RaccoonReader.Services
                 }
                 // Unlike SaveBook, the directory name is not joined to the path, so fileName must
                 // already be the full path.
-                string filePath = fileName;
-                return isoStorage.FileExists(filePath);
+                return isoStorage.FileExists(fileName);
             }
         }
 
