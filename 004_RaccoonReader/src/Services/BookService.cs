@@ -121,7 +121,7 @@ namespace RaccoonReader.Services
             get { return Books.Count == MarketingService.MaxBooksCount; }
         }
 
-        public BookContentItemViewModel SerlectedChapter { get; set; }
+        public BookContentItemViewModel SelectedChapter { get; set; }
 
         private void LoadBooks()
         {

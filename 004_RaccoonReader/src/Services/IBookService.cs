@@ -32,7 +32,7 @@ namespace RaccoonReader.Services
         /// <summary>
         /// The chapter currently selected in the book's chapter list.
         /// </summary>
-        BookContentItemViewModel SerlectedChapter { get; set; }
+        BookContentItemViewModel SelectedChapter { get; set; }
 
         /// <summary>
         /// With loadHeadersOnly set, only the header part of the file is requested.
