@@ -60,11 +60,11 @@ namespace RaccoonReader.Services
 
         private IEnumerator<IResult> ShowTileChoiceDialog()
         {
-            _showDialog = new ShowDialog<ChoiceDialogViewModel>().Init(y =>
+            _showDialog = new ShowDialog<ChoiceDialogViewModel>().Init(dialog =>
                                                                  {
-                                                                     y.MainText = AppResources.TileManager_AskAboutPin;
-                                                                     y.Choice1Text = AppResources.TileManager_Pin;
-                                                                     y.Choice2Text = AppResources.TileManager_NoThanks;
+                                                                     dialog.MainText = AppResources.TileManager_AskAboutPin;
+                                                                     dialog.Choice1Text = AppResources.TileManager_Pin;
+                                                                     dialog.Choice2Text = AppResources.TileManager_NoThanks;
                                                                  });
             yield return _showDialog;
         }
@@ -91,9 +91,9 @@ namespace RaccoonReader.Services
 
         public void RemoveLiveTile(string fileName)
         {
-            string uripagetofind = GetTileUriString(fileName);
+            string pageUriToFind = GetTileUriString(fileName);
 
-            var tileToRemove = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString() == uripagetofind);
+            var tileToRemove = ShellTile.ActiveTiles.FirstOrDefault(x => x.NavigationUri.ToString() == pageUriToFind);
 
             if (tileToRemove != null)
             {
