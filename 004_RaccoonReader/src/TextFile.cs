@@ -121,7 +121,7 @@ namespace RaccoonReader
         {
         }
 
-        public ImageSource GetImage(string s)
+        public ImageSource GetImage(string imageName)
         {
             return null;
         }
@@ -202,7 +202,7 @@ namespace RaccoonReader
 
         private XElement GetAnnotationElement()
         {
-            var li = new List<XElement>();
+            var annotationParagraphs = new List<XElement>();
             // TitleIndex * 3 + 1 is 7. More than 7 paragraphs are needed, and then paragraphs 0 to
             // 6 form the annotation. Otherwise it holds one empty paragraph.
             if (_textParagraphs.Count > TitleIndex * 3 + 1)
@@ -210,9 +210,9 @@ namespace RaccoonReader
                 for (var i = 0; i < TitleIndex * 3 + 1; i++)
             {
                 var p = new XElement("p", _textParagraphs[i].Data);
-                li.Add(p);
+                annotationParagraphs.Add(p);
             }
-                return new XElement("annotation", li);
+                return new XElement("annotation", annotationParagraphs);
             }else
             {
                 return new XElement("annotation", new XElement("p", ""));
