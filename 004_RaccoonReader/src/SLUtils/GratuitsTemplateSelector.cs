@@ -75,10 +75,9 @@ namespace RaccoonReader.SLUtils
              var gratuitsEntry = item as Entry;
             if (gratuitsEntry != null)
             {
-                var result = OpdsReaderBase.IsFolder(gratuitsEntry) ? 
+                return OpdsReaderBase.IsFolder(gratuitsEntry) ? 
                     Folder 
                     : Unknown;
-                return result;
             }
 
             return base.SelectTemplate(item, container);
