@@ -470,8 +470,8 @@ namespace RaccoonReader.Settings
 
             if (System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Contains("PageOrientation"))
             {
-                var align = (string)System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["PageOrientation"];
-                _readPageOrientation = (ReadPageOrientation)Enum.Parse(typeof(ReadPageOrientation), align, true);
+                var orientation = (string)System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["PageOrientation"];
+                _readPageOrientation = (ReadPageOrientation)Enum.Parse(typeof(ReadPageOrientation), orientation, true);
             }
             else
             {
@@ -480,8 +480,8 @@ namespace RaccoonReader.Settings
 
             if (System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings.Contains("ReadPageTransition"))
             {
-                var align = (string)System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["ReadPageTransition"];
-                _readPageTransition = (ReadPageTransition)Enum.Parse(typeof(ReadPageTransition), align, true);
+                var transition = (string)System.IO.IsolatedStorage.IsolatedStorageSettings.ApplicationSettings["ReadPageTransition"];
+                _readPageTransition = (ReadPageTransition)Enum.Parse(typeof(ReadPageTransition), transition, true);
             }
             else
             {
