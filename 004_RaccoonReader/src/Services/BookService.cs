@@ -183,7 +183,7 @@ namespace RaccoonReader.Services
             if (FilesParser.IsSpaceAvailable(file.Length))
             {
                 FilesParser.SaveBook(file, fileName, FolderName);
-                UpdateUI();
+                ReloadBooks();
             }
             else
             {
@@ -191,7 +191,7 @@ namespace RaccoonReader.Services
             }
         }
 
-        private void UpdateUI()
+        private void ReloadBooks()
         {
             var result = FilesParser.LoadBooks();
             UpdateUi(result);
@@ -209,7 +209,7 @@ namespace RaccoonReader.Services
             var tileManager = new TileManager();
             tileManager.RemoveLiveTile(fileName);
             FilesParser.DeleteBook(fileName, id);
-            UpdateUI();
+            ReloadBooks();
         }
 
         public string FileName { get; set; }
